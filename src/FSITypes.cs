@@ -1,0 +1,12 @@
+namespace Melratra
+{
+    /// <summary>
+    /// Unknown is last, so the default value is File.
+    /// </summary>
+    public enum FSITypes
+    {
+        File,
+        Folder,
+        Unknown
+    }
+}

@@ -1,0 +1,9 @@
+namespace Melratra
+{
+    /// <summary>
+    /// Declares no members, so it holds no state or behaviour.
+    /// </summary>
+    internal class FindFirstTest
+    {
+    }
+}

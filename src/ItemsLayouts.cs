@@ -1,0 +1,13 @@
+namespace Melratra
+{
+    /// <summary>
+    /// List is first, so it is the default layout.
+    /// </summary>
+    public enum ItemsLayouts
+    {
+        List,
+        Grid,
+        WrapPanel,
+        DynamicList
+    }
+}

@@ -1,0 +1,12 @@
+namespace Melratra
+{
+    /// <summary>
+    /// ThumbOrIcon is first, so it is the default type.
+    /// </summary>
+    public enum ThumbTypes
+    {
+        ThumbOrIcon,
+        ThumbOnly,
+        IconOnly
+    }
+}

@@ -1,0 +1,11 @@
+namespace e3tU0jcOxfFI81MChIv
+{
+    internal class LabeledRecord
+    {
+        /// <summary>
+        /// Pairs one record with its display label; both may be null.
+        /// </summary>
+        public ProcessOptions.InfoRecord Record;
+        public string Label;
+    }
+}

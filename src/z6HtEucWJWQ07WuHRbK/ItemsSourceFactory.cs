@@ -1,0 +1,15 @@
+using Melratra;
+
+namespace z6HtEucWJWQ07WuHRbK
+{
+    internal class ItemsSourceFactory
+    {
+        /// <summary>
+        /// Returns null, not an empty collection.
+        /// </summary>
+        public static RangeObservableCollection<object> CreateItems()
+        {
+            return null;
+        }
+    }
+}
