@@ -392,14 +392,14 @@ namespace Melratra
             // OnLoad reads the whole image at EndInit, and Freeze makes it immutable so it can be
             // shared across threads.
             ddd.BeginInit();
-            ddd.UriSource = new Uri("pack://application:,,,/OneCommander;component/Images/FolderThumbDefault.png", UriKind.Absolute);
+            ddd.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/FolderThumbDefault.png", UriKind.Absolute);
             ddd.CacheOption = BitmapCacheOption.OnLoad;
             ddd.EndInit();
             ddd.Freeze();
 
             BitmapImage ddd2 = new BitmapImage();
             ddd2.BeginInit();
-            ddd2.UriSource = new Uri("pack://application:,,,/OneCommander;component/Images/thumb.png", UriKind.Absolute);
+            ddd2.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/thumb.png", UriKind.Absolute);
             ddd2.CacheOption = BitmapCacheOption.OnLoad;
             ddd2.EndInit();
             ddd2.Freeze();

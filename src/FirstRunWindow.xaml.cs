@@ -55,7 +55,7 @@ namespace Melratra
             {
                 var image = new BitmapImage();
                 image.BeginInit();
-                image.UriSource = new Uri(@"pack://application:,,,/OneCommander;component/Images/" + theme.ToLowerInvariant() + "-" + layout +".jpg", UriKind.Absolute);
+                image.UriSource = new Uri(@"pack://application:,,,/Melratra;component/Images/" + theme.ToLowerInvariant() + "-" + layout +".jpg", UriKind.Absolute);
                 image.CacheOption = BitmapCacheOption.OnLoad;
                 image.EndInit();
                 image.Freeze();

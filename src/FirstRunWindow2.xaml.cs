@@ -75,11 +75,11 @@ namespace Melratra
             BitmapSource bitMapSource = null;
             if (cHelper.IsWin11())
             {
-                bitMapSource = ImageHelper.GetThumbnailFromPath("pack://application:,,,/OneCommander;component/Images/FolderIconsDefaultWin11.png");
+                bitMapSource = ImageHelper.GetThumbnailFromPath("pack://application:,,,/Melratra;component/Images/FolderIconsDefaultWin11.png");
             }
             else
             {
-                bitMapSource = ImageHelper.GetThumbnailFromPath("pack://application:,,,/OneCommander;component/Images/FolderIconsDefault.png");
+                bitMapSource = ImageHelper.GetThumbnailFromPath("pack://application:,,,/Melratra;component/Images/FolderIconsDefault.png");
             }
             FolderPackStandardImage.Source = bitMapSource;
         }
@@ -155,7 +155,7 @@ namespace Melratra
 
                 BitmapImage bitmap = new BitmapImage();
                 bitmap.BeginInit();
-                bitmap.UriSource = new Uri("pack://application:,,,/OneCommander;component/Images/" + theme + ".png", UriKind.Absolute);
+                bitmap.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/" + theme + ".png", UriKind.Absolute);
                 // OnLoad decodes fully at EndInit, so the resource stream is not kept open.
                 // Freezing makes the bitmap immutable and shareable across threads.
                 bitmap.CacheOption = BitmapCacheOption.OnLoad;

@@ -68,7 +68,7 @@ namespace Melratra
                     // Fallback if shell32.dll isn't found
                     var recycleBin = new BitmapImage();
                     recycleBin.BeginInit();
-                    recycleBin.UriSource = new Uri("pack://application:,,,/OneCommander;component/Images/recyclebindual.png", UriKind.Absolute);
+                    recycleBin.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/recyclebindual.png", UriKind.Absolute);
                     recycleBin.CacheOption = BitmapCacheOption.OnLoad;
                     recycleBin.EndInit();
                     // The image is decoded at once with OnLoad and frozen, so it can be shared
@@ -79,7 +79,7 @@ namespace Melratra
 
                 var network = new BitmapImage();
                 network.BeginInit();
-                network.UriSource = new Uri("pack://application:,,,/OneCommander;component/Images/networkicon.png", UriKind.Absolute);
+                network.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/networkicon.png", UriKind.Absolute);
                 network.CacheOption = BitmapCacheOption.OnLoad;
                 network.EndInit();
                 network.Freeze();
@@ -147,11 +147,11 @@ namespace Melratra
             {
                 if (!IconCollection.ContainsKey("2do"))
                 {
-                    BitmapImage twodoBitmapImage = ImageHelper.Resize(new Uri("pack://application:,,,/OneCommander;component/Images/2do.png", UriKind.Absolute), (int)(MainSettings.Instance.PixelsPerDip * 16));
+                    BitmapImage twodoBitmapImage = ImageHelper.Resize(new Uri("pack://application:,,,/Melratra;component/Images/2do.png", UriKind.Absolute), (int)(MainSettings.Instance.PixelsPerDip * 16));
                     IconCollection.TryAdd("2do", twodoBitmapImage);
                     // 2dx is added only together with 2do. A failed load is ignored and leaves
                     // both to the normal lookup.
-                    BitmapImage twodxBitmapImage = ImageHelper.Resize(new Uri("pack://application:,,,/OneCommander;component/Images/2dx.png", UriKind.Absolute), (int)(MainSettings.Instance.PixelsPerDip * 16));
+                    BitmapImage twodxBitmapImage = ImageHelper.Resize(new Uri("pack://application:,,,/Melratra;component/Images/2dx.png", UriKind.Absolute), (int)(MainSettings.Instance.PixelsPerDip * 16));
                     IconCollection.TryAdd("2dx", twodxBitmapImage);
                 }
             } catch {};
@@ -522,7 +522,7 @@ namespace Melratra
             {
                 var phone = new BitmapImage();
                 phone.BeginInit();
-                phone.UriSource = new Uri("pack://application:,,,/OneCommander;component/Images/PhoneIcon.png", UriKind.Absolute);
+                phone.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/PhoneIcon.png", UriKind.Absolute);
                 phone.CacheOption = BitmapCacheOption.OnLoad;
                 phone.EndInit();
                 phone.Freeze();

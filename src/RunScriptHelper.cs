@@ -29,7 +29,7 @@ namespace Melratra
                 {
                     defaultScriptIcon = new BitmapImage();
                     defaultScriptIcon.BeginInit();
-                    defaultScriptIcon.UriSource = new Uri("pack://application:,,,/BravoLia;component/Images/script.png", UriKind.Absolute);
+                    defaultScriptIcon.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/script.png", UriKind.Absolute);
                     defaultScriptIcon.CacheOption = BitmapCacheOption.OnLoad;
                     defaultScriptIcon.EndInit();
                     defaultScriptIcon.Freeze();

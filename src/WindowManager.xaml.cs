@@ -2183,21 +2183,21 @@ namespace Melratra
                 else if (Properties.Settings.Default.ScrollbarType == 1)
                 {
                     var res = new ResourceDictionary();
-                    res.Source = new Uri("pack://application:,,,/OneCommander;component/ScrollbarWithButtons.xaml", UriKind.Absolute);
+                    res.Source = new Uri("pack://application:,,,/Melratra;component/ScrollbarWithButtons.xaml", UriKind.Absolute);
                     Application.Current.Resources.MergedDictionaries.Add(res);
                     MainSettings.Instance.ScrollbarWidth = 10;
                 }
                 else if (Properties.Settings.Default.ScrollbarType == 3)
                 {
                     var res = new ResourceDictionary();
-                    res.Source = new Uri("pack://application:,,,/OneCommander;component/Scrollbar2023Thinner.xaml", UriKind.Absolute);
+                    res.Source = new Uri("pack://application:,,,/Melratra;component/Scrollbar2023Thinner.xaml", UriKind.Absolute);
                     Application.Current.Resources.MergedDictionaries.Add(res);
                     MainSettings.Instance.ScrollbarWidth = 14;
                 }
                 else if (Properties.Settings.Default.ScrollbarType == 4)
                 {
                     var res = new ResourceDictionary();
-                    res.Source = new Uri("pack://application:,,,/OneCommander;component/Scrollbar2023.xaml", UriKind.Absolute);
+                    res.Source = new Uri("pack://application:,,,/Melratra;component/Scrollbar2023.xaml", UriKind.Absolute);
                     Application.Current.Resources.MergedDictionaries.Add(res);
                     MainSettings.Instance.ScrollbarWidth = 16;
                 } // Else use the default

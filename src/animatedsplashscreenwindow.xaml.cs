@@ -261,7 +261,7 @@ namespace Melratra
                 string path = System.IO.Path.Combine(cHelperFiles.GetOldSettingsDir(), @"LastScreen");
                 var bmp = new BitmapImage();
                 bmp.BeginInit();
-                bmp.UriSource = new Uri($"pack://application:,,,/BravoLia;component/Images/{theme.ToLowerInvariant()}-{layout}.png", UriKind.Absolute);
+                bmp.UriSource = new Uri($"pack://application:,,,/Melratra;component/Images/{theme.ToLowerInvariant()}-{layout}.png", UriKind.Absolute);
                 bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.EndInit();
                 bmp.Freeze();

@@ -37,7 +37,7 @@ namespace Melratra.V4
                         else
                         {
                             // explicitly use resource, thumb is unused                       
-                            udi.UriSource = new Uri("pack://application:,,,/OneCommander;component/Images/FolderThumbDefault.png", UriKind.Absolute);
+                            udi.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/FolderThumbDefault.png", UriKind.Absolute);
                         }
 
                         // OnLoad decodes the whole image at EndInit, so the file is not held open.
@@ -85,7 +85,7 @@ namespace Melratra.V4
                     else
                     {
                         // explicitly use resource, thumb is unused                       
-                        udi.UriSource = new Uri("pack://application:,,,/OneCommander;component/Images/FolderThumbDefaultInside.png", UriKind.Absolute);
+                        udi.UriSource = new Uri("pack://application:,,,/Melratra;component/Images/FolderThumbDefaultInside.png", UriKind.Absolute);
                     }
 
                     udi.CacheOption = BitmapCacheOption.OnLoad;
