@@ -8,7 +8,6 @@ using System.Windows.Markup;
 using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
 using System.Windows.Media.Effects;
-using OneCommander.Services.Impl;
 
 namespace Melratra
 {

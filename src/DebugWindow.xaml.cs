@@ -96,7 +96,7 @@ namespace Melratra
 
         private void CreateTempFolderThumb()
         {
-            var thumbs1 = FolderThumbSearcher.GetThumbsForFolder(@"D:\OneCommanderV3\OneCommander\Melratra\Licenses");
+            var thumbs1 = FolderThumbSearcher.GetThumbsForFolder(@"D:\MelratraV3\Melratra\Melratra\Licenses");
 
             Image p = new Image();
             p.Width = 256;

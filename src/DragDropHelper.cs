@@ -1351,7 +1351,7 @@ namespace Melratra
                 $"\r\n" +
                 $"Current Limitations\r\n" +
                 $"While thoroughly tested, Taskmaster does not yet support:\r\n" +
-                $"- Updating BravoLia tags or the Windows thumbnail cache\r\n" +
+                $"- Updating Melratra tags or the Windows thumbnail cache\r\n" +
                 $"- Undo functionality (only possible through right-click on job)\r\n" +
                 $"- Themes or alternate UI languages\r\n" +
                 $"- Elevated (“Run as Administrator”) operations\r\n" +

@@ -407,7 +407,7 @@ namespace Melratra
                             {
 
                                 var MSG_FILEOPFAIL =
-                                    "Operation failed!<br/>Programs <b>Tabbles</b> or <b>Confidential</b> are installed that modify Windows system 'FileOperation.dll'. You will need to uninstall those programs if you wish to use OneCommander and other programs which rely on it to properly perform file operations.";
+                                    "Operation failed!<br/>Programs <b>Tabbles</b> or <b>Confidential</b> are installed that modify Windows system 'FileOperation.dll'. You will need to uninstall those programs if you wish to use Melratra and other programs which rely on it to properly perform file operations.";
 
                                 var sah = new SimpleMessageBox(MSG_FILEOPFAIL);
 

@@ -2062,7 +2062,7 @@ namespace Melratra
               }
               else if (Settings.Default.VKeyboardAllow == -1)
               {
-                MyEventAggregator.LogError2("Delete virtual key press. Ignored because VKeyboardAllow=-1 in OneCommanderV3.json");
+                MyEventAggregator.LogError2("Delete virtual key press. Ignored because VKeyboardAllow=-1 in MelratraV3.json");
                 return;
               }
             }

@@ -1,4 +1,3 @@
-using OneCommander;
 using Alphaleonis.Win32.Filesystem;
 using System;
 using System.Collections.Generic;

@@ -151,7 +151,7 @@ namespace Melratra
                 {
                     if (MainSettings.ProgramSettingsDir == ProgramSettingsDirs.Portable)
                     {
-                        MessageBox.Show("Settings folder " + Path.GetDirectoryName(SettingsManager.UserSettingsDir) + " doesn't exist anymore. If you have just moved the entire OneCommander folder you will have to restart the program so it knows again where its files are located. Any changes you make now will not be saved until program is restarted.", "Error");
+                        MessageBox.Show("Settings folder " + Path.GetDirectoryName(SettingsManager.UserSettingsDir) + " doesn't exist anymore. If you have just moved the entire Melratra folder you will have to restart the program so it knows again where its files are located. Any changes you make now will not be saved until program is restarted.", "Error");
                     }
                     else
                     {
@@ -181,7 +181,7 @@ namespace Melratra
             {
                 if (ex.Message.Contains("Cloud"))
                 {
-                    MyEventAggregator.LogError2("OneCommander settings can't be on a cloud synchronized folder!", "");
+                    MyEventAggregator.LogError2("Melratra settings can't be on a cloud synchronized folder!", "");
                 }
 
                 Log.Error(ex, "Folder View load from database error for " + fullpath);

@@ -721,7 +721,7 @@ namespace Melratra
 
                 if (Properties.Settings.Default.UseHardwareRendering)
                 {
-                    SimpleMessageBox mess = new SimpleMessageBox("Something is preventing BravoLia from opening this context menu. <br/>If you have any Windows styling software, window manager, or gaming software that injects custom buttons, effects or fps counters into other programs, you will need to disable those or exclude OC from their settings for proper operation. For now OC will close to switch to software rendering. Start it again manually.", MessageBoxButton.OK, null);
+                    SimpleMessageBox mess = new SimpleMessageBox("Something is preventing Melratra from opening this context menu. <br/>If you have any Windows styling software, window manager, or gaming software that injects custom buttons, effects or fps counters into other programs, you will need to disable those or exclude OC from their settings for proper operation. For now OC will close to switch to software rendering. Start it again manually.", MessageBoxButton.OK, null);
                     Properties.Settings.Default.UseHardwareRendering = false;
                     Properties.Settings.Default.Save();
                     mess.ShowDialog();
@@ -729,7 +729,7 @@ namespace Melratra
                 }
                 else
                 {
-                    SimpleMessageBox mess = new SimpleMessageBox("Possibly one of the Windows shell extensions causes context menu to fail opening. <br/>For now OC will switch to software rendering in case some styling or gaming software is trying on inject its own elements into BravoLia window.  Do you want to open forum page to help fixing this issue?", MessageBoxButton.YesNo, null);
+                    SimpleMessageBox mess = new SimpleMessageBox("Possibly one of the Windows shell extensions causes context menu to fail opening. <br/>For now OC will switch to software rendering in case some styling or gaming software is trying on inject its own elements into Melratra window.  Do you want to open forum page to help fixing this issue?", MessageBoxButton.YesNo, null);
                     bool? result = mess.ShowDialog();
                     if (result == true)
                     {
@@ -1081,7 +1081,7 @@ namespace Melratra
 
                 if(Properties.Settings.Default.UseHardwareRendering)
                 {
-                    SimpleMessageBox mess = new SimpleMessageBox("Something is preventing BravoLia from opening this context menu. <br/>If you have any Windows styling software, window manager, or gaming software that injects custom buttons, effects or fps counters into other programs, you will need to disable those or exclude OC from their settings for proper operation. For now OC will close to switch to software rendering. Start it again manually.", MessageBoxButton.OK, null);
+                    SimpleMessageBox mess = new SimpleMessageBox("Something is preventing Melratra from opening this context menu. <br/>If you have any Windows styling software, window manager, or gaming software that injects custom buttons, effects or fps counters into other programs, you will need to disable those or exclude OC from their settings for proper operation. For now OC will close to switch to software rendering. Start it again manually.", MessageBoxButton.OK, null);
                     Properties.Settings.Default.UseHardwareRendering = false;
                     Properties.Settings.Default.Save();
                     mess.ShowDialog();
@@ -1089,7 +1089,7 @@ namespace Melratra
                 }
                 else
                 {
-                    SimpleMessageBox mess = new SimpleMessageBox("Possibly one of the Windows shell extensions causes context menu to fail opening. <br/>For now OC will switch to software rendering in case some styling or gaming software is trying on inject its own elements into BravoLia window.  Do you want to open forum page to help fixing this issue?", MessageBoxButton.YesNo, null);
+                    SimpleMessageBox mess = new SimpleMessageBox("Possibly one of the Windows shell extensions causes context menu to fail opening. <br/>For now OC will switch to software rendering in case some styling or gaming software is trying on inject its own elements into Melratra window.  Do you want to open forum page to help fixing this issue?", MessageBoxButton.YesNo, null);
                     bool? result = mess.ShowDialog();
                     if (result == true)
                     {

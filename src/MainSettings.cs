@@ -937,7 +937,7 @@ namespace Melratra
                     excludedShellContextMenuItems.Remove(" ");
                     // Two fixed name variants formatted through RegistryOpenIn are always
                     // excluded, including when the user list is custom.
-                    excludedShellContextMenuItems.Add(String.Format(Properties.ResourcesSettings.RegistryOpenIn, "OneCommander"));
+                    excludedShellContextMenuItems.Add(String.Format(Properties.ResourcesSettings.RegistryOpenIn, "Melratra"));
                     excludedShellContextMenuItems.Add(String.Format(Properties.ResourcesSettings.RegistryOpenIn, "One Commander"));
                 }
                 return excludedShellContextMenuItems;

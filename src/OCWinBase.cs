@@ -296,7 +296,7 @@ namespace Melratra
         }
         catch
         {
-          window.Title = "OneCommander";
+          window.Title = "Melratra";
         }
       }
 

@@ -1,6 +1,4 @@
 using Alphaleonis.Win32.Filesystem;
-using OneCommander;
-using OneCommander.FileViewHelpers;
 using Melratra.Properties;
 using SpicyTaco.AutoGrid;
 using System;
@@ -893,7 +891,7 @@ namespace Melratra
             }
 
             //add favorites
-            list.AddRange(OneCommander.FavoritesSingleton.Instance.PathCollection);
+            list.AddRange(Melratra.FavoritesSingleton.Instance.PathCollection);
 
             //add destinations
             if (PathsSingleton.Instance.DestinationsCollection.Count > 0)

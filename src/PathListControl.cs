@@ -1,4 +1,3 @@
-using OneCommander.Services.Impl;
 using System;
 using System.Collections.Generic;
 using System.CodeDom.Compiler;

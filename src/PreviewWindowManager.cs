@@ -1,12 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using OneCommander.MVVM.ViewModel;
 using Vanara.PInvoke;
 using Melratra.Properties;
-using OneCommander.MVVM.View;
 using Melratra.Helpers;
 using Vanara.Extensions;
-using OneCommander.Helpers.MediaPreview;
 
 namespace Melratra {
 	/// <summary>

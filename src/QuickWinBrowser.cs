@@ -1,4 +1,3 @@
-using OneCommander.MVVM.ViewModel;
 using System;
 
 namespace Melratra {

@@ -202,7 +202,7 @@ namespace Melratra
 
 				if (MainSettings.Instance.ProgramRelease == ReleaseType.Portable)
 				{
-					errMsg += "Did you move the program folder? If yes, close OneCommander from System Tray, and reopen program from the new location. Otherwise, redownload program and extract in a new location, or consider using MSI installer instead of portable version";
+					errMsg += "Did you move the program folder? If yes, close Melratra from System Tray, and reopen program from the new location. Otherwise, redownload program and extract in a new location, or consider using MSI installer instead of portable version";
 				}
 				MessageBox.Show(errMsg);
 				this.IsEnabled = false;

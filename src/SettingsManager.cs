@@ -18,9 +18,9 @@ namespace Melratra
 {
 	internal static class SettingsManager
 	{
-		public static string portableSettingsFileName = "OneCommanderV3.json";
-		static string portableSettingsBackupFileName = "OneCommanderV3Backup.json";
-		static string portableSettingsPreviousFileName = "OneCommanderV3Previous.json";
+		public static string portableSettingsFileName = "MelratraV3.json";
+		static string portableSettingsBackupFileName = "MelratraV3Backup.json";
+		static string portableSettingsPreviousFileName = "MelratraV3Previous.json";
 		static string FavoritesFile = "Favorites.json";
 		static string HistoryFile = "History.json";
 		static string DestinationsFile = "Destinations.json";
@@ -43,11 +43,11 @@ namespace Melratra
 					{
 						// DoNotVerify returns the path even when the folder does not yet exist; it
 						// is created below.
-						allSettingsDir2 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "OneCommander");
+						allSettingsDir2 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "Melratra");
 					}
 					else if (MainSettings.ProgramSettingsDir == SettingsDirs.AppData)
 					{
-						allSettingsDir2 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "OneCommander");
+						allSettingsDir2 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Melratra");
 					}
 					else
 					{
@@ -751,9 +751,9 @@ namespace Melratra
 
 		internal static string _cachedExeDir = string.Empty;
 		/// <summary>
-		/// This function returns the exact path of OneCommander.exe.
+		/// This function returns the exact path of Melratra.exe.
 		/// </summary>
-		/// <returns>Path of OneCommander.exe</returns>
+		/// <returns>Path of Melratra.exe</returns>
 		internal static string ExePath()
 		{
 			// Uses the assembly holding this code, not the entry assembly that AllSettingsDir uses
@@ -762,7 +762,7 @@ namespace Melratra
 		}
 
 		/// <summary>
-		/// This function returns the folder containing the OneCommander.exe.
+		/// This function returns the folder containing the Melratra.exe.
 		/// </summary>
 		/// <returns></returns>
 		internal static string ExeFolder()
@@ -810,7 +810,7 @@ namespace Melratra
 			{
 				// Checks the user-profile layout with the default file name, whatever
 				// ProgramSettingsDir is currently set to.
-				filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "OneCommander", "Settings", "OneCommanderV3.json");
+				filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "Melratra", "Settings", "MelratraV3.json");
 				return cHelperFiles.FileExists(filePath);
 			}
 			catch (Exception exc)
@@ -823,7 +823,7 @@ namespace Melratra
 		{
 			try
 			{
-				string oldSettings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "OneCommander");
+				string oldSettings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "Melratra");
 				// Overwrites files of the same name in the current Settings folder; when the
 				// current mode is User, source and destination are the same folder.
 				Directory.Copy(Path.Combine(oldSettings, "Settings"), Path.Combine(SettingsManager.AllSettingsDir, "Settings"), true);

@@ -120,7 +120,7 @@ namespace Melratra
             Location = Path.GetDirectoryName(filesToArchive[0]);
             Random r = new Random();
             int n = r.Next(int.MaxValue);
-            FilenameTemp = Path.Combine(Location, "OneCommanderTempArchive" + n);
+            FilenameTemp = Path.Combine(Location, "MelratraTempArchive" + n);
             using (System.IO.FileStream f = new System.IO.FileStream(FilenameTemp, System.IO.FileMode.Create))
             {
                 SevenZipCompressor compressor = new SevenZipCompressor

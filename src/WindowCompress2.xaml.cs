@@ -173,7 +173,7 @@ namespace Melratra
 				{
 					Random _random = new Random();
 					int _rndvalue = _random.Next(int.MaxValue);
-					_tempName = Path.Combine(outputpath, "OneCommanderTempArchive" + _rndvalue.ToString() + ".zip"); ;
+					_tempName = Path.Combine(outputpath, "MelratraTempArchive" + _rndvalue.ToString() + ".zip"); ;
 
 					using (System.IO.FileStream fs = new System.IO.FileStream(_tempName, System.IO.FileMode.Create))
 					{

@@ -47,7 +47,7 @@ namespace Melratra
                 if (myDomain.EndsWith(".edu", StringComparison.OrdinalIgnoreCase))
                 {
                     var msg = "Educational domain detected." + "[NEWLINE]"
-                            + "Educational institutions can obtain free domain license of BravoLia for institution-owned computers." + "[NEWLINE]"
+                            + "Educational institutions can obtain free domain license of Melratra for institution-owned computers." + "[NEWLINE]"
                             + "Ask your system administrator to contact support@vendor.example about the free domain license";
                     var msgbox = new SimpleMessageBox(msg);
                     msgbox.ShowDialog();

@@ -297,20 +297,20 @@ namespace Melratra
             {
                 if (HelperRegistry.IsGeoSetterInstalled())
                 {
-                    MessageBox.Show("OneCommander has detected that you have a faulty shell context menu extension installed:" + Environment.NewLine + Environment.NewLine + ">>> GeoSetter " + Environment.NewLine + Environment.NewLine + "This extension changes your CPU's FPU registers and causes applications crashing." + Environment.NewLine + "Please uninstall this extension if you would like to use OneCommander.", "WARNING");
+                    MessageBox.Show("Melratra has detected that you have a faulty shell context menu extension installed:" + Environment.NewLine + Environment.NewLine + ">>> GeoSetter " + Environment.NewLine + Environment.NewLine + "This extension changes your CPU's FPU registers and causes applications crashing." + Environment.NewLine + "Please uninstall this extension if you would like to use Melratra.", "WARNING");
 
                     Environment.Exit(0);
                 }
 
                 if (HelperRegistry.IsBandizipInstalled())
                 {
-                    SimpleMessageBox dlg2 = new SimpleMessageBox("Bandizip detected!" + Environment.NewLine + Environment.NewLine + "If Preview Archive option of Bandizip is on, OneCommander will crash as that is not supported. " + Environment.NewLine + Environment.NewLine + "Open Bandizip>Options>Settings>Context Menu and uncheck Preview Archive.", MessageBoxButton.OK, Properties.Resources.Warning);
+                    SimpleMessageBox dlg2 = new SimpleMessageBox("Bandizip detected!" + Environment.NewLine + Environment.NewLine + "If Preview Archive option of Bandizip is on, Melratra will crash as that is not supported. " + Environment.NewLine + Environment.NewLine + "Open Bandizip>Options>Settings>Context Menu and uncheck Preview Archive.", MessageBoxButton.OK, Properties.Resources.Warning);
                     dlg2.ShowDialog();
                 }
 
                 if (HelperRegistry.IsCairoInstalled())
                 {
-                    SimpleMessageBox dlg2 = new SimpleMessageBox("Cairo installation detected!" + Environment.NewLine + Environment.NewLine + "Cairo replaces Windows Shell and some Windows programs could crash." + Environment.NewLine + "I have found some possible sources of OneCommander crashing when Cairo is installed, and even though running with Cairo is not officially supported, if you find problems send me steps to reproduce crash and I will see what I can do. For now taskbar display is disabled because Cairo does not support it and that is known to cause crashing", MessageBoxButton.OK, Properties.Resources.Warning);
+                    SimpleMessageBox dlg2 = new SimpleMessageBox("Cairo installation detected!" + Environment.NewLine + Environment.NewLine + "Cairo replaces Windows Shell and some Windows programs could crash." + Environment.NewLine + "I have found some possible sources of Melratra crashing when Cairo is installed, and even though running with Cairo is not officially supported, if you find problems send me steps to reproduce crash and I will see what I can do. For now taskbar display is disabled because Cairo does not support it and that is known to cause crashing", MessageBoxButton.OK, Properties.Resources.Warning);
                     dlg2.ShowDialog();
 
                     Properties.Settings.Default.TaskbarDisplayEnabled = false;
@@ -318,7 +318,7 @@ namespace Melratra
 
                 if (HelperRegistry.IsHoneyviewInstalled())
                 {
-                    SimpleMessageBox dlg2 = new SimpleMessageBox("HoneyView detected!" + Environment.NewLine + Environment.NewLine + "HoneyView shows image preview in file context menu which will crash OneCommander when right-clicking an image. You will need to uninstall it or disable that HoneyView option." + Environment.NewLine + Environment.NewLine + "OneCommander already has preview built-in (spacebar) and an image converter", MessageBoxButton.OK, Properties.Resources.Warning);
+                    SimpleMessageBox dlg2 = new SimpleMessageBox("HoneyView detected!" + Environment.NewLine + Environment.NewLine + "HoneyView shows image preview in file context menu which will crash Melratra when right-clicking an image. You will need to uninstall it or disable that HoneyView option." + Environment.NewLine + Environment.NewLine + "Melratra already has preview built-in (spacebar) and an image converter", MessageBoxButton.OK, Properties.Resources.Warning);
                     dlg2.ShowDialog();
                 }
 
@@ -326,7 +326,7 @@ namespace Melratra
                 {
                     Serilog.Log.Error("PicaView detected");
 
-                    var reason = "OneCommander has detected that you have a <b>ACDSee Pica View</b> context menu extension installed, which causes crashing of this software." + Environment.NewLine + "Press Yes to try to disable this context menu extension automatically (ACDSee will still work). UAC dialog will show." + Environment.NewLine + "Press No to terminate OC and change it manually in:" + Environment.NewLine + "ACDSee>Tools>Options>ACDSee Pica View and disable it there";
+                    var reason = "Melratra has detected that you have a <b>ACDSee Pica View</b> context menu extension installed, which causes crashing of this software." + Environment.NewLine + "Press Yes to try to disable this context menu extension automatically (ACDSee will still work). UAC dialog will show." + Environment.NewLine + "Press No to terminate OC and change it manually in:" + Environment.NewLine + "ACDSee>Tools>Options>ACDSee Pica View and disable it there";
                     var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.YesNo, null);
                     var result4 = dlgNow.ShowDialog();
 
@@ -351,7 +351,7 @@ namespace Melratra
                             Serilog.Log.Error("PicaView detected - modification accepted");
                         } catch (Exception ex)
                         {
-                            MessageBox.Show("Authorization was cancelled." + Environment.NewLine + "Change the Pica View settings manually in:" + Environment.NewLine + "ACDSee>Tools>Options>ACDSee Pica View and disable it if you wish to use OneCommander.", "Warning!");
+                            MessageBox.Show("Authorization was cancelled." + Environment.NewLine + "Change the Pica View settings manually in:" + Environment.NewLine + "ACDSee>Tools>Options>ACDSee Pica View and disable it if you wish to use Melratra.", "Warning!");
 
                             Serilog.Log.Error(ex, "PicaView detected - modification 2 accepted");
 
@@ -368,7 +368,7 @@ namespace Melratra
                 {
                     Serilog.Log.Error("TIM detected");
 
-                    if (MessageBox.Show("OneCommander has detected that you have a TIM - QQ (by Tencent) context menu extension installed, which causes crashing of this software." + Environment.NewLine + "Press Yes to try to remove it from context menu automatically (It will also remove if from the default File Explorer). UAC dialog will show TWICE.", "WARNING. Tim (Tencent) detected?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                    if (MessageBox.Show("Melratra has detected that you have a TIM - QQ (by Tencent) context menu extension installed, which causes crashing of this software." + Environment.NewLine + "Press Yes to try to remove it from context menu automatically (It will also remove if from the default File Explorer). UAC dialog will show TWICE.", "WARNING. Tim (Tencent) detected?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         ProcessStartInfo proc = new ProcessStartInfo();
                         proc.UseShellExecute = true;
@@ -413,7 +413,7 @@ namespace Melratra
                 {
                     Serilog.Log.Error("InvisibleSecrets detected");
 
-                    MessageBox.Show("OneCommander has detected east-tec InvisibleSecrets installation. " + Environment.NewLine + "Their context menu extension is causing OC to crash. " + Environment.NewLine + "If you need InvisibleSecrets program, you will need to disable their context menu extension by ticking checkbox under " + Environment.NewLine + "InvisibleSecrets Settings>General>Stealth Mode" + Environment.NewLine + "Otherwise, will crash OneCommander each time context menu is opened");
+                    MessageBox.Show("Melratra has detected east-tec InvisibleSecrets installation. " + Environment.NewLine + "Their context menu extension is causing OC to crash. " + Environment.NewLine + "If you need InvisibleSecrets program, you will need to disable their context menu extension by ticking checkbox under " + Environment.NewLine + "InvisibleSecrets Settings>General>Stealth Mode" + Environment.NewLine + "Otherwise, will crash Melratra each time context menu is opened");
                 }
             }
 
@@ -460,7 +460,7 @@ namespace Melratra
                 
                 if (HelperRegistry.IsFastExplorerInstalled())
                 {
-                    string reason = @"Program <b>'Fast Explorer 2008'</b> has been detected! <br/>It seems to be changing CPU's FPU registers and causes applications crashing, and it will crash OneCommander on Context Menu opening. It is recommended to uninstall it.";
+                    string reason = @"Program <b>'Fast Explorer 2008'</b> has been detected! <br/>It seems to be changing CPU's FPU registers and causes applications crashing, and it will crash Melratra on Context Menu opening. It is recommended to uninstall it.";
                     var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.OK, Properties.Resources.Warning);
                     dlgNow.ShowDialog();
 
@@ -469,7 +469,7 @@ namespace Melratra
                 
                 if (HelperRegistry.IsFastExplorerAllDupInstalled())
                 {
-                    string reason = @"Program <b>'AllDup'</b> has been detected which contains 'Fast Explorer 2008' shell extension! <br/>This causes applications crashing, and it will crash OneCommander on Context Menu opening. It is recommended to uninstall it. According to one report, newer version of AllDup doesn't come with it, so after uninstalling it, testing that OneCommander's context menu works, you can try installing the latest version of AllDup back if you need it.";
+                    string reason = @"Program <b>'AllDup'</b> has been detected which contains 'Fast Explorer 2008' shell extension! <br/>This causes applications crashing, and it will crash Melratra on Context Menu opening. It is recommended to uninstall it. According to one report, newer version of AllDup doesn't come with it, so after uninstalling it, testing that Melratra's context menu works, you can try installing the latest version of AllDup back if you need it.";
                     var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.OK, Properties.Resources.Warning);
                     dlgNow.ShowDialog();
 
@@ -478,7 +478,7 @@ namespace Melratra
                 
                 if (HelperRegistry.IsFastExplorerAllDupInstalled())
                 {
-                    string reason = @"Program <b>'AllDup'</b> has been detected which contains 'Fast Explorer 2008' shell extension! <br/>This causes applications crashing, and it will crash OneCommander on Context Menu opening. It is recommended to uninstall it.";
+                    string reason = @"Program <b>'AllDup'</b> has been detected which contains 'Fast Explorer 2008' shell extension! <br/>This causes applications crashing, and it will crash Melratra on Context Menu opening. It is recommended to uninstall it.";
                     var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.OK, Properties.Resources.Warning);
                     dlgNow.ShowDialog();
 
@@ -487,7 +487,7 @@ namespace Melratra
 
                 if (HelperRegistry.IsFileRenamerTurboInstalled())
                 {
-                    string reason = @"Program <b>'File Renamer Turbo'</b> 2011 has been detected! <br/>It will crash OneCommander on Context Menu opening. It is recommended to uninstall it.";
+                    string reason = @"Program <b>'File Renamer Turbo'</b> 2011 has been detected! <br/>It will crash Melratra on Context Menu opening. It is recommended to uninstall it.";
                     var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.OK, Properties.Resources.Warning);
                     dlgNow.ShowDialog();
 
@@ -496,7 +496,7 @@ namespace Melratra
 
                 if (HelperRegistry.IsGeoSetterInstalled())
                 {
-                    MessageBox.Show("OneCommander has detected that you have GeoSetter installed." + Environment.NewLine + Environment.NewLine + "This is known to cause OneCommander to crash when opening file Context Menu." + Environment.NewLine + "Uninstalling this extension is recommended if you would like to use OneCommander.", "WARNING");
+                    MessageBox.Show("Melratra has detected that you have GeoSetter installed." + Environment.NewLine + Environment.NewLine + "This is known to cause Melratra to crash when opening file Context Menu." + Environment.NewLine + "Uninstalling this extension is recommended if you would like to use Melratra.", "WARNING");
 
                     Warnings += "GeoSetter ";
                 }
@@ -504,7 +504,7 @@ namespace Melratra
                 
                 if (HelperRegistry.IsGT3OsdOn())
                 {
-                    string reason = @"Detected <b>ASUS GPU Tweak</b> which is known to crash programs that use DirectX rendering (like OneCommander). <br/>If OC (or any other unrelated program) is crashing/freezing when resizing window or randomly, you may want to uninstall GPU Tweak (or try turning off OSD in their settings)";
+                    string reason = @"Detected <b>ASUS GPU Tweak</b> which is known to crash programs that use DirectX rendering (like Melratra). <br/>If OC (or any other unrelated program) is crashing/freezing when resizing window or randomly, you may want to uninstall GPU Tweak (or try turning off OSD in their settings)";
                     var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.OK, Properties.Resources.Warning);
                     dlgNow.ShowDialog();
 
@@ -553,7 +553,7 @@ namespace Melratra
 
                 if (cHelperFiles.FileExists(path6) || cHelperFiles.FileExists(path7))
                 {
-                    string reason = @"Detected <b>'Fresco Logic Proxy Display Adapter'</b> (possibly a driver for USB to HDMI adapter) which is known to crash programs that use Direct3D rendering (OneCommander uses Direct3D). <br/>";
+                    string reason = @"Detected <b>'Fresco Logic Proxy Display Adapter'</b> (possibly a driver for USB to HDMI adapter) which is known to crash programs that use Direct3D rendering (Melratra uses Direct3D). <br/>";
                     reason += "If OC (or any other unrelated program) is crashing / freezing when resizing window or randomly, you may want to disable that device in Device Manager and uninstall the driver";
                     var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.OK, Properties.Resources.Warning);
                     dlgNow.ShowDialog();
@@ -1674,14 +1674,14 @@ namespace Melratra
 
                                             if (MainSettings.Instance.ProgramRelease == ProgramReleases.StoreFree)
                                             {
-                                                msg = $"OneCommander couldn't create Settings folder in User folder<br/>Please report what might be different with your Windows setup (user folder is encrypted, redirected, on OneDrive, or similar)<br/>support@vendor.example<br/>This issue can be avoided by running standalone version from vendor.example<br/>The full error is:<br/>" + ex.Message;
+                                                msg = $"Melratra couldn't create Settings folder in User folder<br/>Please report what might be different with your Windows setup (user folder is encrypted, redirected, on OneDrive, or similar)<br/>support@vendor.example<br/>This issue can be avoided by running standalone version from vendor.example<br/>The full error is:<br/>" + ex.Message;
                                             }
                                             else if (ex is UnauthorizedAccessException)
                                             {
-                                                msg = "OneCommander couldn't setup necessary files because Windows doesn't allow access to <br/>" + SettingsManager.AllSettingsDir + "<br/>This could be due to security software or cloud file synchronization software preventing access to the settings folder.<br/>The full error message is:<br/>" + ex.Message;
+                                                msg = "Melratra couldn't setup necessary files because Windows doesn't allow access to <br/>" + SettingsManager.AllSettingsDir + "<br/>This could be due to security software or cloud file synchronization software preventing access to the settings folder.<br/>The full error message is:<br/>" + ex.Message;
                                             } else
                                             {
-                                                msg = "OneCommander couldn't setup necessary files in <br/>" + SettingsManager.AllSettingsDir + "<br/>Necessary files might be missing. Did you download the program from the official website?<br/>Please report what might be different with your Windows setup (user folder is encrypted, redirected, on OneDrive, or similar)<br/>support@vendor.example<br/>This issue can be avoided by running portable version from vendor.example<br/>The full error is:<br/>" + ex.Message;
+                                                msg = "Melratra couldn't setup necessary files in <br/>" + SettingsManager.AllSettingsDir + "<br/>Necessary files might be missing. Did you download the program from the official website?<br/>Please report what might be different with your Windows setup (user folder is encrypted, redirected, on OneDrive, or similar)<br/>support@vendor.example<br/>This issue can be avoided by running portable version from vendor.example<br/>The full error is:<br/>" + ex.Message;
                                             }
 
                                             // These markers override whichever message was chosen
@@ -1750,7 +1750,7 @@ namespace Melratra
                 if (MainSettings.Instance.ProgramRelease == ProgramReleases.StoreFree && !Properties.Settings.Default.LicenseAccepted)
                 {
                     // DoNotVerify returns the profile path without checking that it exists.
-                    var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "OneCommander.config");
+                    var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "Melratra.config");
                     if (cHelperFiles.FileExists(path))
                     {
                         var dlg = new V2ToV3UpdateWindow();
@@ -2029,7 +2029,7 @@ namespace Melratra
                                 if (av < v3960 && Properties.Settings.Default.NumberOfRuns>10)
                                 {
                                     var urlnow = "https://forms.example/survey";
-                                    var dlgNow = new SimpleMessageBox("Help shape the future of OneCommander" + Environment.NewLine + "Would you like to open the survey page to share your feedback and wishlist for version 4?", MessageBoxButton.YesNo, "");
+                                    var dlgNow = new SimpleMessageBox("Help shape the future of Melratra" + Environment.NewLine + "Would you like to open the survey page to share your feedback and wishlist for version 4?", MessageBoxButton.YesNo, "");
                                     var result4 = dlgNow.ShowDialog();
 
                                     if (result4 == true)
@@ -2353,7 +2353,7 @@ namespace Melratra
                         msg += "- Performance would be bad due to the network latency with access to program settings, resource and dll files" + Environment.NewLine;
                         msg += "- A glitch in network access would cause program to freeze or crash" + Environment.NewLine;
                         msg += "At this time the error is: UnauthorizedAccessException to tags database file" + Environment.NewLine + Environment.NewLine;
-                        msg += "Please move the entire OneCommander folder to the local disk (preferably SSD for faster startup) before running again.";
+                        msg += "Please move the entire Melratra folder to the local disk (preferably SSD for faster startup) before running again.";
 
                         MessageBox.Show(msg);
                         // Environment.Exit skips Window_Closed, like the other exits in this
@@ -2381,7 +2381,7 @@ namespace Melratra
                     if (ex.ToString().Contains("The cloud file provider is not running."))
                     {
                         var msg = "The program couldn't load properly because the cloud file provider is not running." + Environment.NewLine
-                            + "Software shouldn't be run from cloud synchronized folders because of issues like this one, and because some program settings are machine specific (folder favorites locations, tags, etc.), and because a cloud provider performing a sync may lock one of the settings file at the moment OneCommander needs to update it and cause crash, settings loss, or just being slow for every folder change." + Environment.NewLine
+                            + "Software shouldn't be run from cloud synchronized folders because of issues like this one, and because some program settings are machine specific (folder favorites locations, tags, etc.), and because a cloud provider performing a sync may lock one of the settings file at the moment Melratra needs to update it and cause crash, settings loss, or just being slow for every folder change." + Environment.NewLine
                             + "Please move program folder to a non-cloud folder to avoid issues like this";
 
                         SimpleMessageBox dlg = new SimpleMessageBox(msg, MessageBoxButton.OK, Properties.Resources.Error);
@@ -2505,7 +2505,7 @@ namespace Melratra
 
                 // Removed from Alt+Tab so the 1x1 manager never appears in the window switcher.
                 ExtraWndProc.HideWindowFromAltTab(wih.Handle);
-                Title = "OneCommander Window Manager";
+                Title = "Melratra Window Manager";
 
                 DispatcherHelper.FlushDispatcher(this);
 
@@ -2620,7 +2620,7 @@ namespace Melratra
                         {
                             if (osLogError.IndexOf("PDFShell64.dll") != -1)
                             {
-                                var reason2 = "Last session crashed because of a bug in [BOLDSTART]Adobe Acrobat[BOLDEND]'s PDF thumbnail handler<br/>OneCommander will switch to the built-in thumbnail handler for PDFs, and to Local thumbnail database to prevent future issues with PDFs. Close OC from system tray and reopen to apply new settings.";
+                                var reason2 = "Last session crashed because of a bug in [BOLDSTART]Adobe Acrobat[BOLDEND]'s PDF thumbnail handler<br/>Melratra will switch to the built-in thumbnail handler for PDFs, and to Local thumbnail database to prevent future issues with PDFs. Close OC from system tray and reopen to apply new settings.";
 
                                 SimpleMessageBox dlg1 = new SimpleMessageBox(reason2, MessageBoxButton.OK, "");
                                 dlg1.ShowDialog();
@@ -2658,27 +2658,27 @@ namespace Melratra
                             }
                             else if (osLogError.IndexOf("XCShellExt64", StringComparison.OrdinalIgnoreCase) != -1)
                             {
-                                var reason2 = "Last session crashed because [BOLDSTART]XCShellExt64.dll crashed (belonging to ExtremeCopy)[BOLDEND] and took OneCommander down with it. [NEWLINE]Suggested action: [NEWLINE] Select [BOLDSTART] Taskmaster [BOLDEND] in advanced settings as an alternative file operation manager. ";
+                                var reason2 = "Last session crashed because [BOLDSTART]XCShellExt64.dll crashed (belonging to ExtremeCopy)[BOLDEND] and took Melratra down with it. [NEWLINE]Suggested action: [NEWLINE] Select [BOLDSTART] Taskmaster [BOLDEND] in advanced settings as an alternative file operation manager. ";
 
                                 SimpleMessageBox dlg1 = new SimpleMessageBox(reason2, MessageBoxButton.OK, "");
                                 dlg1.ShowDialog();
                             }
                             else if (osLogError.IndexOf("SvgShellExtensions", StringComparison.OrdinalIgnoreCase) != -1)
                             {
-                                var reason2 = "Last session crashed because [BOLDSTART]SvgShellExtensions.dll crashed[BOLDEND] and took OneCommander down with it. [NEWLINE]This is most likely because SVG file that is being previewed/thumbnailed is not fully supported by SvgShellExtensions and it crashed both. [NEWLINE]The best would be if you send that svg file to developers of SvgShellExtensions but please also consider sending it to support@vendor.example so I can try to find a temporary workaround.[NEWLINE]You can also try uninstalling that svg preview generator first and and try user-suggested [NEWLINE]https://code.example/resvg";
+                                var reason2 = "Last session crashed because [BOLDSTART]SvgShellExtensions.dll crashed[BOLDEND] and took Melratra down with it. [NEWLINE]This is most likely because SVG file that is being previewed/thumbnailed is not fully supported by SvgShellExtensions and it crashed both. [NEWLINE]The best would be if you send that svg file to developers of SvgShellExtensions but please also consider sending it to support@vendor.example so I can try to find a temporary workaround.[NEWLINE]You can also try uninstalling that svg preview generator first and and try user-suggested [NEWLINE]https://code.example/resvg";
 
                                 SimpleMessageBox dlg1 = new SimpleMessageBox(reason2, MessageBoxButton.OK, "");
                                 dlg1.ShowDialog();
                             }
                             else if (osLogError.IndexOf("thumbcache", StringComparison.OrdinalIgnoreCase) != -1)
                             {
-                                var reason2 = "Last session crashed because Windows [BOLDSTART]thumbcache.dll crashed[BOLDEND] and took OneCommander down with it. [NEWLINE]This could be caused by a faulty 3rd party thumbnail generator.[NEWLINE]If it keeps happening you can try searching for 'Disk Cleanup' in Start menu, and clearing Windows thumbnail cache.[NEWLINE]If that doesn't help, you can use free ShellExView software to show all 3rd party thumbnail handlers and temporarily disable some to see which one was causing the crash.";
+                                var reason2 = "Last session crashed because Windows [BOLDSTART]thumbcache.dll crashed[BOLDEND] and took Melratra down with it. [NEWLINE]This could be caused by a faulty 3rd party thumbnail generator.[NEWLINE]If it keeps happening you can try searching for 'Disk Cleanup' in Start menu, and clearing Windows thumbnail cache.[NEWLINE]If that doesn't help, you can use free ShellExView software to show all 3rd party thumbnail handlers and temporarily disable some to see which one was causing the crash.";
 
                                 SimpleMessageBox dlg1 = new SimpleMessageBox(reason2, MessageBoxButton.OK, "");
                                 dlg1.ShowDialog();
                             } else if (osLogError.IndexOf("SageThumbs.dll") != -1)
                             {
-                                var reason2 = "Last session crashed because SageThumbs crashed while generating thumbail or preview of a file for OneCommander and took OneCommander down with it.[NEWLINE]Please consider emailing the faulty file to SageThumbs team so they can fix it. If you email the same file to support@vendor.example for analysis maybe there can be a temporary workaround implemented for those type of crashes, but SageThumbs has to fix the issue with their thumbnail generation for this variation of that file type.";
+                                var reason2 = "Last session crashed because SageThumbs crashed while generating thumbail or preview of a file for Melratra and took Melratra down with it.[NEWLINE]Please consider emailing the faulty file to SageThumbs team so they can fix it. If you email the same file to support@vendor.example for analysis maybe there can be a temporary workaround implemented for those type of crashes, but SageThumbs has to fix the issue with their thumbnail generation for this variation of that file type.";
 
                                 SimpleMessageBox dlg1 = new SimpleMessageBox(reason2, MessageBoxButton.OK, "");
                                 dlg1.ShowDialog();
@@ -2700,17 +2700,17 @@ namespace Melratra
                                     reason2 = "Last session was crashed by program [BOLDSTART]ExtremeCopy[BOLDEND]<br/>If this keeps happening, consider uninstalling it.";
                                 }
 
-                                if (osLogError.Contains("Program Files") && !osLogError.Contains("OneCommander"))
+                                if (osLogError.Contains("Program Files") && !osLogError.Contains("Melratra"))
                                 {
                                     var slashesCut = cHelper.WrapTextBetweenSecondAndThirdBackslash(osLogError);
-                                    reason2 = "Last session didn't end properly.<br/>System log indicates that the following program/library crashed OneCommander:[NEWLINE]" + slashesCut + "[NEWLINE]If this keeps happening, consider disabling context menu of that program or uninstalling it";
+                                    reason2 = "Last session didn't end properly.<br/>System log indicates that the following program/library crashed Melratra:[NEWLINE]" + slashesCut + "[NEWLINE]If this keeps happening, consider disabling context menu of that program or uninstalling it";
                                 }
 
                                 if (HelperRegistry.IsInvisibleSecretsInstalled())
                                 {
                                     Serilog.Log.Error("InvisibleSecrets detected");
 
-                                    MessageBox.Show("OneCommander has detected east-tec InvisibleSecrets installation. " + Environment.NewLine + "Their context menu extension is causing OC to crash. " + Environment.NewLine + "If you need InvisibleSecrets program, you will need to disable their context menu extension by ticking checkbox under " + Environment.NewLine + "InvisibleSecrets Settings>General>Stealth Mode" + Environment.NewLine + "Otherwise, will crash OneCommander each time context menu is opened");
+                                    MessageBox.Show("Melratra has detected east-tec InvisibleSecrets installation. " + Environment.NewLine + "Their context menu extension is causing OC to crash. " + Environment.NewLine + "If you need InvisibleSecrets program, you will need to disable their context menu extension by ticking checkbox under " + Environment.NewLine + "InvisibleSecrets Settings>General>Stealth Mode" + Environment.NewLine + "Otherwise, will crash Melratra each time context menu is opened");
                                 }
 
                                 SimpleMessageBox dlg1 = new SimpleMessageBox(reason2, MessageBoxButton.OK, "");
@@ -2759,11 +2759,11 @@ namespace Melratra
                             string reason = "";
                             if (canBeAFix)
                             {
-                                reason = "Did OneCommander crash when Context Menu was opened?<br/>Since this happened with an image file, possible cause is a broken Microsoft Photos App<br/>Do you want to open page with instructions on how to reinstall Microsoft Photos?";
+                                reason = "Did Melratra crash when Context Menu was opened?<br/>Since this happened with an image file, possible cause is a broken Microsoft Photos App<br/>Do you want to open page with instructions on how to reinstall Microsoft Photos?";
                             }
                             else
                             {
-                                reason = "Did OneCommander crash when Context Menu was opened?<br/>This is most likely caused by a faulty Shell Extension from one of the installed programs<br/>Do you want to open page with instructions on how to fix the issue?";
+                                reason = "Did Melratra crash when Context Menu was opened?<br/>This is most likely caused by a faulty Shell Extension from one of the installed programs<br/>Do you want to open page with instructions on how to fix the issue?";
                             }
 
                             var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.YesNo, "");
@@ -3047,7 +3047,7 @@ namespace Melratra
             mi.Click += ((a, b) => {
                 try
                 {
-                    var cred = RunAsDifferentUser.GetCredentials("OneCommander", Properties.Resources.Menu_RunAsDifferentUser);
+                    var cred = RunAsDifferentUser.GetCredentials("Melratra", Properties.Resources.Menu_RunAsDifferentUser);
 
                     if (cred != null)
                     {
@@ -3958,7 +3958,7 @@ namespace Melratra
             // running.
             if (MainSettings.Instance.ClosingState == ClosingStates.None)
             {
-                AttemptCloseConnector("OneCommanderConnector");
+                AttemptCloseConnector("MelratraConnector");
             }
 
             ThumbnailManager.StopProcessingThread();
@@ -4066,7 +4066,7 @@ namespace Melratra
             if (MainSettings.Instance.ProgramRelease == ProgramReleases.StorePro || MainSettings.Instance.ProgramRelease == ProgramReleases.StoreFree)
             {
                 // https://github.com/dotnet/runtime/issues/34278 aliases not supported for Process.Path
-                path = "OneCommander.exe";
+                path = "Melratra.exe";
 
                 RestartAsAdminWithPowershel(path);
 
@@ -4111,15 +4111,15 @@ namespace Melratra
 
         private void RestartAsAdminWithPowershel(string path)
         {
-            // PowerShell checks once a second until no process named OneCommander is left, then
+            // PowerShell checks once a second until no process named Melratra is left, then
             // starts the path elevated. Any other running instance with that name also holds the
             // restart back. Single quotes in the path are doubled because that is how a PowerShell
             // single-quoted literal escapes them: O'Dir becomes 'O''Dir'.
             var psc = "Set-Variable -Name 'occlosed' -Visibility Public -Value 'false';" +
-              "Write-Host 'Waiting for OneCommander to close before restarting...';" +
+              "Write-Host 'Waiting for Melratra to close before restarting...';" +
               "While ($occlosed -eq 'false'){" +
               "\tStart-Sleep -Seconds 1;" +
-              "\t$oc = Get-Process OneCommander -ErrorAction SilentlyContinue;" +
+              "\t$oc = Get-Process Melratra -ErrorAction SilentlyContinue;" +
               "\tif ($oc){} else { Write-Host 'Restarting...'; Set-Variable -Name 'occlosed' -Visibility Public -Value 'true';}}; " +
               "Start-Process '" + path.Replace("'", "''") + "' -Verb RunAs";
             HelperCMD.RunPowershellCommand(psc);
@@ -4133,7 +4133,7 @@ namespace Melratra
         {
             if (MainSettings.fileTransferInProgressCount > 0)
             {
-                System.Windows.MessageBox.Show("Please wait until all file operations are finished because OneCommander needs to close in order to update.");
+                System.Windows.MessageBox.Show("Please wait until all file operations are finished because Melratra needs to close in order to update.");
                 return;
             }
 
@@ -4158,8 +4158,8 @@ namespace Melratra
                 // The separate updater is used only when the setting is on and
                 // onecommanderupdater.exe sits in the program folder; otherwise the update goes
                 // through PowerShell.
-                if (Properties.Settings.Default.UseOneCommanderUpdater && cHelperFiles.FileExists(System.IO.Path.Combine(ResourcesHelper.ProgramDir,"onecommanderupdater.exe"))) {
-                    wasSuccess = h.StartOneCommanderUpdater();
+                if (Properties.Settings.Default.UseMelratraUpdater && cHelperFiles.FileExists(System.IO.Path.Combine(ResourcesHelper.ProgramDir,"onecommanderupdater.exe"))) {
+                    wasSuccess = h.StartMelratraUpdater();
                 }
                 else
                 {
@@ -4359,7 +4359,7 @@ namespace Melratra
             {
                 Serilog.Log.Error(ex.Message);
 
-                MyEventAggregator.LogError2("Opening OneCommanderConnector failed with: " + Extensions.TrimException(ex), "");
+                MyEventAggregator.LogError2("Opening MelratraConnector failed with: " + Extensions.TrimException(ex), "");
             }
         }
 
@@ -4369,7 +4369,7 @@ namespace Melratra
         /// </summary>
         internal static bool OpenConnector()
         {
-            var path = Alphaleonis.Win32.Filesystem.Path.Combine(ResourcesHelper.ProgramDir, "OneCommanderConnector.exe");
+            var path = Alphaleonis.Win32.Filesystem.Path.Combine(ResourcesHelper.ProgramDir, "MelratraConnector.exe");
 
             bool opened = false;
             string error = string.Empty;
@@ -4390,7 +4390,7 @@ namespace Melratra
 
             if (!opened)
             {
-                var reason = "OneCommanderConnector.exe was not found in the program folder or couldn't be started. Check if your antivirus software deleted it. This utility has no startup window and has code to monitor for the active system open and save dialogs and a way to interact with them, so antivirus software may consider this as suspicious behavior. For now, the feature will be turned off to disable this warning. It can be reenabled in Settings|Advanced once the file is restored.<br/>Full error message is<br/>"+error;
+                var reason = "MelratraConnector.exe was not found in the program folder or couldn't be started. Check if your antivirus software deleted it. This utility has no startup window and has code to monitor for the active system open and save dialogs and a way to interact with them, so antivirus software may consider this as suspicious behavior. For now, the feature will be turned off to disable this warning. It can be reenabled in Settings|Advanced once the file is restored.<br/>Full error message is<br/>"+error;
                 SimpleMessageBox dlg = new SimpleMessageBox(reason, MessageBoxButton.OK);
                 dlg.ShowDialog();
 

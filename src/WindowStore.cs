@@ -137,7 +137,7 @@ namespace Melratra
                     case StorePurchaseStatus.Succeeded:
                         {
                              message = "Thank you for the purchase! Please restart the program now to complete unlocking all features." + Environment.NewLine+
-                                 "Please make a note that you are using OneCommander Pro" + Environment.NewLine + "(and not OneCommander Free with Pro addon)";
+                                 "Please make a note that you are using Melratra Pro" + Environment.NewLine + "(and not Melratra Free with Pro addon)";
                             Properties.Settings.Default.IsPro = true;
                             try
                             {
@@ -257,7 +257,7 @@ namespace Melratra
                 case StorePurchaseStatus.Succeeded:
                     {
                          message = ResourcesLicensing.DLG_ThankYou + Environment.NewLine + Environment.NewLine +
-                             "Please consider rating OneCommander on Microsoft Store as it helps others find the program." + Environment.NewLine +
+                             "Please consider rating Melratra on Microsoft Store as it helps others find the program." + Environment.NewLine +
                              "More users = more time I can invest into improving the program";
                         Properties.Settings.Default.IsPro = true;
                         try {

@@ -109,7 +109,7 @@ namespace Melratra
             try
             {
                 var dir = cHelperFiles.GetPortableSettingsDir();
-                var file = System.IO.Path.Combine(dir, "BravoLiaStartupLog.txt");
+                var file = System.IO.Path.Combine(dir, "MelratraStartupLog.txt");
                 string singleLine = DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss.fff") + " \t" + text;
 
                 if (!cHelperFiles.FileExists(file))

@@ -166,7 +166,7 @@ namespace Melratra
             results.Add("DefaultBrowserLayout: " + Settings.Default.DefaultBrowserLayout.ToString());
             results.Add("CreateTabAfterCurrent: " + Settings.Default.CreateTabAfterCurrent.ToString());
             results.Add("ShowFileAgeIndicator: " + Settings.Default.ShowFileAgeIndicator.ToString());
-            results.Add("UseOneCommanderUpdater: " + Settings.Default.UseOneCommanderUpdater.ToString());
+            results.Add("UseMelratraUpdater: " + Settings.Default.UseMelratraUpdater.ToString());
             results.Add("OpenConnectorOnStart: " + Settings.Default.OpenConnectorOnStart.ToString());
             results.Add("UsePerPaneWatchers: " + Settings.Default.UsePerPaneWatchers.ToString());
             

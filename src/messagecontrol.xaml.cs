@@ -130,7 +130,7 @@ namespace Melratra
                     // 120 ms per character, e.g. 25 characters stay 3000 ms. Cancelling throws
                     // TaskCanceledException, which the catch below absorbs.
                     await Task.Delay(120 * message.Length, TitleTokenSource.Token); //in milliseconds
-                    w.Title = "OneCommander ";
+                    w.Title = "Melratra ";
                 } catch {
 
                 }
@@ -141,7 +141,7 @@ namespace Melratra
 
         private string CenterTextWithSpaces(string text) {
             text = "  ⬤  " + text;
-            string title = "OneCommander ";
+            string title = "Melratra ";
             return title + " " + text;
         }
 

@@ -672,7 +672,7 @@ namespace Melratra
                procStartInfo.FileName = "cmd.exe";
                procStartInfo.RedirectStandardInput = false;
                procStartInfo.UseShellExecute = true;
-               procStartInfo.Arguments = "/c Reg Add \"HKEY_CURRENT_USER\\Software\\Classes\\Directory\\shell\\bravolia\" /ve /t REG_SZ /d \"Open in BravoLia\" /f";
+               procStartInfo.Arguments = "/c Reg Add \"HKEY_CURRENT_USER\\Software\\Classes\\Directory\\shell\\bravolia\" /ve /t REG_SZ /d \"Open in Melratra\" /f";
                proc.StartInfo = procStartInfo;
                proc.Start();
             }

@@ -1,4 +1,3 @@
-using OneCommander.Services.Impl;
 using Melratra;
 using System;
 using System.Runtime.CompilerServices;

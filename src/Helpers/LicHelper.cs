@@ -392,10 +392,10 @@ namespace Melratra.Helpers
         {
             string path = SettingsManager.ExeFolder();
 
-            if (path.IndexOf("BravoLia Pro", StringComparison.OrdinalIgnoreCase) != -1)
+            if (path.IndexOf("Melratra Pro", StringComparison.OrdinalIgnoreCase) != -1)
             {
                 // Recursive scan of every file and folder under the install folder. It runs only
-                // when the path contains "BravoLia Pro".
+                // when the path contains "Melratra Pro".
                 string[] entries = Directory.GetFileSystemEntries(path, "*.*", System.IO.SearchOption.AllDirectories);
                 if (entries.Any(x => x.IndexOf("crack", StringComparison.OrdinalIgnoreCase) >= 0) ||
                     entries.Any(x => x.IndexOf("keygen", StringComparison.OrdinalIgnoreCase) >= 0) ||
@@ -524,8 +524,8 @@ namespace Melratra.Helpers
         /// </summary>
         internal static void ShowLicenseUpdatePopup()
         {
-            string message = "Install BravoLia PRO on multiple machines with User-based (Named) license.[NEWLINE]\r\n" +
-            "Your current Machine-based license limits your access to a single device. Now it is possible to upgrade to User-based license for the flexibility to license BravoLia on multiple devices and new PCs in the future.[NEWLINE]\r\n" +
+            string message = "Install Melratra PRO on multiple machines with User-based (Named) license.[NEWLINE]\r\n" +
+            "Your current Machine-based license limits your access to a single device. Now it is possible to upgrade to User-based license for the flexibility to license Melratra on multiple devices and new PCs in the future.[NEWLINE]\r\n" +
             "Open page with more information?";
 
             var mess = new SimpleMessageBox(message, MessageBoxButton.YesNo);

@@ -163,7 +163,7 @@ namespace Melratra.Helpers
 			if (string.IsNullOrEmpty(newversion))
 				return false;
 
-			var downloadLink = "https://updates.example/OneCommander" + newversion + ".zip";
+			var downloadLink = "https://updates.example/Melratra" + newversion + ".zip";
 
 			try
 			{
@@ -184,7 +184,7 @@ namespace Melratra.Helpers
 			return true;
 		}
 
-		internal bool StartOneCommanderUpdater()
+		internal bool StartMelratraUpdater()
 		{
 			try
 			{
@@ -268,7 +268,7 @@ namespace Melratra.Helpers
 				return;
 			}
 
-			System.Windows.MessageBox.Show("File OneCommanderUpdater.exe doesn't exist in program folder. Please redownlad the program from the website and extract it in this or a new folder");
+			System.Windows.MessageBox.Show("File MelratraUpdater.exe doesn't exist in program folder. Please redownlad the program from the website and extract it in this or a new folder");
 		}
 
 		private async Task<string?> DownloadMSIUpdate()
@@ -279,7 +279,7 @@ namespace Melratra.Helpers
             if (string.IsNullOrEmpty(newversion))
 				return null;
 
-			string installerFile = "OneCommanderSetup" + newversion + ".msi";
+			string installerFile = "MelratraSetup" + newversion + ".msi";
             string downloadLink = "https://updates.example/" + installerFile;
 
 			string downloadedFileName = Path.Combine(Path.GetTempPath(), installerFile);
@@ -320,9 +320,9 @@ namespace Melratra.Helpers
 						FileName = "msiexec.exe"
 					};
 
-					string logFile = Path.Combine(Path.GetTempPath(), "OneCommanderInstallLog.log");
+					string logFile = Path.Combine(Path.GetTempPath(), "MelratraInstallLog.log");
 
-                    var defaultFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),"OneCommander");
+                    var defaultFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),"Melratra");
                     if (defaultFolder == SettingsManager.ExeFolder())
 						processStartInfo.Arguments = $"/I \"{msiPath}\" /passive  /l*v \"{logFile}\"";
 					else
@@ -343,14 +343,14 @@ namespace Melratra.Helpers
 
 		internal async Task<bool> DownloadConnector()
 		{
-			String connectorExeLink = "https://updates.example/OneCommanderConnector.download";
-			String connectorPdbLink = "https://updates.example/OneCommanderConnectorPdb.download";
-            string connectorExeDownPath = Path.Combine(ResourcesHelper.ProgramDir, "OneCommanderConnector.download");
-			string connectorExePath = Path.Combine(ResourcesHelper.ProgramDir, "OneCommanderConnector.exe");
-            string connectorExeOldPath = Path.Combine(ResourcesHelper.ProgramDir, "OneCommanderConnector-previous.exe");
+			String connectorExeLink = "https://updates.example/MelratraConnector.download";
+			String connectorPdbLink = "https://updates.example/MelratraConnectorPdb.download";
+            string connectorExeDownPath = Path.Combine(ResourcesHelper.ProgramDir, "MelratraConnector.download");
+			string connectorExePath = Path.Combine(ResourcesHelper.ProgramDir, "MelratraConnector.exe");
+            string connectorExeOldPath = Path.Combine(ResourcesHelper.ProgramDir, "MelratraConnector-previous.exe");
 
-            string connectorPdbDownPath = Path.Combine(ResourcesHelper.ProgramDir, "OneCommanderConnectorPdb.download");
-			string connectorPdbPath = Path.Combine(ResourcesHelper.ProgramDir, "OneCommanderConnectorPdb.exe");
+            string connectorPdbDownPath = Path.Combine(ResourcesHelper.ProgramDir, "MelratraConnectorPdb.download");
+			string connectorPdbPath = Path.Combine(ResourcesHelper.ProgramDir, "MelratraConnectorPdb.exe");
 
             try
 			{

@@ -2542,9 +2542,9 @@ namespace Melratra.Properties {
             }
         }
         
-        public static string UseOneCommanderUpdater {
+        public static string UseMelratraUpdater {
             get {
-                return ResourceManager.GetString("UseOneCommanderUpdater", resourceCulture);
+                return ResourceManager.GetString("UseMelratraUpdater", resourceCulture);
             }
         }
         

@@ -125,7 +125,7 @@ namespace Melratra.V4
         /// Machine and user name make the pipe per user. The helper has to listen on exactly this
         /// name.
         /// </summary>
-        static readonly string pipeName = $"{Environment.MachineName}-{Environment.UserName}-{"OneCommander-TaskMaster"}";
+        static readonly string pipeName = $"{Environment.MachineName}-{Environment.UserName}-{"Melratra-TaskMaster"}";
 
         static async Task<bool> SendToTaskmaster(FileOperationJob job, int delay, bool notifyNotRunning = false)
         {
