@@ -1,4 +1,3 @@
-using SpicyTaco.AutoGrid;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;

@@ -6,7 +6,6 @@ using Melratra.Helpers;
 using Melratra.V4;
 using Serilog;
 using SourceChord.FluentWPF;
-using SpicyTaco.AutoGrid;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -1,6 +1,5 @@
 using Alphaleonis.Win32.Filesystem;
 using Melratra.Properties;
-using SpicyTaco.AutoGrid;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections;

@@ -1,6 +1,5 @@
 using Alphaleonis.Win32.Filesystem;
 using Microsoft.WindowsAPICodePack.Taskbar;
-using Microsoft.Xaml.Behaviors.Media;
 using Serilog;
 using Serilog.Sinks.File;
 using System;

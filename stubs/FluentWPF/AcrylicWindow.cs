@@ -1,0 +1,154 @@
+// Stands in for FluentWPF's AcrylicWindow (XAML: clr-namespace:SourceChord.FluentWPF;assembly=FluentWPF):
+// a Window whose background lets the blurred desktop behind it show through (the acrylic accent
+// that Windows 10 and later give through SetWindowCompositionAttribute), and the attached
+// properties Enabled and ExtendViewIntoTitleBar that give the same to any Window.
+using System;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Shell;
+
+namespace SourceChord.FluentWPF
+{
+    public class AcrylicWindow : Window
+    {
+        public static readonly DependencyProperty EnabledProperty =
+            DependencyProperty.RegisterAttached("Enabled", typeof(bool), typeof(AcrylicWindow), new PropertyMetadata(false, OnEnabledChanged));
+
+        public static readonly DependencyProperty ExtendViewIntoTitleBarProperty =
+            DependencyProperty.RegisterAttached("ExtendViewIntoTitleBar", typeof(bool), typeof(AcrylicWindow), new PropertyMetadata(false, OnExtendViewIntoTitleBarChanged));
+
+        public AcrylicWindow()
+        {
+            SetEnabled(this, true);
+        }
+
+        /// <summary>Turns the acrylic background on for a window; it takes effect once the window has its handle.</summary>
+        public static void SetEnabled(DependencyObject element, bool value) => element.SetValue(EnabledProperty, value);
+
+        /// <summary>
+        /// Lets the window's content reach up into the title bar; the system still draws the
+        /// caption buttons. A WindowChrome that the window's style sets takes precedence.
+        /// </summary>
+        public static void SetExtendViewIntoTitleBar(DependencyObject element, bool value) => element.SetValue(ExtendViewIntoTitleBarProperty, value);
+
+        private static void OnEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is not Window window)
+                return;
+            window.SourceInitialized -= Window_SourceInitialized;
+            if (new WindowInteropHelper(window).Handle == IntPtr.Zero)
+                window.SourceInitialized += Window_SourceInitialized;
+            else
+                ApplyAccent(window);
+        }
+
+        private static void Window_SourceInitialized(object sender, EventArgs e)
+        {
+            var window = (Window)sender;
+            window.SourceInitialized -= Window_SourceInitialized;
+            ApplyAccent(window);
+        }
+
+        private static void OnExtendViewIntoTitleBarChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is not Window window)
+                return;
+            WindowChrome chrome = null;
+            if ((bool)e.NewValue)
+            {
+                chrome = new WindowChrome
+                {
+                    CaptionHeight = SystemParameters.WindowCaptionHeight,
+                    GlassFrameThickness = new Thickness(-1),
+                    ResizeBorderThickness = SystemParameters.WindowResizeBorderThickness,
+                    UseAeroCaptionButtons = true
+                };
+            }
+            window.SetCurrentValue(WindowChrome.WindowChromeProperty, chrome);
+        }
+
+        /// <summary>
+        /// The whole client area becomes DWM glass with a transparent WPF background, and the
+        /// acrylic accent blurs what lies behind it; the window's own Background paints over it.
+        /// </summary>
+        private static void ApplyAccent(Window window)
+        {
+            bool enabled = (bool)window.GetValue(EnabledProperty);
+            IntPtr handle = new WindowInteropHelper(window).Handle;
+            if (handle == IntPtr.Zero)
+                return;
+
+            if (enabled)
+            {
+                var source = HwndSource.FromHwnd(handle);
+                if (source?.CompositionTarget != null)
+                    source.CompositionTarget.BackgroundColor = Colors.Transparent;
+                var margins = new MARGINS { cxLeftWidth = -1, cxRightWidth = -1, cyTopHeight = -1, cyBottomHeight = -1 };
+                DwmExtendFrameIntoClientArea(handle, ref margins);
+            }
+
+            var accent = new ACCENT_POLICY
+            {
+                AccentState = enabled ? ACCENT_ENABLE_ACRYLICBLURBEHIND : ACCENT_DISABLED,
+                GradientColor = enabled ? AcrylicTint : 0
+            };
+            int size = Marshal.SizeOf(accent);
+            IntPtr data = Marshal.AllocHGlobal(size);
+            try
+            {
+                Marshal.StructureToPtr(accent, data, false);
+                var attribute = new WINDOWCOMPOSITIONATTRIBDATA { Attrib = WCA_ACCENT_POLICY, pvData = data, cbData = size };
+                SetWindowCompositionAttribute(handle, ref attribute);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(data);
+            }
+        }
+
+        #region Windows API
+
+        private const int WCA_ACCENT_POLICY = 19;
+        private const int ACCENT_DISABLED = 0;
+        private const int ACCENT_ENABLE_ACRYLICBLURBEHIND = 4;
+        // AABBGGRR: white at the lowest alpha, so the blur shows nearly untinted (an alpha of 0
+        // turns the blur off on some builds); the window's Background gives the tint.
+        private const uint AcrylicTint = 0x01FFFFFF;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct ACCENT_POLICY
+        {
+            public int AccentState;
+            public int AccentFlags;
+            public uint GradientColor;
+            public int AnimationId;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINDOWCOMPOSITIONATTRIBDATA
+        {
+            public int Attrib;
+            public IntPtr pvData;
+            public int cbData;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct MARGINS
+        {
+            public int cxLeftWidth;
+            public int cxRightWidth;
+            public int cyTopHeight;
+            public int cyBottomHeight;
+        }
+
+        [DllImport("user32.dll")]
+        private static extern int SetWindowCompositionAttribute(IntPtr hwnd, ref WINDOWCOMPOSITIONATTRIBDATA data);
+
+        [DllImport("dwmapi.dll")]
+        private static extern int DwmExtendFrameIntoClientArea(IntPtr hwnd, ref MARGINS margins);
+
+        #endregion
+    }
+}
