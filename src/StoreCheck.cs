@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Windows.Services.Store;
-using Windows.UI.Popups;
 using System.Linq;
 using System.Diagnostics;
 using CallUWP;

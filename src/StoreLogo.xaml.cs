@@ -1,5 +1,4 @@
 using System;
-using Windows.ApplicationModel.Store.Preview;
 
 namespace Melratra
 {
