@@ -29,8 +29,9 @@ namespace Melratra {
         internal static string Run2(string scriptText) {
             Runspace runspace = RunspaceFactory.CreateRunspace();
             runspace.Open();
-            Pipeline pipeline = runspace.CreatePipeline();
-            pipeline.Commands.AddScript(scriptText);
+            PowerShell pipeline = PowerShell.Create();
+            pipeline.Runspace = runspace;
+            pipeline.AddScript(scriptText);
             Collection<PSObject> results = null;
             try {
                 results = pipeline.Invoke();
