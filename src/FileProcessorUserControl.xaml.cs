@@ -1204,7 +1204,7 @@ namespace Melratra
                 return false;
             }
 
-            return MagickNET.SupportedFormats.Any(x => x.Format.ToString().ToLowerInvariant().Contains(format) && x.IsReadable);
+            return MagickNET.SupportedFormats.Any(x => x.Format.ToString().ToLowerInvariant().Contains(format) && x.SupportsReading);
         }
 
         private void ApplySettingsDEL()
@@ -2199,7 +2199,7 @@ namespace Melratra
             }
             FileOperationsCollection.Add(new Tuple<string, string>("script", proString + ResourcesFileAutomator.OperationRunScript));
             FileOperationsCollection.Add(new Tuple<string, string>("Jpg", ResourcesFileAutomator.OperationConvert + " JPG"));
-            var op = MagickNET.SupportedFormats.Where(x => x.IsWritable);
+            var op = MagickNET.SupportedFormats.Where(x => x.SupportsWriting);
             foreach (var fi in op)
             {
                 FileOperationsCollection.Add(new Tuple<string, string>(fi.Format.ToString(), ResourcesFileAutomator.OperationConvert + " " + fi.Format.ToString() + " | " + fi.Description));
