@@ -189,7 +189,7 @@ namespace Melratra
                     {
                         string targetPath;
                         // The ShellLink is disposed as soon as the target path has been read.
-                        using (var shortcut = new ShellLink(Shellitems[0]))
+                        using (var shortcut = new Vanara.Windows.Shell.ShellLink(Shellitems[0]))
                         {
                             targetPath = shortcut.TargetPath;
                         }

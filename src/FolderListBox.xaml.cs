@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json;
-using PInvoke;
 using System.Reactive.Linq;
 using Alphaleonis.Win32.Filesystem;
 using Vanara.Windows.Shell;

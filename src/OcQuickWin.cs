@@ -630,7 +630,7 @@ namespace Melratra
         private void Green_MouseMove(object sender, MouseEventArgs e)
         {
             // if the left button is pressed and the mouse moved more than 2px, the user intends to drag the window
-            if (e.LeftButton == MouseButtonState.Pressed && e.StylusDevice == null)
+            if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && e.StylusDevice == null)
             {
                 try
                 {

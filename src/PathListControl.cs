@@ -11,7 +11,6 @@ using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
 using System.Runtime.CompilerServices;
 using ModernWpf.Controls;
-using PInvoke;
 using System.Windows.Threading;
 
 namespace Melratra

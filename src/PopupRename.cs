@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using PInvoke;
 using System.Windows.Controls.Primitives;
 using System.Runtime.CompilerServices;
 

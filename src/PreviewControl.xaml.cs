@@ -998,7 +998,7 @@ namespace Melratra
 								{
 									try
 									{
-										image = cIcon2.GetShellIconAsBitmapSource(fileTypeToDisplay.Extension, Alphaleonis.Win32.Filesystem.Shell32.FileAttributes.None, false, true);
+										image = cIcon2.GetShellIconAsBitmapSource(fileTypeToDisplay.Extension, default(Alphaleonis.Win32.Filesystem.Shell32.FileAttributes), false, true);
 										if (image != null)
 										{
 											DisplayImage(image, false);
