@@ -524,7 +524,7 @@ namespace Melratra
                 results.Add("FileViewDefaultName", Settings.Default.FileViewDefaultName.ToString());
                 results.Add("DrawFilenameUnderThumb", Settings.Default.DrawFilenameUnderThumb.ToString());
                 results.Add("OpenConnectorOnStart", Settings.Default.OpenConnectorOnStart.ToString());
-                results.Add("ShowExtensionRenameWarning", Settings.Default.ShowExtensionRenameWarning.ToString());
+                results.Add("ShowExtensionRenameWarning", Settings.Default.ShowWarningOnExtensionChange.ToString());
                 results.Add("ShowScriptsButton", Settings.Default.ShowScriptsButton.ToString());
                 results.Add("UserPerWindowIcons", Settings.Default.UserPerWindowIcons.ToString());
                 results.Add("FocusVisualStyle", Settings.Default.FocusVisualStyle.ToString());
