@@ -12,7 +12,7 @@ namespace Melratra
     /// </summary>
     public class FSWPanel : FSWBase
     {
-        private FileSystemWatcher2 _watcherFile;
+        private FileSystemWatcher _watcherFile;
         private string inputPath;
         internal long _listIteration = 0;
 
@@ -152,7 +152,7 @@ namespace Melratra
             if (fileQueue == null)
             {
                 fileQueue = new ConcurrentQueue<FileSystemEventArgs>();
-                _watcherFile = new FileSystemWatcher2();
+                _watcherFile = new FileSystemWatcher();
                 Init();
             }
 
