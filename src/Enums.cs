@@ -1,6 +1,18 @@
 namespace Melratra {
 	public struct ConflictDialogResponses {
 		public ConflictResolutions conflictResolution;
+
+		/// <summary>
+		/// The answers of the conflict dialog's buttons. Cancel resolves nothing, so it is None.
+		/// </summary>
+		public static readonly ConflictDialogResponses overwrite = new ConflictDialogResponses { conflictResolution = ConflictResolutions.Overwrite };
+		public static readonly ConflictDialogResponses overwriteAll = new ConflictDialogResponses { conflictResolution = ConflictResolutions.OverwriteAll };
+		public static readonly ConflictDialogResponses overwriteAllOlder = new ConflictDialogResponses { conflictResolution = ConflictResolutions.UpdateAll };
+		public static readonly ConflictDialogResponses skip = new ConflictDialogResponses { conflictResolution = ConflictResolutions.Skip };
+		public static readonly ConflictDialogResponses skipAll = new ConflictDialogResponses { conflictResolution = ConflictResolutions.SkipAll };
+		public static readonly ConflictDialogResponses cancel = new ConflictDialogResponses { conflictResolution = ConflictResolutions.None };
+		public static readonly ConflictDialogResponses rename = new ConflictDialogResponses { conflictResolution = ConflictResolutions.Rename };
+		public static readonly ConflictDialogResponses renameAll = new ConflictDialogResponses { conflictResolution = ConflictResolutions.RenameAll };
 	}
 
 	public enum ConflictResolutions {
@@ -39,6 +51,7 @@ namespace Melratra {
 		FixedWidth = 1,
 		FixedHeight = 2,
 		MinimumSize = 3,
+		Exact = 4,
 	}
 
 	public enum RotateModeEnum {

@@ -9,6 +9,7 @@ namespace Melratra
         Calculating,
         Skipped,
         NoValue,
-        Set
+        Set,
+        Requested
     }
 }

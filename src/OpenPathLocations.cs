@@ -14,6 +14,9 @@ namespace Melratra
         ActivePaneNewTabAndSwitch,
         InactivePaneNewTab,
         Pane1NewTab,
-        Pane2NewTab
+        Pane2NewTab,
+        BottomPane,
+        BottomPaneNewTab,
+        NewWindowActivePaneNewTab
     }
 }

@@ -7,6 +7,8 @@ namespace Melratra
     {
         ThumbOrIcon,
         ThumbOnly,
-        IconOnly
+        IconOnly,
+        BiggerSizeOnly,
+        ExistingThumbnailOnly
     }
 }
