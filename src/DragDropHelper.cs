@@ -128,7 +128,7 @@ namespace Melratra
 
             if (lbi == null)
             {
-                if (lb.PanelContains == PanelContainsEnum.Files)
+                if (lb.PanelContains == PanelContentTypes.FilesAndFolders)
                 {
                     var flb = (lb as FilesListBox);
                     if (flb?.pPath != null)
@@ -142,7 +142,7 @@ namespace Melratra
                 var selectedFile = lbi.Content as FileFolderDataBase;
                 if (selectedFile != null)
                 {
-                    if (selectedFile.ItemType == FItemTypes.Normal || selectedFile.ItemType == FItemTypes.PathData || selectedFile.ItemType == FItemTypes.Mod)
+                    if (selectedFile.ItemType == FItemTypes.FSI || selectedFile.ItemType == FItemTypes.PathData || selectedFile.ItemType == FItemTypes.Mod)
                     {
                         if (selectedFile.IsFolder)
                             finalpath = selectedFile.FullPath;
@@ -160,7 +160,7 @@ namespace Melratra
 
                             // Dropping onto a plain file in a file panel targets that file's
                             // folder. In other panels the result stays empty.
-                            if (lb.PanelContains == PanelContainsEnum.Files)
+                            if (lb.PanelContains == PanelContentTypes.FilesAndFolders)
                                 finalpath = selectedFile.ParentPath;
                         }
                     }

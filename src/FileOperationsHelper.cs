@@ -438,7 +438,7 @@ Telemetry.TrackException(ex);
                 PathsSingleton.Instance.AddPath(destination, "Destination");
             }
 
-            if (Settings.Default.FileOperationHandler != FileOperationHandler.Windows)
+            if (Settings.Default.FileOperationHandler != FileOperationHandler.Default)
             {
                 if (operation == FileOperations.None || operation == FileOperations.Move)
                 {

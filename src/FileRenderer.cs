@@ -311,7 +311,7 @@ namespace Melratra
 
             using (DrawingContext dc = drawingVisual.RenderOpen())
             {
-                if (FileReference.ItemType == FItemTypes.File || FileReference.ItemType == FItemTypes.Mod)
+                if (FileReference.ItemType == FItemTypes.FSI || FileReference.ItemType == FItemTypes.Mod)
                 {
                     //File/file/mod rendering
 
@@ -837,7 +837,7 @@ namespace Melratra
             bool isNameShortened = false;
 
             TextBlockGroup tbg;
-            if (Properties.Settings.Default.FileNameTrimming == FileNameTrimming.Smart || FileViewDesignSource.FileViewType == FileViewTypes.Grid)
+            if (Properties.Settings.Default.FileNameTrimming == FileNameTrimming.End || FileViewDesignSource.FileViewType == FileViewTypes.Grid)
             {
                 tbg = FileRendererHelper.FileNameConverter(file, showExten);
             }
@@ -1436,7 +1436,7 @@ namespace Melratra
 
         #region ThumbAnimation
 
-        private ThumbSpecs thumbSpecs = ThumbSpecs.NONE;
+        private ThumbSpecs thumbSpecs = ThumbSpecs.Unset;
         private int newIndex = 0;
         private List<int> visualIndexes = new List<int>();
 

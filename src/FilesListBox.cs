@@ -1290,7 +1290,7 @@ namespace Melratra
             {
               if (itemClicked == lastClickedItem && e.ClickCount < 2)
               {
-                if (itemClicked.Content is FileFolderDataBase ffd2 && ffd2.ItemType == FItemTypes.OnDisk)
+                if (itemClicked.Content is FileFolderDataBase ffd2 && ffd2.ItemType == FItemTypes.FSI)
                 {
                   if (ffd2.FullPath.EndsWith(".2do") || ffd2.FullPath.EndsWith(".2dx"))
                     return;

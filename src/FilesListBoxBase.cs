@@ -76,7 +76,7 @@ namespace Melratra
       // DeletedItems to Default.
       if (newValue == PanelContentTypes.DeletedItems)
         filesDataGrid.previousSortData = filesDataGrid.FilesItemsSorter.Sorting;
-      else if (newValue == PanelContentTypes.Default && oldValue == PanelContentTypes.DeletedItems)
+      else if (newValue == PanelContentTypes.FilesAndFolders && oldValue == PanelContentTypes.DeletedItems)
         filesDataGrid.FilesItemsSorter.Sorting = filesDataGrid.previousSortData;
       // Leaving Drives resets the layout to List and forces a layout pass before the new
       // collection is bound.

@@ -70,7 +70,7 @@ namespace Melratra
                 // SortDescriptions or not at all.
                 liveView.CustomSort = null;
 
-                if (Sorting.By == FilesSorting.One || Sorting.By == FilesSorting.FileType || Sorting.By == FilesSorting.FileDate)
+                if (Sorting.By == FilesSorting.FileName || Sorting.By == FilesSorting.FileType || Sorting.By == FilesSorting.FileDate)
                 {
                     // Live sorting re-positions items when a listed property changes, without a
                     // full refresh.
@@ -78,7 +78,7 @@ namespace Melratra
                     liveView.IsLiveFiltering = Properties.Settings.Default.LiveSorting;
                 }
 
-                if (Sorting.By == FilesSorting.One)
+                if (Sorting.By == FilesSorting.FileName)
                 {
                     if (Sorting.FTop)
                     {

@@ -146,7 +146,7 @@ namespace Melratra
             // With no file-drop data on the clipboard, the shell's own paste verb is used whatever
             // the handler setting. The Taskmaster route works from a file-drop list and cannot
             // take that data.
-            if (shouldUseFallback || (Properties.Settings.Default.ShellUseNewThread && Properties.Settings.Default.FileOperationHandler == FileOperationHandler.Shell))
+            if (shouldUseFallback || (Properties.Settings.Default.ShellUseNewThread && Properties.Settings.Default.FileOperationHandler == FileOperationHandler.Default))
             {
                 // Network shares and the background-menu setting invoke paste on the folder
                 // background. Otherwise the folder item's own paste verb runs on a new foreground
@@ -522,7 +522,7 @@ namespace Melratra
                                 // In item-folder and search-result panels, delete goes to the
                                 // app's recycle queue and the items are greyed out. In other
                                 // panels the shell deletes as normal.
-                                if (flb != null && (flb.PanelContains == PanelContentTypes.ItemFolders ||flb.PanelContains == PanelContentTypes.SearchResults))
+                                if (flb != null && (flb.PanelContains == PanelContentTypes.FilesAndFolders ||flb.PanelContains == PanelContentTypes.SearchResults))
                                 {
                                     args.ExecuteShellCommand = false;
                                     flb.MakeItemsGrayForDeletion(files);

@@ -71,7 +71,7 @@ namespace Melratra {
 			}
 		}
 		private void PreviewShow(FileFolderDataBase ffd, object objParent) {
-			if (PreviewPrograms.BuiltIn == Settings.Default.PreviewProgram && Settings.Default.TipPreview) {
+			if (PreviewPrograms.OC == Settings.Default.PreviewProgram && Settings.Default.TipPreview) {
 				MyEventAggregator.LogMessage2(Resources.TIP_PreviewZoom);
 				Settings.Default.TipPreview = false;
 			}

@@ -31,7 +31,7 @@ namespace Melratra
         public double DPIX = 0;
         public double DPIY = 0;
 
-        public RotateModeEnum Rotate = RotateModeEnum.NoRotate;
+        public RotateModeEnum Rotate = RotateModeEnum.R0;
 
         public bool bChangeColorProfile = false;
         public ColorProfile ImageColorProfile;

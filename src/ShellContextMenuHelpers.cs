@@ -688,7 +688,7 @@ namespace Melratra
                                     // Only file-system and search-result panels get this command.
                                     // In any other panel the shell's own delete command stays in
                                     // place.
-                                    if (flb.PanelContains == PanelContentTypes.FileSystem || flb.PanelContains == PanelContentTypes.SearchResults) 
+                                    if (flb.PanelContains == PanelContentTypes.FilesAndFolders || flb.PanelContains == PanelContentTypes.SearchResults) 
                                     {
                                         cmtsi.Command = new RelayCommand(x =>
                                         {

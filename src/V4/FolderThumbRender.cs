@@ -125,7 +125,7 @@ namespace Melratra.V4
                 };
 
 
-                if (images.Length == 1 || folderThumbStyle == FolderThumbStyles.None)
+                if (images.Length == 1 || folderThumbStyle == FolderThumbStyles.Single)
                 {
                     // one - just draw the first:
                     context.DrawRectangle(brush, null, new Rect(24, 68, 208, 132));
