@@ -359,7 +359,7 @@ namespace Melratra
             {
                 if (e.ToString().Contains("DivideByZero"))
                     MyEventAggregator.LogError2("Error loading .json file for this view.", "");
-                else if (MainSettings.Instance.ProgramRelease == default(ProgramReleaseState))
+                else if (MainSettings.Instance.ProgramRelease == ProgramReleases.StandAlone)
                     MyEventAggregator.LogError2("Could not load File View Design from a file. " + Environment.NewLine + Extensions.TrimException(e) + Environment.NewLine + "Make sure to extract all files WITH the required \\Resources and other folders", "");
                 else
                     MyEventAggregator.LogException("Could not load File View Design from a file. ");

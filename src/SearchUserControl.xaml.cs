@@ -200,7 +200,7 @@ namespace Melratra
 					Telemetry.TrackException(ex);
 				}
 
-				if (MainSettings.Instance.ProgramRelease == ReleaseType.Portable)
+				if (MainSettings.Instance.ProgramRelease == ProgramReleases.StandAlone)
 				{
 					errMsg += "Did you move the program folder? If yes, close Melratra from System Tray, and reopen program from the new location. Otherwise, redownload program and extract in a new location, or consider using MSI installer instead of portable version";
 				}

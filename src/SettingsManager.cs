@@ -69,7 +69,7 @@ namespace Melratra
 						catch (Exception ex)
 						{
 							string textFailedToCreateDirectory = "";
-							if (MainSettings.Instance.ProgramRelease == Settings.Release.Standard && cHelperFiles.IsInProgramFiles(allSettingsDir2))
+							if (MainSettings.Instance.ProgramRelease == ProgramReleases.StandAlone && cHelperFiles.IsInProgramFiles(allSettingsDir2))
 							{
 								textFailedToCreateDirectory = Resources.DLG_E_RunningFromProgramFiles;
 							}
@@ -126,7 +126,7 @@ namespace Melratra
 						catch (Exception)
 						{
 							string textFailedToCreateDirectory = "";
-							if (MainSettings.Instance.ProgramRelease == Settings.Release.Standard && cHelperFiles.IsInProgramFiles(userSettingsDir))
+							if (MainSettings.Instance.ProgramRelease == ProgramReleases.StandAlone && cHelperFiles.IsInProgramFiles(userSettingsDir))
 							{
 								textFailedToCreateDirectory = Resources.DLG_E_RunningFromProgramFiles;
 							}
