@@ -3,14 +3,12 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Melratra;
 using Alphaleonis.Win32.Filesystem;
-using C = Melratra.Classes;
 using Microsoft.VisualBasic.FileIO;
 using Microsoft.Win32;
 using Directory = Alphaleonis.Win32.Filesystem.Directory;
 using File = Alphaleonis.Win32.Filesystem.File;
 using DirectoryInfo = Alphaleonis.Win32.Filesystem.DirectoryInfo;
 using System.Runtime.CompilerServices;
-using Melratra.Classes;
 
 namespace Melratra
 {

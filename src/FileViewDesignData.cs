@@ -1,7 +1,6 @@
 using System.Windows;
 using static System.Windows.DependencyProperty;
 using static System.Windows.FrameworkPropertyMetadataOptions;
-using Melratra.Enums;
 using Melratra.Views;
 
 namespace Melratra;

@@ -15,7 +15,7 @@ namespace FileOperations
         /// <summary>
         /// listing is optional; the body does nothing with any argument.
         /// </summary>
-        public static void ProcessFiles(StringCollection files, string destination, Operations.OperationMode mode, FilesListBox listing = null)
+        public static void ProcessFiles(StringCollection files, string destination, Melratra.FileOperations mode, FilesListBox listing = null)
         {
 
         }
