@@ -6,7 +6,7 @@ namespace Melratra
     /// <summary>
     /// The image settings of a File Automator conversion: output format, resize, DPI, rotation,
     /// colour profile, quality and watermark. Saved as an .imageproc preset together with the
-    /// rename settings.
+    /// rename settings. Sizes and quality are unsigned, as Magick.NET takes them.
     /// </summary>
     public class FPJobImageProc
     {
@@ -23,9 +23,9 @@ namespace Melratra
 
         public bool ResizeLargerOnly { get; set; } = true;
 
-        public int Width { get; set; } = 100;
+        public uint Width { get; set; } = 100;
 
-        public int Height { get; set; } = 100;
+        public uint Height { get; set; } = 100;
 
         public PixelInterpolateMethod PixelInterpolateMethod { get; set; }
 
@@ -63,7 +63,7 @@ namespace Melratra
 
         public bool ChangeImageQuality { get; set; }
 
-        public int ImageQuality { get; set; } = 100;
+        public uint ImageQuality { get; set; } = 100;
 
         public bool AddWatermark { get; set; }
 

@@ -1239,7 +1239,7 @@ namespace Melratra
             {
                 this.FPJobImageProc.ChangeImageQuality = false;
             }
-            this.FPJobImageProc.ImageQuality = (int)this.QualitySlider.Value;
+            this.FPJobImageProc.ImageQuality = (uint)this.QualitySlider.Value;
 
             this.FPJobImageProc.AddWatermark = this.WatermarkActiveCheckbox.IsChecked.Value;
             if (this.FPJobImageProc.AddWatermark)
@@ -1288,14 +1288,14 @@ namespace Melratra
         /// </summary>
         private bool ValidateResizeTXT()
         {
-            if (!int.TryParse(this.ResizeWidthTXT.Text, out int resizeWidth))
+            if (!uint.TryParse(this.ResizeWidthTXT.Text, out uint resizeWidth))
             {
                 MessageBox.Show("Error in Width");
                 return false;
             }
             this.FPJobImageProc.Width = resizeWidth;
 
-            if (!int.TryParse(this.ResizeHeightTXT.Text, out int resizeHeight))
+            if (!uint.TryParse(this.ResizeHeightTXT.Text, out uint resizeHeight))
             {
                 MessageBox.Show("Error in Height");
                 return false;
