@@ -149,7 +149,7 @@ namespace Melratra
                 // missing directory goes to telemetry.
                 if (!Alphaleonis.Win32.Filesystem.Directory.Exists(SettingsManager.UserSettingsDir))
                 {
-                    if (MainSettings.ProgramSettingsDir == ProgramSettingsDirs.Portable)
+                    if (MainSettings.ProgramSettingsDir == SettingsDirs.Program)
                     {
                         MessageBox.Show("Settings folder " + Path.GetDirectoryName(SettingsManager.UserSettingsDir) + " doesn't exist anymore. If you have just moved the entire Melratra folder you will have to restart the program so it knows again where its files are located. Any changes you make now will not be saved until program is restarted.", "Error");
                     }

@@ -128,7 +128,7 @@ namespace Melratra
             {
                 // In Folder mode the install copy is moved away, so this can happen only once. In
                 // other modes it is copied and the install folder keeps it.
-                if (MainSettings.ProgramSettingsDir == ProgramSettingsLocation.Folder)
+                if (MainSettings.ProgramSettingsDir == SettingsDirs.Program)
                 {
                     from::Directory.Move(installTemplatesFolder, defaultFolder, from::MoveOptions.ReplaceExisting);
                 }
@@ -188,7 +188,7 @@ namespace Melratra
             {
                 try
                 {
-                    if (MainSettings.ProgramSettingsDir == ProgramSettingsLocation.Folder)
+                    if (MainSettings.ProgramSettingsDir == SettingsDirs.Program)
                     {
                         if (cHelperFiles.DirectoryExists(installPath))
                         {

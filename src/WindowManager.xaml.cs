@@ -1597,9 +1597,9 @@ namespace Melratra
                                     {
                                         var x = ResourcesHelper.FileDesignsDir;
 
-                                        // With the settings folder in MyDocuments the copy is
+                                        // With the settings folder beside the program the copy is
                                         // skipped entirely and counted as success.
-                                        if (MainSettings.ProgramSettingsDir != ProgramSettingsDirectories.MyDocuments)
+                                        if (MainSettings.ProgramSettingsDir != SettingsDirs.Program)
                                         {
                                             TempLogStartup("Updating res files");
                                             // Themes are copied with overwrite on, so shipped
