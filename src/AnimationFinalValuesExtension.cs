@@ -8,18 +8,18 @@ namespace Melratra
     /// Attached properties for storing final animation values on any UIElement: margin, width,
     /// horizontal scroll offset and minimum width.
     /// </summary>
-    internal class AnimationFinalValuesExtension
+    internal static class AnimationFinalValuesExtension
     {
         /// <summary>
         /// The owner type (Canvas here) only names the registration; the property can still be set
         /// on any element. Defaults to a zero Thickness.
         /// </summary>
         public static readonly DependencyProperty FinalMarginProperty = DependencyProperty.RegisterAttached("FinalMargin", typeof(Thickness), typeof(Canvas), new FrameworkPropertyMetadata(new Thickness(0, 0, 0, 0)));
-        public static void SetFinalMargin(UIElement element, Thickness value)
+        public static void SetFinalMargin(this UIElement element, Thickness value)
         {
             element.SetValue(FinalMarginProperty, value);
         }
-        public static Thickness GetFinalMargin(UIElement element)
+        public static Thickness GetFinalMargin(this UIElement element)
         {
             return (Thickness)element.GetValue(FinalMarginProperty);
         }
@@ -28,12 +28,12 @@ namespace Melratra
 
         public static readonly DependencyProperty FinalWidthProperty = DependencyProperty.RegisterAttached("FinalWidth", typeof(double), typeof(Canvas), new FrameworkPropertyMetadata(0.0));
 
-        public static void SetFinalWidth(UIElement element, double value)
+        public static void SetFinalWidth(this UIElement element, double value)
         {
             element.SetValue(FinalWidthProperty, value);
         }
 
-        public static double GetFinalWidth(UIElement element)
+        public static double GetFinalWidth(this UIElement element)
         {
             return (double)element.GetValue(FinalWidthProperty);
         }
@@ -43,11 +43,11 @@ namespace Melratra
         /// to 0.0.
         /// </summary>
         public static readonly DependencyProperty FinalScrollOffsetHProperty = DependencyProperty.RegisterAttached("FinalScrollOffsetH", typeof(double), typeof(ScrollViewer), new FrameworkPropertyMetadata(0.0));
-        public static void SetFinalScrollOffsetH(UIElement element, double value)
+        public static void SetFinalScrollOffsetH(this UIElement element, double value)
         {
             element.SetValue(FinalScrollOffsetHProperty, value);
         }
-        public static double GetFinalScrollOffsetH(UIElement element)
+        public static double GetFinalScrollOffsetH(this UIElement element)
         {
             return (double)element.GetValue(FinalScrollOffsetHProperty);
         }
@@ -57,11 +57,11 @@ namespace Melratra
         /// assigned a value reports 8.
         /// </summary>
         public static readonly DependencyProperty FinalMinWidthProperty = DependencyProperty.RegisterAttached("FinalMinWidth", typeof(double), typeof(FrameworkElement), new FrameworkPropertyMetadata(8.0));
-        public static void SetFinalMinWidth(UIElement element, double value)
+        public static void SetFinalMinWidth(this UIElement element, double value)
         {
             element.SetValue(FinalMinWidthProperty, value);
         }
-        public static double GetFinalMinWidth(UIElement element)
+        public static double GetFinalMinWidth(this UIElement element)
         {
             return (double)element.GetValue(FinalMinWidthProperty);
         }

@@ -198,7 +198,7 @@ namespace Melratra
 		/// <param name="count">The count.</param>
 		/// <returns></returns>
 		public static IEnumerable<TSource> SkipLast<TSource>(
-			this IEnumerable<TSource> source, int count)
+			this IEnumerable<TSource> source, int count = 1)
 		{
 			if (source == null) throw new ArgumentNullException("source");
 

@@ -1,4 +1,3 @@
-using Alphaleonis.Linq;
 
 using System;
 using System.Globalization;
