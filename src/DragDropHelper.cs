@@ -426,7 +426,7 @@ namespace Melratra
                                 // This call may block for a long time. A delay above 8 seconds is
                                 // reported so the user knows the wait keeps the source from
                                 // deleting its temp files first.
-                                FileOperationsShell.QueueTempFilesMove(fileCollection2, finalpath);
+                                FileOperationsShell.QueueTempFilesMove(fileCollection2, finalpath, null, null);
                                 if ((DateTime.Now - start).TotalSeconds > 8)
                                     MyEventAggregator.LogMessage2("Dropping from 7zip must freeze OC, or 7zip will delete temp files before OC can move them");
                                 tempFilesQueued = true;
@@ -1259,7 +1259,7 @@ namespace Melratra
                         {
                             var win = new WindowExtract();
                             win.Show();
-                            win.Init(fileOne, destPath);
+                            win.Init(fileOne, destPath, "");
                         };
                         ctx.Items.Add(extractArchiveHereItem);
                         var extractArchiveHereArchiveItem = new MenuItem();
@@ -1272,7 +1272,7 @@ namespace Melratra
                         {
                             var win = new WindowExtract();
                             win.Show();
-                            win.Init(fileOne, Path.Combine(destPath, Path.GetFileNameWithoutExtension(fileOne)));
+                            win.Init(fileOne, Path.Combine(destPath, Path.GetFileNameWithoutExtension(fileOne)), "");
                         };
                         ctx.Items.Add(extractArchiveHereArchiveItem);
 
@@ -1295,7 +1295,7 @@ namespace Melratra
                             try
                             {
                                 var win = new WindowCompress2();
-                                win.Init(fileCollection, destPath);
+                                win.Init(fileCollection, destPath, null);
                                 win.Show();
                             }
                             catch (Exception ex)

@@ -609,7 +609,7 @@ namespace Melratra
             {
                 // Clears only the Hidden bit and keeps the other attributes.
                 di.Attributes &= ~FileAttributes.Hidden;
-                di.Delete(true, true, true);
+                di.Delete(true, true);
 
                 return true;
             }

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using Melratra.Classes.UI;
-using Melratra.Enums;
 using System.Windows.Interop;
 using Vanara.PInvoke;
 using Vanara.Windows.Shell;
@@ -14,7 +12,7 @@ namespace Melratra;
 /// <summary>
 /// Custom control to offer options to sort files and switch to different FileView designs.
 /// </summary>
-public partial class FilesSortControl
+public partial class FilesSortControl : UserControl
 {
     /// <summary>
     /// DependencyProperty that specifies where the source FileViewDesign that contains FileView designs are the control's files are positioned.

@@ -39,7 +39,7 @@ namespace Melratra
         /// <summary>
         /// The pane number goes in v; newtab chooses a new tab over the current one.
         /// </summary>
-        void OpenInPane (int v, string fullPath, bool newtab);
+        void OpenInPane (int v, string fullPath, bool newtab = false);
         FilesListBox FLBFromBrowser (int n);
     }
 }

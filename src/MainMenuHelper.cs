@@ -159,7 +159,7 @@ namespace Melratra
 
                 if (files.Count > 0)
                 {
-                    wnd = new WindowFileProcessor(win, files);
+                    wnd = new WindowFileProcessor(win, files, "");
                 }
             }
             catch (Exception err) { Telemetry.TrackException(err); ; };

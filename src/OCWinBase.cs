@@ -965,7 +965,7 @@ namespace Melratra
     #endregion
     #region Adorners
 
-    public void AdornDialog(UIElement element)
+    public void AdornDialog(UIElement element = null)
     {
       var adorners = new List<UIElement>();
 

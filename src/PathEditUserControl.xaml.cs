@@ -1,8 +1,6 @@
 using ModernWpf.Controls;
-using Melratra.Commands;
 using Melratra.Helpers;
 using Melratra.Properties;
-using Melratra.UControls.FileView;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -140,7 +140,7 @@ namespace Melratra
             catch { }
 
             //add to the top
-            col.Insert(0, new SavedDestinationPath(path, colName, string.Empty));
+            col.Insert(0, new SavedDestinationPath(path, colName, string.Empty, FSITypes.Folder));
 
             //update recent 
             if(colName == "Recent")

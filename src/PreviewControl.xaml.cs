@@ -671,14 +671,14 @@ namespace Melratra
 						if (fileFromTopOfStack.FSI.FullName == @"\\.\")
 						{
 							this.ClearEverything();
-							DisplayImage(SystemIconsHelper.GetSystemIcon(15), false);
+							DisplayImage(SystemIconsHelper.GetSystemIcon(15, true), false);
 							shouldContinue = false;
 							return;
 						}
 						if (cHelperFiles.IsComputerName(fileFromTopOfStack.FSI.FullName))
 						{
 							this.ClearEverything();
-							DisplayImage(SystemIconsHelper.GetSystemIcon(13), false);
+							DisplayImage(SystemIconsHelper.GetSystemIcon(13, true), false);
 							shouldContinue = false;
 							return;
 						}
@@ -694,7 +694,7 @@ namespace Melratra
 							if (fileFromTopOfStack.FSI.Name == "%RecycleBin%")
 							{
 								this.ClearEverything();
-								DisplayImage(SystemIconsHelper.GetSystemIcon(32), false);
+								DisplayImage(SystemIconsHelper.GetSystemIcon(32, true), false);
 								shouldContinue = false;
 								return;
 							}
@@ -2064,7 +2064,7 @@ namespace Melratra
 				path
 			};
 
-			JamShellContextMenu.OpenShellContextMenu(paths, System.Windows.Forms.Control.MousePosition);
+			JamShellContextMenu.OpenShellContextMenu(paths, System.Windows.Forms.Control.MousePosition, null);
 		}
 
 		protected override void OnKeyUp(KeyEventArgs e)

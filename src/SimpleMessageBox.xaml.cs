@@ -17,7 +17,7 @@ namespace Melratra
 
         private MessageBoxButton buttons;
 
-        public SimpleMessageBox(string _message, MessageBoxButton messageBoxButton, string title = null)
+        public SimpleMessageBox(string _message, MessageBoxButton messageBoxButton = MessageBoxButton.OK, string title = null)
         {
             buttons = messageBoxButton;
             InitializeComponent();

@@ -89,7 +89,7 @@ namespace Melratra.Helpers
                     using (Storage.Message message = new Storage.Message(cHelperFiles.EnsureLongPath(path, false), System.IO.FileAccess.Read))
                     {
                         emailData.SenderName = message.Sender.DisplayName;
-                        emailData.SentOn = message.SentOn;
+                        emailData.SentOn = message.SentOn?.LocalDateTime;
                         emailData.SenderEmail = message.Sender.Email;
                         emailData.Subject = message.Subject;
                         emailData.AttachmentNames = message.GetAttachmentNames();
@@ -116,8 +116,8 @@ namespace Melratra.Helpers
 
                     if (message.Headers != null)
                     {
-                        DateTime d = message.Headers.DateSent;
-                        emailData.SentOn = message.Headers.DateSent;
+                        DateTime d = message.Headers.DateSent.LocalDateTime;
+                        emailData.SentOn = message.Headers.DateSent.LocalDateTime;
                         if (message.Headers.From != null)
                         {
                             emailData.SenderName = message.Headers.From.DisplayName;

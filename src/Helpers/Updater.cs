@@ -88,7 +88,7 @@ namespace Melratra.Helpers
 				System.Deployment.Application.UpdateCheckInfo? info = null;
 				if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
 				{
-					Telemetry.TrackEvent("Update", new() { { "ClickOnce", "Getting update" } });
+					Telemetry.TrackEvent("Update", new System.Collections.Generic.Dictionary<string, string>() { { "ClickOnce", "Getting update" } });
 					System.Deployment.Application.ApplicationDeployment ad;
 					ad = System.Deployment.Application.ApplicationDeployment.CurrentDeployment;
 					MyEventAggregator.InfoMessage("Verifying update...");
@@ -171,13 +171,13 @@ namespace Melratra.Helpers
 				{
 					await client.DownloadFileTaskAsync(downloadLink, destination);
 				}
-				Telemetry.TrackEvent("Update", new() { { "Portable", "Downloaded" } });
+				Telemetry.TrackEvent("Update", new System.Collections.Generic.Dictionary<string, string>() { { "Portable", "Downloaded" } });
 			}
 			catch (Exception ex)
 			{
                 MyEventAggregator.LogMessage2(Resources.MSG_E_UpdateDownloadError, ex.Message);
                 Log.Error(ex, "Update download error");
-				Telemetry.TrackEvent("Update", new() { { "Portable", "Failed" + ex.Message } });
+				Telemetry.TrackEvent("Update", new System.Collections.Generic.Dictionary<string, string>() { { "Portable", "Failed" + ex.Message } });
 
 				return false;
 			}
@@ -289,7 +289,7 @@ namespace Melratra.Helpers
 				{
 					await client.DownloadFileTaskAsync(downloadLink, downloadedFileName);
 				}
-				Telemetry.TrackEvent("Update", new() { { "Installer", "Downloaded" } });
+				Telemetry.TrackEvent("Update", new System.Collections.Generic.Dictionary<string, string>() { { "Installer", "Downloaded" } });
 
 				Log.Information("Latest version downloaded as " + downloadedFileName);
                 
@@ -298,7 +298,7 @@ namespace Melratra.Helpers
 			{
                 MyEventAggregator.LogMessage2(Resources.MSG_E_UpdateDownloadError, ex.Message);
                 Log.Error(ex, "Update download error");
-				Telemetry.TrackEvent("Update", new() { { "Installer", "Failed" + ex.Message } });
+				Telemetry.TrackEvent("Update", new System.Collections.Generic.Dictionary<string, string>() { { "Installer", "Failed" + ex.Message } });
 				return null;
 			}
 
@@ -368,7 +368,7 @@ namespace Melratra.Helpers
                 catch { }
 				await Task.Delay(300);
 
-                Telemetry.TrackEvent("Update", new() { { "Connector", "Downloaded" } });
+                Telemetry.TrackEvent("Update", new System.Collections.Generic.Dictionary<string, string>() { { "Connector", "Downloaded" } });
 
 				if (cHelperFiles.FileExists(connectorExePath))
                 {
@@ -396,7 +396,7 @@ namespace Melratra.Helpers
             catch (Exception ex) 
 			{
                 Log.Error(ex, "Connector download error");
-				Telemetry.TrackEvent("Update", new() { { "Connector", "Failed at " + ex.Message } });
+				Telemetry.TrackEvent("Update", new System.Collections.Generic.Dictionary<string, string>() { { "Connector", "Failed at " + ex.Message } });
 				Telemetry.TrackException(ex);
                 SimpleMessageBox msg = new("Error downloading Connector." + Environment.NewLine + ex.Message, MessageBoxButton.OK, null);
                 msg.ShowDialog();
