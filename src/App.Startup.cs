@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Windows;
+using Serilog;
+using SingleInstanceApplication3;
+
+namespace Melratra
+{
+    public partial class App
+    {
+        /// <summary>
+        /// A later start hands its arguments to the running instance and ends here. The first
+        /// start (or one whose hand-over failed) starts the log and shows WindowManager, the
+        /// splash and tray window that opens the browser windows.
+        /// </summary>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            CommandLineArgs = e.Args;
+
+            if (!ApplicationInstanceManager.CreateSingleInstance("Melratra", e.Args, ArgumentsReceived))
+            {
+                Shutdown(0);
+                return;
+            }
+
+            // A file per day, logs\OCLog<yyyyMMdd>.txt in the settings folder, which the tray's
+            // "Open log" opens.
+            Log.Logger = new LoggerConfiguration()
+                .WriteTo.File(Path.Combine(SettingsManager.AllSettingsDir, "logs", "OCLog.txt"), rollingInterval: RollingInterval.Day)
+                .WriteTo.Sink(new CustomLogSink())
+                .CreateLogger();
+
+            base.OnStartup(e);
+
+            new WindowManager().Show();
+        }
+
+        /// <summary>
+        /// Arguments of a later start arrive on the listener's thread. OpenFromArgs ignores them
+        /// until start-up has finished.
+        /// </summary>
+        private void ArgumentsReceived(string[] args)
+        {
+            Dispatcher.BeginInvoke(new Action(() => WindowManager.Instance?.OpenFromArgs(args)));
+        }
+    }
+}
