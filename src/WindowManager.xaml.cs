@@ -960,7 +960,7 @@ namespace Melratra
                     // The saved placements of the tool windows are then cleared.
                     var lastUsedWindow = SwitchToLastUsedWindow(false);
 
-                    Helpers.HelperWindow.ResetWindowPositionToMain(lastUsedWindow);
+                    HelperWindow.ResetWindowPositionToMain(lastUsedWindow);
 
                     Properties.Settings.Default.WindowPlacementFileAutomator = "";
                     Properties.Settings.Default.WindowPlacementPreview = "";
@@ -1200,7 +1200,7 @@ namespace Melratra
             // slid in here.
             if (sideIn)
             {
-                Helpers.HelperWindow.SlideWindowIn(win);
+                HelperWindow.SlideWindowIn(win);
             }
 
             return win;
