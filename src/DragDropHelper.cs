@@ -15,7 +15,6 @@ using System.Windows.Input;
 using System.Collections.Specialized;
 using Serilog;
 using Melratra.V4;
-using Melratra.Others;
 using File = Alphaleonis.Win32.Filesystem.File;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 using Directory = Alphaleonis.Win32.Filesystem.Directory;

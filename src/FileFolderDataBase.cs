@@ -3,8 +3,6 @@ using LiteDB;
 using Newtonsoft.Json;
 using Melratra.Helpers;
 using Melratra.Properties;
-using Melratra.SearchProc;
-using Melratra.Services;
 using Melratra.V4;
 using System;
 using System.ComponentModel;

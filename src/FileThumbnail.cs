@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
-using Melratra.Classes.UI.Icons;
 
 namespace Melratra;
 

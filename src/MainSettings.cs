@@ -1,7 +1,4 @@
 using Hardcodet.Wpf.TaskbarNotification;
-using Melratra.Interfaces;
-using Melratra.Library;
-using Melratra.Models;
 using Serilog;
 using System;
 using System.Collections.Concurrent;
@@ -634,10 +631,10 @@ namespace Melratra
                 // on the next read.
                 if (fileViewDesignDefault == null)
                 {
-                    var x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName(Melratra.Properties.Settings.Default.FileViewDefaultName);
+                    var x = FileViewDesigner.LoadFileViewDesignByName(Melratra.Properties.Settings.Default.FileViewDefaultName);
                     if (x == null) //in-case the user deleted all XMLs and recreated settings file (would have been blank)
                     {
-                        x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName("Default");
+                        x = FileViewDesigner.LoadFileViewDesignByName("Default");
                         if (x == null) //still nothing, try create dummy xml
                             x = FileRendererHelper.CreateDummyFileViewDesign2();
                     }
@@ -654,10 +651,10 @@ namespace Melratra
             {
                 if (fileViewDesignThumbnail == null)
                 {
-                    var x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName(Melratra.Properties.Settings.Default.FileViewThumbnailName);
+                    var x = FileViewDesigner.LoadFileViewDesignByName(Melratra.Properties.Settings.Default.FileViewThumbnailName);
                     if(x == null)
                     {
-                        x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName("Thumbnail Grid");
+                        x = FileViewDesigner.LoadFileViewDesignByName("Thumbnail Grid");
                         if (x == null)
                             x = FileRendererHelper.CreateDummyFileViewDesign2();
                     }
@@ -674,7 +671,7 @@ namespace Melratra
             {
                 if (fileViewDesignDefaultNameOnly == null)
                 {
-                    var x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName("Name Only");
+                    var x = FileViewDesigner.LoadFileViewDesignByName("Name Only");
                     if(x == null)
                         x = FileRendererHelper.CreateDummyFileViewDesign2();
 
@@ -690,7 +687,7 @@ namespace Melratra
             {
                 if (fileViewDesignSearch == null)
                 {
-                    var x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName("Search");
+                    var x = FileViewDesigner.LoadFileViewDesignByName("Search");
                     if (x == null)
                         x = FileRendererHelper.CreateDummyFileViewDesign2();
 
@@ -705,7 +702,7 @@ namespace Melratra
             {
                 if (fileViewDesignSearchPath == null)
                 {
-                    var x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName("SearchPath");
+                    var x = FileViewDesigner.LoadFileViewDesignByName("SearchPath");
                     if (x == null)
                         x = FileRendererHelper.CreateDummyFileViewDesign2();
 
@@ -734,7 +731,7 @@ namespace Melratra
             {
                 if (fileViewDesignDefaultPath == null)
                 {
-                    var x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName("DefaultPath");
+                    var x = FileViewDesigner.LoadFileViewDesignByName("DefaultPath");
                     if (x == null)
                         x = FileRendererHelper.CreateDummyFileViewDesignFavorites();
 
@@ -750,7 +747,7 @@ namespace Melratra
             {
                 if (fileViewDesignDefaultTab == null)
                 {
-                    var x = Files.Interfaces.FileViewDesigner.LoadFileViewDesignByName("DefaultTab");
+                    var x = FileViewDesigner.LoadFileViewDesignByName("DefaultTab");
                     if (x == null)
                         x = FileRendererHelper.CreateDummyFileViewDesignTabs();
 

@@ -1,8 +1,6 @@
 using Alphaleonis.Win32.Filesystem;
 using Jam.Shell;
-using Melratra.Dialogs;
 using Melratra.Helpers;
-using Melratra.kernel;
 using Melratra.Properties;
 using Serilog;
 using System;
@@ -1095,11 +1093,11 @@ namespace Melratra
 
             if (PathsType == PathTypes.Tabs)
             {
-                Melratra.Helpers.HelperUI.PlaceDialogOverElementFixY(Window.GetWindow(this), textWindow, sender, true);
+                Melratra.HelperUI.PlaceDialogOverElementFixY(Window.GetWindow(this), textWindow, sender, true);
             }
             else
             {
-                Melratra.Helpers.HelperUI.PlaceDialogOverElement(Window.GetWindow(this), textWindow, sender, true);
+                Melratra.HelperUI.PlaceDialogOverElement(Window.GetWindow(this), textWindow, sender, true);
             }
 
 

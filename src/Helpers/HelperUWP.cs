@@ -1,5 +1,4 @@
 using Alphaleonis.Win32.Filesystem;
-using Melratra.ViewModels;
 using Serilog;
 using System;
 using System.Collections.Generic;
