@@ -30,7 +30,7 @@ namespace Melratra {
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
 			var path = (string)value;
-			var proot = config.Default.pathDispMode == "ROOT";
+			var proot = Properties.Settings.Default.pathDispMode == "ROOT";
 			
 			if (path.IsNullOrEmpty()) return "This PC";
 			if (path == "::{MyComputer}") return "This PC";

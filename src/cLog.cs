@@ -568,7 +568,7 @@ namespace Melratra
                 results.Add("FixLongPathOp", Settings.Default.FixLongPathOp.ToString());
                 results.Add("SearchHiddenBackgroundImage", Settings.Default.SearchHiddenBackgroundImage.ToString());
                 results.Add("LiveSorting", Settings.Default.LiveSorting.ToString());
-                results.Add("VideoDownloadCMD", Settings.Default.SentOnDateFormat.ToString());
+                results.Add("VideoDownloadCMD", Settings.Default.VideoDownloadCMD.ToString());
                 results.Add("AudioDownloadCMD", Settings.Default.AudioDownloadCMD.ToString());
                 results.Add("UseExplorerDialogForRename", Settings.Default.UseExplorerDialogForRename.ToString());
                 results.Add("ExtensionsExecutable", Settings.Default.ExtensionsExecutable.ToString());

@@ -1987,6 +1987,18 @@ namespace Melratra.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string pathDispMode {
+            get {
+                return ((string)(this["pathDispMode"]));
+            }
+            set {
+                this["pathDispMode"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool PowerToysSvgWorkaround {
             get {
@@ -3116,6 +3128,18 @@ namespace Melratra.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool TrimLeadingSpaces {
+            get {
+                return ((bool)(this["TrimLeadingSpaces"]));
+            }
+            set {
+                this["TrimLeadingSpaces"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool UpdateToVersionAhead {
             get {
                 return ((bool)(this["UpdateToVersionAhead"]));
@@ -3530,6 +3554,18 @@ namespace Melratra.Properties {
             }
             set {
                 this["VKeyboardAllow"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string VideoDownloadCMD {
+            get {
+                return ((string)(this["VideoDownloadCMD"]));
+            }
+            set {
+                this["VideoDownloadCMD"] = value;
             }
         }
         
