@@ -165,8 +165,11 @@ namespace Melratra {
 			EndSelection();
 		}
 
+		/// <summary>
+		/// Capture lost by the list itself (not by an element inside it) ends the rectangle.
+		/// </summary>
 		private void OnLostMouseCapture(object sender, MouseEventArgs e) {
-			if (selecting) {
+			if (selecting && e.OriginalSource == listBox) {
 				EndSelection();
 			}
 		}
