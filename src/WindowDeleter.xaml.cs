@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Melratra;
-using Melratra.Classes;
 using ModernWpf.Controls;
 using System.Runtime.CompilerServices;
 using Alphaleonis.Win32.Filesystem;
@@ -28,14 +27,14 @@ namespace Melratra
             deleteWorker.ProgressChanged += OnProgressChanged;
             deleteWorker.RunWorkerCompleted += OnWorkCompleted;
             // Forces permanent deletion when the first path contains exactly two '^', or is a UNC
-            // path with three separators (for example \\server\share\x), or when the modifier-key
-            // test on its first character passes.
+            // path with three separators (for example \\server\share\x), or when Shift alone is
+            // held.
             if (sc[0].Count(c => c == '^') == 2
                 || (sc[0].StartsWith(@"\\") && sc[0].Count(c => c == Path.DirectorySeparatorChar) == 3)
-                || sc[0][0].IsModifierKeyPressed(true, false, false))
+                || System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Shift)
                 delpermanent = true;
             this.deleteWorker.DeletePermanently = delpermanent;
-            this.Topmost = AppSettings.TopMost;
+            this.Topmost = Properties.Settings.Default.TopMost;
             deleteWorker.RunWorkerAsync(sc);
             // If the worker is not busy right after starting, the window closes with a false
             // result. DialogResult only applies when the window was shown with ShowDialog.
