@@ -78,7 +78,7 @@ namespace Melratra
             {
                 using (new WaitCursor())
                 {
-                    string rt = File.GetRootAlias();
+                    string rt = string.Empty;
                     System.IO.DriveInfo[] dilist = System.IO.DriveInfo.GetDrives().OrderBy(x => x.DriveType.ToString()).ThenBy(y => y.Name).ToArray();
 
                     var network = dilist.FirstOrDefault(x => x.DriveType == System.IO.DriveType.Network);
@@ -111,7 +111,7 @@ namespace Melratra
                     {
                         if (di.DriveType != System.IO.DriveType.Network)
                         {
-                            Logger.Log("Find Volume : " + di.Name);
+                            Serilog.Log.Information("Find Volume : " + di.Name);
                             // n starts as null, and += with a string gives just that string, so no
                             // null check is needed.
                             string n = null;
@@ -121,15 +121,15 @@ namespace Melratra
                                 // A drive reporting zero total size gets an empty label; reading a
                                 // drive that is not ready throws, and that drive is logged and
                                 // skipped.
-                                n += di.TotalSize == 0 ? "" : (Settings.ByteToString(di.AvailableFreeSpace) + " free of " +
-                                                               Settings.ByteToString(di.TotalSize));
+                                n += di.TotalSize == 0 ? "" : (ByteToString(di.AvailableFreeSpace) + " free of " +
+                                                               ByteToString(di.TotalSize));
                                 DriveInfo did = new DriveInfo(rt + di.Name);
                                 tList.Add(did);
                                 did.UpdateDisplayName(n);
                             }
                             catch (Exception ex)
                             {
-                                Logger.Log(ex.ToString());
+                                Serilog.Log.Error(ex.ToString());
                             }
                         }
                     }
@@ -173,11 +173,8 @@ namespace Melratra
 
                 //populate sub folders
                 bool bFullyQualified = File.Exists(aPath);
-                // Relative paths always take DirectoryInfoExt; rooted paths use it only when the
-                // setting asks for it.
-                di = MelratraSettings.Instance.UseDirectoryInfoExt || !Path.IsPathRooted(aPath)
-                        ? (FileSystemInfo)new DirectoryInfoExt(aPath)
-                        : new DirectoryInfo(aPath);
+                // AlphaFS's DirectoryInfo takes relative and rooted paths, long ones too.
+                di = new DirectoryInfo(aPath);
 
                 // The direct cast expects a DirectoryInfo, and a path that names a file is never
                 // indexed.
@@ -186,7 +183,7 @@ namespace Melratra
             }
             catch (Exception ex)
             {
-                Logger.Log(ex.ToString());
+                Serilog.Log.Error(ex.ToString());
             }
         }
         /// <summary>
@@ -208,9 +205,10 @@ namespace Melratra
 
             try
             {
-                // Every entry is rebuilt through the Ext wrappers before it is listed.
+                // Every entry is rebuilt as a new AlphaFS DirectoryInfo or FileInfo of its full path
+                // before it is listed.
                 var select = fsi.Select(x =>
-                    (x.IsDirectory ? (FileSystemInfo)new DirectoryInfoExt(x.Name, true, x as DirectoryInfo).DirectoryInfo : new FileInfoExt(x.Name).FileInfo)).ToList();
+                    (x is DirectoryInfo ? (FileSystemInfo)new DirectoryInfo(x.FullName) : new FileInfo(x.FullName))).ToList();
 
                 bool result = await Populate(select);
 
@@ -218,7 +216,7 @@ namespace Melratra
             }
             catch (Exception ex)
             {
-                Logger.Log("3 : " + ex);
+                Serilog.Log.Error("3 : " + ex);
             }
             return false;
         }
