@@ -2,7 +2,6 @@ using Vanara.PInvoke;
 using System;
 using System.Linq;
 using Melratra;
-using Melratra.Classes;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
@@ -35,8 +34,9 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
-            // Typed text goes to the selected tab only; with no selected tab the input is dropped.
-            columns.SelectedTab?.Data.OnPreviewTextInput(e.Text);
+            // Typed text goes to the active list of the columns only; with no active list the
+            // input is dropped.
+            columns.CurrentFilesListBox?.FilterByLetter(e.Text);
         }
 
 
@@ -68,23 +68,23 @@ namespace Melratra
         {
             bool close = false;
 
-            // Only a path that contains '^' and lies on the ejected drive is handed to the tab;
-            // for any other path the window stays open. For example, with drive "E:\" the tab
-            // receives "E.lnk".
+            // Only a path that contains '^' and lies on the ejected drive closes the window, as the
+            // program closes the tabs that show an ejected drive; for any other path the window
+            // stays open.
             if (CurrentPath.Item2.Contains("^") && CurrentPath.Item2.StartsWith(drive))
             {
-                close = columns.SelectedTab.Data.DisplayRecursiveOnLostDrive(drive.Replace(":\\",".lnk"));
+                close = true;
             }
            
             if(close)
             {
-                (Application.Current.MainWindow as TestWindow)?.ShowMessage($"{drive} was ejected successfully. This windows is now closing {DateTime.Now.ToString()}",6,true);
+                MyEventAggregator.InfoMessage($"{drive} was ejected successfully. This windows is now closing {DateTime.Now.ToString()}");
 
                 // Leaves the message on screen for five seconds before the host process closes.
                 // The method is async void, so callers do not wait for this delay.
                 await Task.Delay(5000);
 
-                Host.hostprocess.Close();
+                Application.Current.Shutdown();
             }
         }
 
@@ -92,7 +92,7 @@ namespace Melratra
         #region dependency property
         /// <summary>
         /// The callback only fires when SetValue is used. The CLR wrapper below reads and writes
-        /// the selected tab directly and bypasses the property system.
+        /// the path of the columns directly and bypasses the property system.
         /// </summary>
         public static readonly DependencyProperty CurrentPathProperty =
            DependencyProperty.Register(nameof(CurrentPath), typeof(Tuple<string,string>), typeof(TestWindow), new PropertyMetadata(PathPropertyChanged));
@@ -100,10 +100,10 @@ namespace Melratra
         public Tuple<string, string> CurrentPath
         {
 
-            // Throws when no tab is selected, because SelectedTab is dereferenced without a null
-            // check.
-            get { return columns.SelectedTab.Data.CurrentPath; }
-            set { columns.SelectedTab.Data.CurrentPath = value; }
+            // Throws when the columns show no path, because CurrentPath is dereferenced without a
+            // null check. Both items hold the path.
+            get { return new Tuple<string, string>(columns.CurrentPath.path, columns.CurrentPath.path); }
+            set { columns.CurrentPath = new SharedPath(value.Item2); }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -117,12 +117,12 @@ namespace Melratra
                 {
                     var testTab = test?.columns;
 
-                    var pane =testTab?.SelectedTab;
+                    var pane =testTab?.CurrentPath;
 
-                    // Throws a NullReferenceException when the window or the selected tab is
-                    // missing, since pane is dereferenced without a null check; the catch block
+                    // Throws a NullReferenceException when the window or the path of its columns
+                    // is missing, since pane is dereferenced without a null check; the catch block
                     // rethrows it unchanged.
-                    if (pane.Data.CurrentPath == null)
+                    if (pane.path == null)
                         return;
                 }
                 catch (Exception)
@@ -271,7 +271,7 @@ namespace Melratra
             // and owner handling below.
             if (force)
             {
-                WinApi.i.SetForegroundWindow(new WinWrapper(this).Handle);
+                User32.SetForegroundWindow(new System.Windows.Interop.WindowInteropHelper(this).Handle);
                 return true;
             }
 
@@ -329,7 +329,7 @@ namespace Melratra
             try
             {
 
-                WinApi.i.GetWindowRect(WinApi.i.GetForegroundWindow(), out RECT rect);
+                User32.GetWindowRect(User32.GetForegroundWindow(), out RECT rect);
 
             }
             catch (Exception ex)

@@ -1,6 +1,6 @@
 // Stands in for Vanara.PInvoke.User32 (the User32.dll part of the Vanara library), which no
-// registry here serves: window placement, foreground window, keys, system metrics and the menu
-// calls the program makes. Each member calls user32.dll.
+// registry here serves: window placement and rectangle, foreground window, keys, system metrics
+// and the menu calls the program makes. Each member calls user32.dll.
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
@@ -95,6 +95,14 @@ namespace Vanara.PInvoke
 
         [DllImport(Lib)]
         public static extern HWND GetForegroundWindow();
+
+        [DllImport(Lib)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool SetForegroundWindow(HWND hWnd);
+
+        [DllImport(Lib, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool GetWindowRect(HWND hWnd, out RECT lpRect);
 
         [DllImport(Lib)]
         public static extern short GetAsyncKeyState(int vKey);
