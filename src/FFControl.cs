@@ -28,7 +28,7 @@ namespace Melratra
         public static bool IsFFControl2Busy = false;
         string currentName = "";
         BufferedFileWatcher _FSWNEW;
-        FSW _FSW;
+        FileWatcher _FSW;
         Stopwatch FSWBufferFlushTimer;
         long FSWBufferFlushTime = 0;
         /// <summary>
@@ -221,19 +221,19 @@ namespace Melratra
             // Focus is restored only when the grid goes from a zero width or height to a real
             // size, so the selected item is scrolled into view once the panel has been laid out,
             // not on every resize.
-            if ((e.PreviousSize.Width == 0 || e.PreviousSize.Height == 0) && e.NewSize.Width > 0 & e.NewSize.Height > 0) KeyboardFocusSelected();
+            if ((e.PreviousSize.Width == 0 || e.PreviousSize.Height == 0) && e.NewSize.Width > 0 & e.NewSize.Height > 0) FocusSelected();
         }
 
         bool suppressPreviewUpdate = false;
 
         private void HideToggle_Checked(object sender, RoutedEventArgs e)
         {
-            SetFFType(FFTypes.BROWSER);
+            SetFFType(FFTypes.Explorer);
         }
 
         private void HideToggle_Unchecked(object sender, RoutedEventArgs e)
         {
-            SetFFType(FFTypes.NONE);
+            SetFFType(FFTypes.Hide);
         }
 
         /// <summary>
@@ -310,9 +310,9 @@ namespace Melratra
                     // The panel's own Tag, compared case-insensitively, decides where the
                     // direction is stored. "explorer1" and "explorer2" have their own settings,
                     // and any other Tag writes the common setting.
-                    if (this.Tag.ToString().ToLower() == "explorer1") Properties.Settings.Default.FFControl1SortDirection = ListSortDirection.Ascending;
-                    else if (this.Tag.ToString().ToLower() == "explorer2") Properties.Settings.Default.FFControl2SortDirection = ListSortDirection.Ascending;
-                    else Properties.Settings.Default.DefaultSortDirection = ListSortDirection.Ascending;
+                    if (this.Tag.ToString().ToLower() == "explorer1") AppSettings.Default.FFControl1SortDirection = ListSortDirection.Ascending;
+                    else if (this.Tag.ToString().ToLower() == "explorer2") AppSettings.Default.FFControl2SortDirection = ListSortDirection.Ascending;
+                    else AppSettings.Default.PanelsCommonSortDirection = ListSortDirection.Ascending;
 
                     break;
                 case ListSortDirection.Descending:
@@ -328,9 +328,9 @@ namespace Melratra
                         if (t.Contains("Descend")) rbc.IsChecked = true;
                         else rbc.IsChecked = false;
                     }
-                    if (this.Tag.ToString().ToLower() == "explorer1") Properties.Settings.Default.FFControl1SortDirection = ListSortDirection.Descending;
-                    else if (this.Tag.ToString().ToLower() == "explorer2") Properties.Settings.Default.FFControl2SortDirection = ListSortDirection.Descending;
-                    else Properties.Settings.Default.DefaultSortDirection = ListSortDirection.Descending;
+                    if (this.Tag.ToString().ToLower() == "explorer1") AppSettings.Default.FFControl1SortDirection = ListSortDirection.Descending;
+                    else if (this.Tag.ToString().ToLower() == "explorer2") AppSettings.Default.FFControl2SortDirection = ListSortDirection.Descending;
+                    else AppSettings.Default.PanelsCommonSortDirection = ListSortDirection.Descending;
                     break;
                 default:
                     break;
@@ -364,7 +364,7 @@ namespace Melratra
                 }
                 // Links are counted but never coloured. Directories get DCL and everything else
                 // gets ColorFC.
-                if (!x.EntryInfo.IsSymbolicLink)
+                if (!x.IsLink)
                 {
                     if (x.Attributes.HasFlag(FileAttributes.Directory))
                     {
@@ -402,7 +402,7 @@ namespace Melratra
 
         public void AddToFileCollection(List<object> l)
         {
-            CollFFItems.AddRange(l);
+            CollFFItems.AddSRange(l);
         }
 
         public void Clear()

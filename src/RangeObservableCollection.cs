@@ -43,26 +43,6 @@ namespace Melratra
         }
 
         /// <summary>
-        /// Removes the items, raising a single Reset instead of one Remove event per item.
-        /// </summary>
-        public void RemoveRange(IEnumerable<T> list)
-        {
-            if (list == null)
-            {
-                return;
-            }
-
-            _suppressNotification = true;
-
-            foreach (T item in list)
-            {
-                this.Remove(item);
-            }
-            _suppressNotification = false;
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-        }
-
-        /// <summary>
         /// The clear and all the adds reach listeners as one Reset.
         /// </summary>
         public void ClearAndAddRange(IEnumerable<T> list)

@@ -7,17 +7,21 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Melratra;
+using Melratra.Classes;
 using static Melratra.GlobalPaths;
+using static Melratra.Classes.Utils;
 
 using System.Reflection.Emit;
 using System.Security.Cryptography;
 
+using u = Melratra.Classes.Utils;
 using Alphaleonis.Win32.Filesystem;
 using Alphaleonis.Win32;
 using File = Alphaleonis.Win32.Filesystem.File;
 using Directory = Alphaleonis.Win32.Filesystem.Directory;
 using DirectoryInfo = Alphaleonis.Win32.Filesystem.DirectoryInfo;
 using Path = Alphaleonis.Win32.Filesystem.Path;
+using ShellBrowser;
 using System.Runtime.CompilerServices;
 
 namespace Melratra
@@ -67,7 +71,7 @@ namespace Melratra
         public void UpdateSelectedTab()
         {
 
-            Tabs.ControlOpenTab(TabListBox.SelectedValue as Tuple<string, string>);
+            Tabs.ControlOpenTab(SelectedTab);
         }
 
 
@@ -80,7 +84,7 @@ namespace Melratra
             string picker()
             {
                 // Returns default when history holds fewer than two entries.
-                ILiteCollection<Tuple<string, string>> liteCollection = AppDB.SingleInstanceDB.GetCollection<Tuple<string, string>>("history");
+                LiteCollection<Tuple<string, string>> liteCollection = AppDB.SingleInstanceDB.GetCollection<Tuple<string, string>>("history");
                 HashSet<Tuple<string, string>> tuples = new HashSet<Tuple<string, string>>();
                 Tuple<string, string> t;
 
@@ -159,7 +163,7 @@ namespace Melratra
                 return;
             }
 
-            AddTab(Tabs = new cPath(newpath, false), shouldOpen);
+            AddTab(Tabs = new cPath(newpath), shouldOpen);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -173,8 +177,8 @@ namespace Melratra
             // only when the same key and path are not already stored, which keeps history free of
             // duplicates.
             Tuple<string, string> tp = new Tuple<string, string>("A"+AppSettings.select, newpath);
-            Tabs = new cPath(newpath, false);
-            if (AppDB.SingleInstanceDB.GetCollection<Tuple<string, string>>("history").FindAll().Any(u => u.Item1.Equals(tp.Item1) && u.Item2.Equals(tp.Item2)) == false)
+            Tabs = new cPath(newpath);
+            if (AppDB.SingleInstanceDB.GetCollection<Tuple<string, string>>("history").Any(u => u.Item1.Equals(tp.Item1) && u.Item2.Equals(tp.Item2)) == false)
             {
                 AppDB.SingleInstanceDB.GetCollection<Tuple<string, string>>("history").Insert(tp);
             }
