@@ -110,7 +110,7 @@ namespace Melratra
         {
             try
             {
-                SettingsWindow2 settingsWnd = new SettingsWindow2();
+                SettingsWindow settingsWnd = new SettingsWindow();
                 settingsWnd.Owner = win;
                 settingsWnd.ShowDialog();
 

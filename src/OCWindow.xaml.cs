@@ -20,7 +20,6 @@ using Path = Alphaleonis.Win32.Filesystem.Path;
 using File = Alphaleonis.Win32.Filesystem.File;
 using Directory = Alphaleonis.Win32.Filesystem.Directory;
 using Alphaleonis.Win32.Filesystem;
-using HelperLibrary;
 using Melratra.Helpers;
 
 namespace Melratra {
@@ -132,7 +131,7 @@ namespace Melratra {
                 return;
             }
             FrameworkElement ATipTarget;
-            if(_ocWindowProperties.browsersLayoutSplit == BrowsersLayoutSPlit.Columns) {
+            if(_ocWindowProperties.browsersLayoutSplit == BrowsersLayoutSplits.Horizontal) {
                 tb.TipText = Properties.Resources.DividerButtonsHorizontalLayout_TT;
                 // The target is found by name in the visual tree, and the tip is centred on it.
                 // Only the columns layout moves it 30 px up.
@@ -200,7 +199,7 @@ namespace Melratra {
                 this.MainGrid.Children.Add(flyout);
             }
             if(b) {
-                if(_ocWindowProperties.browsersLayoutSplit == BrowsersLayoutSPlit.Columns) {
+                if(_ocWindowProperties.browsersLayoutSplit == BrowsersLayoutSplits.Horizontal) {
                     flyout.Margin = new Thickness(0, 64, 0, 0);
                 } else {
                     // The top is 64 px, plus the column header height of the layout in use unless
@@ -274,7 +273,7 @@ namespace Melratra {
         private void SettingsButton2_Click(object sender, RoutedEventArgs e) {
             try {
                 //previously had a bug with settings window opening when custom theme i set
-                SettingsWindow2 sw = new SettingsWindow2();
+                SettingsWindow sw = new SettingsWindow();
                 sw.Owner = this;
                 sw.ShowDialog();
                 // Settings may have started shutdown. Views and icons are refreshed only if the

@@ -3084,7 +3084,7 @@ namespace Melratra
 
         private void UpdateAccentColor()
         {
-            SettingsWindow2.GetSystemAccentColorAndApply();
+            SettingsWindow.GetSystemAccentColorAndApply();
         }
 
         private void ApplySystemTheme()
