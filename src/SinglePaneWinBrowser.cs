@@ -19,7 +19,7 @@ namespace Melratra
             
         }
 
-        public object CurrentBrowserView { get { return _layout; } }
+        public object CurrentBrowserView { get { return _layout; } set { } }
         public FilesListBox CurrentFLB { get { return _layout.columnsSingle.CurrentFilesListBox; } }
         public ColumnsUserControl CurrentBrowserViewColumns { get { return _layout.columns; } }
         public PathListBox CurrentBrowserViewTabs { get { return _layout.tabs; } }
@@ -63,6 +63,10 @@ namespace Melratra
         public FilesListBox GetInactiveBrowserFlb()
         {
             return null;
+        }
+        public PathListBox GetTabsFromView(object view)
+        {
+            return _layout.tabs;
         }
         public PathListBox GetTabsFromOtherView(object originalSource)
         {
