@@ -1,7 +1,5 @@
 using Alphaleonis.Win32.Filesystem;
 using Melratra.Helpers;
-using Melratra.Helpers.LiteDB;
-using Melratra.Services.Logging;
 using Melratra.V4;
 using System;
 using System.Windows;
