@@ -273,7 +273,7 @@ namespace Melratra {
         private void SettingsButton2_Click(object sender, RoutedEventArgs e) {
             try {
                 //previously had a bug with settings window opening when custom theme i set
-                SettingsWindow2 sw = new SettingsWindow2();
+                SettingsWindow sw = new SettingsWindow();
                 sw.Owner = this;
                 sw.ShowDialog();
                 // Settings may have started shutdown. Views and icons are refreshed only if the
