@@ -289,7 +289,7 @@ namespace Melratra
         }
 
         /// <summary>
-        /// Each exe subfolder holding onecommander.resources.dll counts as a language, named by the
+        /// Each exe subfolder holding melratra.resources.dll counts as a language, named by the
         /// folder. The qps-ploc pseudo-locale is left out. Folders whose names are not cultures
         /// throw and are skipped. "(Windows)" is always first and selected by default.
         /// </summary>
@@ -308,7 +308,7 @@ namespace Melratra
                 {
                     var di = new System.IO.DirectoryInfo(dir);
 
-                    if (di.GetFiles("onecommander.resources.dll").Length != 0)
+                    if (di.GetFiles("melratra.resources.dll").Length != 0)
                     {
                         cuInfo = CultureInfo.GetCultureInfo(di.Name);
                         if (cuInfo.Name != "qps-ploc")

@@ -935,7 +935,7 @@ namespace Melratra
                     // Two fixed name variants formatted through RegistryOpenIn are always
                     // excluded, including when the user list is custom.
                     excludedShellContextMenuItems.Add(String.Format(Properties.ResourcesSettings.RegistryOpenIn, "Melratra"));
-                    excludedShellContextMenuItems.Add(String.Format(Properties.ResourcesSettings.RegistryOpenIn, "One Commander"));
+                    excludedShellContextMenuItems.Add(String.Format(Properties.ResourcesSettings.RegistryOpenIn, "Melratra"));
                 }
                 return excludedShellContextMenuItems;
             }

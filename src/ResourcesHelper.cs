@@ -172,7 +172,7 @@ namespace Melratra
             var installPath = GetResourceDirInstall(subdir);
 
             // Safeguard, because I moved the templates to a different folder in the code
-            // This is necessary for when you install the app to default install folder (c:/onecommander) before you start it
+            // This is necessary for when you install the app to default install folder (c:/melratra) before you start it
             // THis can happen with string later, like MenuIcons, fileAutomator... but not File designs or file icons, so no need for those
             if (subdir == "FileDesigns" || subdir == "MenuIcons" || subdir == "FileAutomator" || subdir == "Scripts" || subdir == "ProgramIcons" || subdir == "MainFolderThumbnail")
             {
@@ -576,7 +576,7 @@ namespace Melratra
             // Fallback for when resources don't exist
             if (MainSettings.Instance.ProgramRelease != ProgramReleases.StoreFree)
             {
-                return System.IO.Path.Combine(ProgramDir, "onecommander.exe");
+                return System.IO.Path.Combine(ProgramDir, "melratra.exe");
             }
 
             Telemetry.TrackException(new Exception(iconPath + " doesn't exist"));

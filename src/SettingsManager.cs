@@ -702,7 +702,7 @@ namespace Melratra
 			}
 			catch (Exception)
 			{
-				//This code ensures Onecommander settings file is saved when there are some issues with the filesystem transactions
+				//This code ensures Melratra settings file is saved when there are some issues with the filesystem transactions
 
 				//We are just making a fallback to old file approach. File might be hijacked for a bit, but that's the tradeoff.
 

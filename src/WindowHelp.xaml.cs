@@ -247,7 +247,7 @@ namespace Melratra
 		{
 			try
 			{
-				Process.Start("https://groups.google.com/forum/#!forum/onecommander");
+				Process.Start("https://groups.google.com/forum/#!forum/melratra");
 			}
 			catch
 			{

@@ -431,7 +431,7 @@ namespace Melratra
 
                     // Compared case-insensitively. The warning appears only when the file exists
                     // and does not mention the exe name.
-                    if (!contents.ToLower().Contains("onecommander.exe"))
+                    if (!contents.ToLower().Contains("melratra.exe"))
                     {
                         Warnings +=  "AlienwareSoundCenter ";
 
@@ -4156,9 +4156,9 @@ namespace Melratra
                 bool wasSuccess = false;
 
                 // The separate updater is used only when the setting is on and
-                // onecommanderupdater.exe sits in the program folder; otherwise the update goes
+                // melratraupdater.exe sits in the program folder; otherwise the update goes
                 // through PowerShell.
-                if (Properties.Settings.Default.UseMelratraUpdater && cHelperFiles.FileExists(System.IO.Path.Combine(ResourcesHelper.ProgramDir,"onecommanderupdater.exe"))) {
+                if (Properties.Settings.Default.UseMelratraUpdater && cHelperFiles.FileExists(System.IO.Path.Combine(ResourcesHelper.ProgramDir,"melratraupdater.exe"))) {
                     wasSuccess = h.StartMelratraUpdater();
                 }
                 else

@@ -662,7 +662,7 @@ namespace Melratra
          {
             try
             {
-               string sname = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "Local\\Microsoft\\WindowsApps\\bravolia.exe -%1";
+               string sname = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "Local\\Microsoft\\WindowsApps\\melratra.exe -%1";
 
                Process proc = new Process();
                ProcessStartInfo procStartInfo = new System.Diagnostics.ProcessStartInfo();
@@ -672,7 +672,7 @@ namespace Melratra
                procStartInfo.FileName = "cmd.exe";
                procStartInfo.RedirectStandardInput = false;
                procStartInfo.UseShellExecute = true;
-               procStartInfo.Arguments = "/c Reg Add \"HKEY_CURRENT_USER\\Software\\Classes\\Directory\\shell\\bravolia\" /ve /t REG_SZ /d \"Open in Melratra\" /f";
+               procStartInfo.Arguments = "/c Reg Add \"HKEY_CURRENT_USER\\Software\\Classes\\Directory\\shell\\melratra\" /ve /t REG_SZ /d \"Open in Melratra\" /f";
                proc.StartInfo = procStartInfo;
                proc.Start();
             }

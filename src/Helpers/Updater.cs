@@ -188,7 +188,7 @@ namespace Melratra.Helpers
 		{
 			try
 			{
-				string updaterPath = Path.Combine(ResourcesHelper.ProgramDir, "onecommanderupdater.exe");
+				string updaterPath = Path.Combine(ResourcesHelper.ProgramDir, "melratraupdater.exe");
 				ProcessStartInfo startInfo = new();
 				startInfo.FileName = updaterPath;
 				if (MainSettings.Instance.ProgramRelease == ProgramReleases.Installed)
@@ -198,7 +198,7 @@ namespace Melratra.Helpers
 				if (Melratra.Properties.Settings.Default.UpdateToVersionAhead)
 					startInfo.Arguments = "/latest";
 				Process.Start(startInfo);
-				Log.Information("onecommanderupdater started");
+				Log.Information("melratraupdater started");
 				return true;
 			}
 			catch (Exception ex)
@@ -261,7 +261,7 @@ namespace Melratra.Helpers
 			}
 			catch { }
 
-			string updaterPath = Path.Combine(ResourcesHelper.ProgramDir, "onecommanderupdater.exe");
+			string updaterPath = Path.Combine(ResourcesHelper.ProgramDir, "melratraupdater.exe");
 			if (File.Exists(updaterPath))
 			{
 				Process.Start(updaterPath);
@@ -410,7 +410,7 @@ namespace Melratra.Helpers
 		{
 			try
 			{
-				var locker = Process.GetProcesses().Where(pr => pr.ProcessName.ToLower() == "onecommanderconnector");
+				var locker = Process.GetProcesses().Where(pr => pr.ProcessName.ToLower() == "melratraconnector");
 				foreach (Process p in locker)
 				{
 					p.Kill();
