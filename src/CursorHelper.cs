@@ -107,9 +107,9 @@ namespace Melratra {
 					info.xHotspot = 1;
 					info.yHotspot = 1;
 					var cursorHandle = CreateIconIndirect(ref info);
-					DeleteObject(info.hbmMask);
-					DeleteObject(info.hbmColor);
-					DestroyIcon(icon);
+					ShellInterop.DeleteObject(info.hbmMask);
+					ShellInterop.DeleteObject(info.hbmColor);
+					cIcon2.DestroyIcon(icon);
 					return CursorInteropHelper.Create(cursorHandle);
 				}
 			}
@@ -129,12 +129,6 @@ namespace Melratra {
 
 		[DllImport("user32.dll")]
 		private static extern SafeCursorHandle CreateIconIndirect(ref IconInfo icon);
-
-		[DllImport("user32.dll")]
-		private static extern bool DestroyIcon(IntPtr hIcon);
-
-		[DllImport("gdi32.dll")]
-		private static extern bool DeleteObject(IntPtr hObject);
 
 		#endregion
 

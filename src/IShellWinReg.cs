@@ -64,7 +64,7 @@ namespace Melratra
                 {
                     Marshal.ReleaseComObject(_shellWindows);
                     _shellWindows = null;
-                    ILFree(_folderPidl);
+                    ShellInterop.ILFree(_folderPidl);
                 }
             }
 
@@ -82,7 +82,7 @@ namespace Melratra
                 }
                 finally
                 {
-                    ILFree(fullPidl);
+                    ShellInterop.ILFree(fullPidl);
                 }
             }
         }
@@ -282,9 +282,6 @@ namespace Melratra
 
         [DllImport("shell32.dll")]
         private static extern uint ILGetSize(IntPtr pidl);
-
-        [DllImport("shell32.dll")]
-        private static extern void ILFree(IntPtr pidl);
 
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         [return: MarshalAs(UnmanagedType.Bool)]

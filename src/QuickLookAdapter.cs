@@ -63,9 +63,9 @@ namespace Melratra
             bool open = false;
             EnumWindows((hwnd, lParam) =>
             {
-                if (IsWindowVisible(hwnd))
+                if (HelperWindow.IsWindowVisible(hwnd))
                 {
-                    GetWindowThreadProcessId(hwnd, out uint processId);
+                    Vanara.PInvoke.User32.GetWindowThreadProcessId(hwnd, out uint processId);
                     if (processIds.Contains(processId))
                     {
                         open = true;
@@ -91,12 +91,5 @@ namespace Melratra
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         private static extern bool EnumWindows(EnumWindowsProc lpEnumFunc, IntPtr lParam);
-
-        [DllImport("user32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
     }
 }
