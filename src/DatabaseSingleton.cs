@@ -73,11 +73,6 @@ namespace Melratra
                 return;
             }
 
-            WriteTagsFile();
-        }
-
-        private void WriteTagsFile()
-        {
             _ = SettingsManager.SaveToFileAsync2(SettingsManager.TagsFullPath, Tags, false);
         }
 

@@ -26,7 +26,6 @@ namespace Melratra
         {
             ResizeToFit = 0x00,
             BiggerSizeOk = 0x01,
-            MemoryOnly = 0x02,
             IconOnly = 0x04,
             ThumbnailOnly = 0x08,
             InCacheOnly = 0x10,
@@ -121,8 +120,6 @@ namespace Melratra
         [Flags]
         internal enum WTS_FLAGS
         {
-            Extract = 0x00,
-            InCacheOnly = 0x01,
             ExtractDoNotCache = 0x20,
             ScaleToRequestedSize = 0x40,
         }
