@@ -18,10 +18,8 @@ namespace Melratra
         private double percentTaken = -1;
 
         /// <summary>
-        /// The drive's handle for device notifications, matched by DrivesManager.FindDriveDataByFileHandle.
-        /// No handle is opened for it, because an open handle would keep the drive from being
-        /// ejected while nothing answers its removal query, so it stays IntPtr.Zero and never
-        /// matches.
+        /// Matched by DrivesManager.FindDriveDataByFileHandle. No handle is opened (it would keep
+        /// the drive from being ejected), so it stays IntPtr.Zero.
         /// </summary>
         public IntPtr driveHandleForFindingDrive = IntPtr.Zero;
 
