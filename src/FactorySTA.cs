@@ -14,36 +14,32 @@ namespace Melratra
     /// </summary>
     internal static class FactorySTA
     {
-        internal static readonly StaTaskScheduler MyStaIcon = new StaTaskScheduler("Icon", 1);
-        internal static readonly StaTaskScheduler MyStaThumb = new StaTaskScheduler("Thumb", 1);
-        internal static readonly StaTaskScheduler MyStaMetadata = new StaTaskScheduler("Metadata", 1);
-        internal static readonly StaTaskScheduler MyStaFolderSize = new StaTaskScheduler("FolderSize", 1);
-        internal static readonly StaTaskScheduler MyStaPreview = new StaTaskScheduler("Preview", 1);
+        internal static readonly StaTaskScheduler MyStaIcon = new StaTaskScheduler("Icon");
+        internal static readonly StaTaskScheduler MyStaThumb = new StaTaskScheduler("Thumb");
+        internal static readonly StaTaskScheduler MyStaMetadata = new StaTaskScheduler("Metadata");
+        internal static readonly StaTaskScheduler MyStaFolderSize = new StaTaskScheduler("FolderSize");
+        internal static readonly StaTaskScheduler MyStaPreview = new StaTaskScheduler("Preview");
 
         /// <summary>
-        /// Runs queued tasks in order on its own STA threads.
+        /// Runs queued tasks in order on its own STA thread.
         /// </summary>
         internal sealed class StaTaskScheduler : TaskScheduler
         {
             private readonly BlockingCollection<Task> _tasks = new BlockingCollection<Task>();
-            private readonly List<Thread> _threads = new List<Thread>();
+            private readonly Thread _thread;
 
-            internal StaTaskScheduler(string name, int threadCount)
+            internal StaTaskScheduler(string name)
             {
-                for (int i = 0; i < threadCount; i++)
+                _thread = new Thread(Run)
                 {
-                    var thread = new Thread(Run)
-                    {
-                        IsBackground = true,
-                        Name = "STA " + name,
-                    };
-                    thread.SetApartmentState(ApartmentState.STA);
-                    _threads.Add(thread);
-                    thread.Start();
-                }
+                    IsBackground = true,
+                    Name = "STA " + name,
+                };
+                _thread.SetApartmentState(ApartmentState.STA);
+                _thread.Start();
             }
 
-            public override int MaximumConcurrencyLevel => _threads.Count;
+            public override int MaximumConcurrencyLevel => 1;
 
             /// <summary>
             /// Drops the tasks still waiting in the queue (they never run); the running ones go
@@ -65,11 +61,11 @@ namespace Melratra
             protected override void QueueTask(Task task) => _tasks.Add(task);
 
             /// <summary>
-            /// A task runs inline only when asked from one of this scheduler's own threads.
+            /// A task runs inline only when asked from this scheduler's own thread.
             /// </summary>
             protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
             {
-                return _threads.Contains(Thread.CurrentThread) && TryExecuteTask(task);
+                return Thread.CurrentThread == _thread && TryExecuteTask(task);
             }
 
             protected override IEnumerable<Task> GetScheduledTasks() => _tasks.ToArray();
