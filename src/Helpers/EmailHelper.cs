@@ -129,7 +129,7 @@ namespace Melratra.Helpers
                     if (attachments != null)
                     {
                         // += on a null field gives just the joined list.
-                        emailData.AttachmentNames += string.Join(Environment.NewLine, attachments);
+                        emailData.AttachmentNames += string.Join(Environment.NewLine, attachments.Select(a => a.FileName));
                         emailData.AttachmentCount = attachments.Count();
                     }
                     if (readBody)
