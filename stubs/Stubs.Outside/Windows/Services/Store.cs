@@ -1,6 +1,5 @@
 // Stands in for the Windows Runtime Store API (Windows.Services.Store). A billing stand-in: it
-// always answers unpaid, with no app licence, no add-on, and no purchase completed. Only the tests
-// (Melratra.Tests, through the internal members) can set another licence or add-on.
+// always answers unpaid, with no app licence, no add-on, and no purchase completed.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -18,16 +17,6 @@ namespace Windows.Services.Store
 
     public sealed class StoreContext : CallUWP.IInitializeWithWindow
     {
-        /// <summary>
-        /// Set only by tests; null answers unpaid.
-        /// </summary>
-        internal static StoreAppLicense AppLicenseForTests;
-
-        /// <summary>
-        /// Set only by tests; null means the app has no add-on.
-        /// </summary>
-        internal static StoreProduct AddOnForTests;
-
         private StoreContext()
         {
         }
@@ -46,17 +35,17 @@ namespace Windows.Services.Store
 
         public Task<StoreAppLicense> GetAppLicenseAsync()
         {
-            return Task.FromResult(AppLicenseForTests ?? new StoreAppLicense(false, false, default(DateTimeOffset)));
+            return Task.FromResult(new StoreAppLicense());
         }
 
         public Task<StoreProductQueryResult> GetAssociatedStoreProductsAsync(IEnumerable<string> productKinds)
         {
-            return Task.FromResult(new StoreProductQueryResult(AddOns()));
+            return Task.FromResult(new StoreProductQueryResult());
         }
 
         public Task<StoreProductQueryResult> GetStoreProductsAsync(IEnumerable<string> productKinds, IEnumerable<string> storeIds)
         {
-            return Task.FromResult(new StoreProductQueryResult(AddOns()));
+            return Task.FromResult(new StoreProductQueryResult());
         }
 
         /// <summary>
@@ -64,32 +53,22 @@ namespace Windows.Services.Store
         /// </summary>
         public Task<StoreProductResult> GetStoreProductForCurrentAppAsync()
         {
-            return Task.FromResult(new StoreProductResult(new StoreProduct(string.Empty, false)));
+            return Task.FromResult(new StoreProductResult());
         }
 
         public Task<StorePurchaseResult> RequestPurchaseAsync(string storeId)
         {
-            return Task.FromResult(new StorePurchaseResult(StorePurchaseStatus.NotPurchased));
-        }
-
-        private static Dictionary<string, StoreProduct> AddOns()
-        {
-            var products = new Dictionary<string, StoreProduct>();
-            if (AddOnForTests != null)
-            {
-                products.Add(AddOnForTests.Title, AddOnForTests);
-            }
-            return products;
+            return Task.FromResult(new StorePurchaseResult());
         }
     }
 
+    /// <summary>
+    /// No licence: not active, no trial, no add-on licence.
+    /// </summary>
     public sealed class StoreAppLicense
     {
-        internal StoreAppLicense(bool isActive, bool isTrial, DateTimeOffset expirationDate)
+        internal StoreAppLicense()
         {
-            IsActive = isActive;
-            IsTrial = isTrial;
-            ExpirationDate = expirationDate;
         }
 
         public bool IsActive { get; }
@@ -98,9 +77,6 @@ namespace Windows.Services.Store
 
         public DateTimeOffset ExpirationDate { get; }
 
-        /// <summary>
-        /// Always empty: the stand-in knows no add-on licence.
-        /// </summary>
         public IReadOnlyDictionary<string, StoreLicense> AddOnLicenses { get; } = new Dictionary<string, StoreLicense>();
     }
 
@@ -115,15 +91,16 @@ namespace Windows.Services.Store
         public bool IsActive { get; }
     }
 
+    /// <summary>
+    /// The app itself, not in the user's collection; buying it does not complete.
+    /// </summary>
     public sealed class StoreProduct
     {
-        internal StoreProduct(string title, bool isInUserCollection)
+        internal StoreProduct()
         {
-            Title = title;
-            IsInUserCollection = isInUserCollection;
         }
 
-        public string Title { get; }
+        public string Title { get; } = string.Empty;
 
         public bool IsInUserCollection { get; }
 
@@ -131,42 +108,42 @@ namespace Windows.Services.Store
 
         public Task<StorePurchaseResult> RequestPurchaseAsync()
         {
-            return Task.FromResult(new StorePurchaseResult(StorePurchaseStatus.NotPurchased));
+            return Task.FromResult(new StorePurchaseResult());
         }
     }
 
+    /// <summary>
+    /// No products.
+    /// </summary>
     public sealed class StoreProductQueryResult
     {
-        internal StoreProductQueryResult(IReadOnlyDictionary<string, StoreProduct> products)
+        internal StoreProductQueryResult()
         {
-            Products = products;
         }
 
-        public IReadOnlyDictionary<string, StoreProduct> Products { get; }
+        public IReadOnlyDictionary<string, StoreProduct> Products { get; } = new Dictionary<string, StoreProduct>();
 
         public Exception ExtendedError { get; }
     }
 
     public sealed class StoreProductResult
     {
-        internal StoreProductResult(StoreProduct product)
+        internal StoreProductResult()
         {
-            Product = product;
         }
 
-        public StoreProduct Product { get; }
+        public StoreProduct Product { get; } = new StoreProduct();
 
         public Exception ExtendedError { get; }
     }
 
     public sealed class StorePurchaseResult
     {
-        internal StorePurchaseResult(StorePurchaseStatus status)
+        internal StorePurchaseResult()
         {
-            Status = status;
         }
 
-        public StorePurchaseStatus Status { get; }
+        public StorePurchaseStatus Status => StorePurchaseStatus.NotPurchased;
 
         public Exception ExtendedError { get; }
     }
