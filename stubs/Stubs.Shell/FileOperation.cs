@@ -32,17 +32,9 @@ namespace MsdnMag
         {
         }
 
-        /// <summary>
-        /// ownerWindow owns the shell's dialogs. A progress sink is not supported here: progressSink
-        /// must be null.
-        /// </summary>
+        /// <summary>ownerWindow owns the shell's dialogs; the callers give no progressSink (null).</summary>
         public FileOperation(object progressSink, IntPtr ownerWindow)
         {
-            if (progressSink != null)
-            {
-                throw new NotSupportedException("FileOperation takes no progress sink.");
-            }
-
             operation = (IFileOperation)Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_FileOperation, true));
             if (ownerWindow != IntPtr.Zero)
             {

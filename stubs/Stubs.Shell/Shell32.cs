@@ -68,7 +68,6 @@ namespace Vanara.PInvoke
         public enum SFGAO : uint
         {
             SFGAO_FOLDER = 0x20000000,
-            SFGAO_FILESYSTEM = 0x40000000,
         }
 
         /// <summary>The extended CMINVOKECOMMANDINFO that IContextMenu::InvokeCommand takes.</summary>
@@ -150,8 +149,6 @@ namespace Vanara.PInvoke
             int GetDisplayName(SIGDN sigdnName, [MarshalAs(UnmanagedType.LPWStr)] out string ppszName);
 
             SFGAO GetAttributes(SFGAO sfgaoMask);
-
-            int Compare(IShellItem psi, uint hint);
         }
 
         /// <summary>IShellItem2, declared up to the property-store methods the program calls.</summary>
@@ -168,7 +165,7 @@ namespace Vanara.PInvoke
 
             new SFGAO GetAttributes(SFGAO sfgaoMask);
 
-            new int Compare(IShellItem psi, uint hint);
+            int Compare(IShellItem psi, uint hint);
 
             PropSys.IPropertyStore GetPropertyStore(PropSys.GETPROPERTYSTOREFLAGS flags, in Guid riid);
 

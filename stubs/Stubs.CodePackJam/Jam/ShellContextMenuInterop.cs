@@ -67,7 +67,6 @@ namespace JamSoftware.ShellContextMenu
     internal interface IQueryInfo
     {
         void GetInfoTip(uint dwFlags, out IntPtr ppwszTip);
-        void GetInfoFlags(out uint pdwFlags);
     }
 
     [StructLayout(LayoutKind.Sequential)]

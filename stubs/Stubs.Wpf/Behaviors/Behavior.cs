@@ -1,25 +1,13 @@
 // Stands in for Microsoft.Xaml.Behaviors.Wpf's Behavior<T> (namespace Microsoft.Xaml.Behaviors):
-// a piece of behaviour attached to one element, which it reaches as AssociatedObject between
-// OnAttached and OnDetaching.
+// the base of a behaviour attached to one element, reached as AssociatedObject. Nothing in the
+// program attaches one, so only the members its one behaviour overrides and reads are here.
 using System.Windows;
 
 namespace Microsoft.Xaml.Behaviors
 {
     public abstract class Behavior<T> : DependencyObject where T : DependencyObject
     {
-        protected T AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            AssociatedObject = (T)dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
+        protected T AssociatedObject { get; }
 
         protected virtual void OnAttached()
         {
