@@ -15,6 +15,7 @@ namespace Vanara.PInvoke
         {
             GPS_DEFAULT = 0x00000000,
             GPS_OPENSLOWITEM = 0x00000010,
+            GPS_BESTEFFORT = 0x00000040,
         }
 
         /// <summary>IPropertyStore, declared up to GetValue (the read-only part the program uses).</summary>

@@ -3,15 +3,16 @@
 using System;
 using Microsoft.WindowsAPICodePack.Shell.Interop;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
+using Vanara.PInvoke;
 
 namespace Microsoft.WindowsAPICodePack.Shell
 {
     public class ShellObject : IDisposable
     {
-        private IShellItem2 item;
+        private Shell32.IShellItem2 item;
         private ShellProperties properties;
 
-        private ShellObject(IShellItem2 item)
+        private ShellObject(Shell32.IShellItem2 item)
         {
             this.item = item;
         }

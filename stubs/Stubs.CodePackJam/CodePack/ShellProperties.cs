@@ -5,6 +5,7 @@
 using System;
 using System.Reflection;
 using Microsoft.WindowsAPICodePack.Shell.Interop;
+using Vanara.PInvoke;
 
 namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
 {
@@ -36,10 +37,10 @@ namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
     public class ShellProperties
     {
         private const ushort VT_VECTOR = 0x1000;
-        private IShellItem2 item;
-        private IPropertyStore store;
+        private Shell32.IShellItem2 item;
+        private PropSys.IPropertyStore store;
 
-        internal ShellProperties(IShellItem2 item)
+        internal ShellProperties(Shell32.IShellItem2 item)
         {
             this.item = item;
         }
@@ -50,10 +51,10 @@ namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
         /// </summary>
         public IShellProperty GetProperty(string canonicalName)
         {
-            PropertyKey key = PropertySystemNative.KeyFromName(canonicalName);
+            Ole32.PROPERTYKEY key = PropertySystemNative.KeyFromName(canonicalName);
             Type valueType = ClrType(PropertySystemNative.TypeOf(key));
             store ??= PropertySystemNative.OpenStore(item);
-            object value = PropertySystemNative.GetValue(store, key);
+            object value = store.GetValue(key);
             return (IShellProperty)Activator.CreateInstance(typeof(ShellProperty<>).MakeGenericType(valueType),
                 BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { value }, null);
         }

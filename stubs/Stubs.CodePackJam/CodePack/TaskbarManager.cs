@@ -1,12 +1,8 @@
-// Stands in for Microsoft.WindowsAPICodePack.Taskbar. The program imports this namespace
-// (animatedsplashscreenwindow.xaml.cs, MainMenuHelper.cs, WindowHelp.xaml.cs,
-// FileOperationsHelper.cs) but calls nothing in it, so TaskbarManager has no members here.
+// Stands in for Microsoft.WindowsAPICodePack.Taskbar. The program imports this namespace but calls
+// nothing in it, so it holds one empty type, which is all a using line needs.
 namespace Microsoft.WindowsAPICodePack.Taskbar
 {
-    public sealed class TaskbarManager
+    internal static class TaskbarManager
     {
-        private TaskbarManager()
-        {
-        }
     }
 }

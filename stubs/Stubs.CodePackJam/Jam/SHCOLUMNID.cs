@@ -1,7 +1,7 @@
 // Stands in for Jam.Shell.SHCOLUMNID (Jam shell components): a shell column, that is a Windows
 // property key (format ID and property ID), with the named columns the program reads.
 using System;
-using Microsoft.WindowsAPICodePack.Shell.Interop;
+using Vanara.PInvoke;
 
 namespace Jam.Shell
 {
@@ -35,7 +35,7 @@ namespace Jam.Shell
             this.propertyId = propertyId;
         }
 
-        internal PropertyKey Key => new PropertyKey(formatId, propertyId);
+        internal Ole32.PROPERTYKEY Key => new Ole32.PROPERTYKEY(formatId, (uint)propertyId);
 
         /// <summary>
         /// "{format ID} property ID", one text per column.

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using JamSoftware.ShellContextMenu;
 using Microsoft.WindowsAPICodePack.Shell.Interop;
+using Vanara.PInvoke;
 
 namespace Jam.Shell
 {
@@ -23,8 +24,8 @@ namespace Jam.Shell
         private string fullPath;
         private ShellFolder specialObject;
         private bool onSpecialObject;
-        private IShellItem2 item;
-        private IPropertyStore store;
+        private Shell32.IShellItem2 item;
+        private PropSys.IPropertyStore store;
 
         public ShellBrowser()
         {
@@ -85,7 +86,7 @@ namespace Jam.Shell
         /// </summary>
         public string GetColumnText(SHCOLUMNID column, bool columnName = false)
         {
-            PropertyKey key = column.Key;
+            Ole32.PROPERTYKEY key = column.Key;
             if (columnName)
                 return PropertySystemNative.DisplayNameOf(key);
             if (store == null)

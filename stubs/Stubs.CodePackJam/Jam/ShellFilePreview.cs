@@ -7,6 +7,7 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.WindowsAPICodePack.Shell.Interop;
+using Vanara.PInvoke;
 
 namespace Jam.Shell
 {
@@ -107,8 +108,8 @@ namespace Jam.Shell
                 }
                 else if (instance is IInitializeWithItem withItem)
                 {
-                    IShellItem2 item = PropertySystemNative.CreateItem(path);
-                    withItem.Initialize((IShellItem)item, STGM_READ);
+                    Shell32.IShellItem2 item = PropertySystemNative.CreateItem(path);
+                    withItem.Initialize(item, STGM_READ);
                     PropertySystemNative.Release(item);
                 }
                 else if (instance is IInitializeWithStream withStream)
@@ -197,7 +198,7 @@ namespace Jam.Shell
         [ComImport, Guid("7f73be3f-fb79-493c-a6c7-7ee14e245841"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
         private interface IInitializeWithItem
         {
-            void Initialize(IShellItem psi, uint grfMode);
+            void Initialize(Shell32.IShellItem psi, uint grfMode);
         }
 
         [ComImport, Guid("b824b49d-22ac-4161-ac8a-9916e8fa3f7f"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
