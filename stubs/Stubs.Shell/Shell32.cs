@@ -181,7 +181,7 @@ namespace Vanara.PInvoke
             int Next(uint celt, out IShellItem rgelt, out uint pceltFetched);
         }
 
-        /// <summary>IShellFolder, declared up to CreateViewObject (the earlier slots are not called).</summary>
+        /// <summary>IShellFolder, declared up to GetUIObjectOf (the Jam stand-in's call); the slots not called take plain pointers.</summary>
         [ComImport, Guid("000214e6-0000-0000-c000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
         internal interface IShellFolder
         {
@@ -198,6 +198,11 @@ namespace Vanara.PInvoke
 
             [return: MarshalAs(UnmanagedType.Interface)]
             object CreateViewObject(HWND hwndOwner, in Guid riid);
+
+            void GetAttributesOf(uint cidl, IntPtr apidl, IntPtr rgfInOut);
+
+            [return: MarshalAs(UnmanagedType.Interface)]
+            object GetUIObjectOf(HWND hwndOwner, uint cidl, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] IntPtr[] apidl, in Guid riid, IntPtr rgfReserved);
         }
 
         [ComImport, Guid("000214e3-0000-0000-c000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]

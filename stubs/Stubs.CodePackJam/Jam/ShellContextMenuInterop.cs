@@ -1,29 +1,17 @@
 // Stands in for JamSoftware.ShellContextMenu, the context-menu part of the Jam shell components:
-// the shell interfaces (IShellFolder, IContextMenu/2/3, IQueryInfo) and the native popup menu that
-// Jam.Shell.ShellBrowser uses to show and run the shell's menu for its items. All internal; the
-// program names this namespace in a using line only (OCWinBase.cs).
+// the shell interfaces (IContextMenu/2/3, IQueryInfo; IShellFolder is Stubs.Shell's) and the
+// native popup menu that Jam.Shell.ShellBrowser uses to show and run the shell's menu for its
+// items. All internal; the program names this namespace in a using line only.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
+using Vanara.PInvoke;
+using IShellFolder = Vanara.PInvoke.Shell32.IShellFolder;
 
 namespace JamSoftware.ShellContextMenu
 {
-    [ComImport, Guid("000214E6-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    internal interface IShellFolder
-    {
-        void ParseDisplayName(IntPtr hwnd, IntPtr pbc, [MarshalAs(UnmanagedType.LPWStr)] string pszDisplayName, IntPtr pchEaten, out IntPtr ppidl, IntPtr pdwAttributes);
-        void EnumObjects(IntPtr hwnd, uint grfFlags, out IntPtr ppenumIDList);
-        void BindToObject(IntPtr pidl, IntPtr pbc, [In] ref Guid riid, out IntPtr ppv);
-        void BindToStorage(IntPtr pidl, IntPtr pbc, [In] ref Guid riid, out IntPtr ppv);
-        [PreserveSig]
-        int CompareIDs(IntPtr lParam, IntPtr pidl1, IntPtr pidl2);
-        void CreateViewObject(IntPtr hwndOwner, [In] ref Guid riid, out IntPtr ppv);
-        void GetAttributesOf(uint cidl, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] apidl, ref uint rgfInOut);
-        void GetUIObjectOf(IntPtr hwndOwner, uint cidl, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] IntPtr[] apidl, [In] ref Guid riid, IntPtr rgfReserved, [MarshalAs(UnmanagedType.Interface)] out object ppv);
-    }
-
     [ComImport, Guid("000214E4-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     internal interface IContextMenu
     {
@@ -150,8 +138,7 @@ namespace JamSoftware.ShellContextMenu
         /// </summary>
         internal object GetUIObject(Guid iid)
         {
-            Parent.GetUIObjectOf(IntPtr.Zero, (uint)Children.Length, Children, ref iid, IntPtr.Zero, out object result);
-            return result;
+            return Parent.GetUIObjectOf(HWND.NULL, (uint)Children.Length, Children, iid, IntPtr.Zero);
         }
 
         private void Bind()
