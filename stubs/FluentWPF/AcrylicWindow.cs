@@ -1,13 +1,14 @@
 // Stands in for FluentWPF's AcrylicWindow (XAML: clr-namespace:SourceChord.FluentWPF;assembly=FluentWPF):
 // a Window whose background lets the blurred desktop behind it show through (the acrylic accent
-// that Windows 10 and later give through SetWindowCompositionAttribute), and the attached
-// properties Enabled and ExtendViewIntoTitleBar that give the same to any Window.
+// that Windows 10 and later give through SetWindowCompositionAttribute), the attached property
+// Enabled that gives the same to any Window, and ExtendViewIntoTitleBar, which is ModernWpf's
+// (the Stubs.Wpf stand-in's TitleBar).
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
-using System.Windows.Shell;
+using ModernWpf.Controls;
 
 namespace SourceChord.FluentWPF
 {
@@ -15,9 +16,6 @@ namespace SourceChord.FluentWPF
     {
         public static readonly DependencyProperty EnabledProperty =
             DependencyProperty.RegisterAttached("Enabled", typeof(bool), typeof(AcrylicWindow), new PropertyMetadata(false, OnEnabledChanged));
-
-        public static readonly DependencyProperty ExtendViewIntoTitleBarProperty =
-            DependencyProperty.RegisterAttached("ExtendViewIntoTitleBar", typeof(bool), typeof(AcrylicWindow), new PropertyMetadata(false, OnExtendViewIntoTitleBarChanged));
 
         public AcrylicWindow()
         {
@@ -27,11 +25,8 @@ namespace SourceChord.FluentWPF
         /// <summary>Turns the acrylic background on for a window; it takes effect once the window has its handle.</summary>
         public static void SetEnabled(DependencyObject element, bool value) => element.SetValue(EnabledProperty, value);
 
-        /// <summary>
-        /// Lets the window's content reach up into the title bar; the system still draws the
-        /// caption buttons. A WindowChrome that the window's style sets takes precedence.
-        /// </summary>
-        public static void SetExtendViewIntoTitleBar(DependencyObject element, bool value) => element.SetValue(ExtendViewIntoTitleBarProperty, value);
+        /// <summary>Lets the window's content reach up into the title bar (see TitleBar).</summary>
+        public static void SetExtendViewIntoTitleBar(Window window, bool value) => TitleBar.SetExtendViewIntoTitleBar(window, value);
 
         private static void OnEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -49,24 +44,6 @@ namespace SourceChord.FluentWPF
             var window = (Window)sender;
             window.SourceInitialized -= Window_SourceInitialized;
             ApplyAccent(window);
-        }
-
-        private static void OnExtendViewIntoTitleBarChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            if (d is not Window window)
-                return;
-            WindowChrome chrome = null;
-            if ((bool)e.NewValue)
-            {
-                chrome = new WindowChrome
-                {
-                    CaptionHeight = SystemParameters.WindowCaptionHeight,
-                    GlassFrameThickness = new Thickness(-1),
-                    ResizeBorderThickness = SystemParameters.WindowResizeBorderThickness,
-                    UseAeroCaptionButtons = true
-                };
-            }
-            window.SetCurrentValue(WindowChrome.WindowChromeProperty, chrome);
         }
 
         /// <summary>
