@@ -53,41 +53,22 @@ namespace Vanara.Windows.Shell
             return value != null;
         }
 
-        /// <summary>Gets the value converted to T; a date is also given as a FILETIME.</summary>
+        /// <summary>Gets the value as T; a date is also given as a FILETIME (the program's one use).</summary>
         public bool TryGetValue<T>(PROPERTYKEY key, out T value)
         {
             value = default;
             object o = Store.GetValue(key);
-            if (o == null)
-            {
-                return false;
-            }
-
             if (o is T t)
             {
                 value = t;
                 return true;
             }
 
-            Type target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            if (target == typeof(FILETIME) && o is DateTime date)
+            if ((Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)) == typeof(FILETIME) && o is DateTime date)
             {
                 long ft = DateTime.SpecifyKind(date, DateTimeKind.Utc).ToFileTimeUtc();
                 value = (T)(object)new FILETIME { dwLowDateTime = (int)(ft & 0xFFFFFFFF), dwHighDateTime = (int)(ft >> 32) };
                 return true;
-            }
-
-            if (o is IConvertible && typeof(IConvertible).IsAssignableFrom(target))
-            {
-                try
-                {
-                    value = (T)Convert.ChangeType(o, target);
-                    return true;
-                }
-                catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
-                {
-                    return false;
-                }
             }
 
             return false;

@@ -1,8 +1,7 @@
-// Stands in for Hardcodet.NotifyIcon.Wpf (namespace Hardcodet.Wpf.TaskbarNotification, XAML
-// http://www.hardcodet.net/taskbar). The served H.NotifyIcon.Wpf does the work: it maps that XML
-// namespace to its own TaskbarIcon, which gives the tray icon, IconSource, ToolTipText,
-// ContextMenu, the Tray...MouseUp events, Visibility and ShowCustomBalloon. This adds the standard
-// balloon calls and BalloonIcon under the names the program uses.
+// Stands in for Hardcodet.NotifyIcon.Wpf (namespace Hardcodet.Wpf.TaskbarNotification). The served
+// H.NotifyIcon.Wpf maps the library's XML namespace (http://www.hardcodet.net/taskbar) to its own
+// TaskbarIcon, which does the work; this adds the balloon calls and BalloonIcon under the names
+// the program uses.
 using H.NotifyIcon.Core;
 
 namespace Hardcodet.Wpf.TaskbarNotification

@@ -1,7 +1,6 @@
 // Stands in for ModernWpf's TitleBar (namespace ModernWpf.Controls): lets a window's content reach
-// up into its title bar, and carries the BackRequested event of the title bar's back button. That
-// button is hidden unless a window turns it on, which no window of the program does, so the event
-// is only held here for the handlers that windows add and remove.
+// up into its title bar, and holds the handlers of its BackRequested event (no window of the
+// program shows the back button that would raise it).
 using System;
 using System.Windows;
 using System.Windows.Shell;
@@ -45,8 +44,5 @@ namespace ModernWpf.Controls
 
     public class BackRequestedEventArgs : RoutedEventArgs
     {
-        public BackRequestedEventArgs() : base(TitleBar.BackRequestedEvent)
-        {
-        }
     }
 }
