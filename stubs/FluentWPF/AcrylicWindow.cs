@@ -22,7 +22,7 @@ namespace SourceChord.FluentWPF
             SetEnabled(this, true);
         }
 
-        /// <summary>Turns the acrylic background on for a window; it takes effect once the window has its handle.</summary>
+        /// <summary>Turns the acrylic background on for a window (the program never turns it off); it takes effect once the window has its handle.</summary>
         public static void SetEnabled(DependencyObject element, bool value) => element.SetValue(EnabledProperty, value);
 
         /// <summary>Lets the window's content reach up into the title bar (see TitleBar).</summary>
@@ -30,9 +30,8 @@ namespace SourceChord.FluentWPF
 
         private static void OnEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is not Window window)
+            if (d is not Window window || !(bool)e.NewValue)
                 return;
-            window.SourceInitialized -= Window_SourceInitialized;
             if (new WindowInteropHelper(window).Handle == IntPtr.Zero)
                 window.SourceInitialized += Window_SourceInitialized;
             else
@@ -52,25 +51,14 @@ namespace SourceChord.FluentWPF
         /// </summary>
         private static void ApplyAccent(Window window)
         {
-            bool enabled = (bool)window.GetValue(EnabledProperty);
             IntPtr handle = new WindowInteropHelper(window).Handle;
-            if (handle == IntPtr.Zero)
-                return;
+            var source = HwndSource.FromHwnd(handle);
+            if (source?.CompositionTarget != null)
+                source.CompositionTarget.BackgroundColor = Colors.Transparent;
+            var margins = new MARGINS { cxLeftWidth = -1, cxRightWidth = -1, cyTopHeight = -1, cyBottomHeight = -1 };
+            DwmExtendFrameIntoClientArea(handle, ref margins);
 
-            if (enabled)
-            {
-                var source = HwndSource.FromHwnd(handle);
-                if (source?.CompositionTarget != null)
-                    source.CompositionTarget.BackgroundColor = Colors.Transparent;
-                var margins = new MARGINS { cxLeftWidth = -1, cxRightWidth = -1, cyTopHeight = -1, cyBottomHeight = -1 };
-                DwmExtendFrameIntoClientArea(handle, ref margins);
-            }
-
-            var accent = new ACCENT_POLICY
-            {
-                AccentState = enabled ? ACCENT_ENABLE_ACRYLICBLURBEHIND : ACCENT_DISABLED,
-                GradientColor = enabled ? AcrylicTint : 0
-            };
+            var accent = new ACCENT_POLICY { AccentState = ACCENT_ENABLE_ACRYLICBLURBEHIND, GradientColor = AcrylicTint };
             int size = Marshal.SizeOf(accent);
             IntPtr data = Marshal.AllocHGlobal(size);
             try
@@ -88,7 +76,6 @@ namespace SourceChord.FluentWPF
         #region Windows API
 
         private const int WCA_ACCENT_POLICY = 19;
-        private const int ACCENT_DISABLED = 0;
         private const int ACCENT_ENABLE_ACRYLICBLURBEHIND = 4;
         // AABBGGRR: white at the lowest alpha, so the blur shows nearly untinted (an alpha of 0
         // turns the blur off on some builds); the window's Background gives the tint.

@@ -68,12 +68,6 @@ namespace Jam.Shell
             }
         }
 
-        protected override void OnBackColorChanged(EventArgs e)
-        {
-            base.OnBackColorChanged(e);
-            SetHandlerBackColor();
-        }
-
         protected override void Dispose(bool disposing)
         {
             Unload();
@@ -126,7 +120,8 @@ namespace Jam.Shell
                 handler = (IPreviewHandler)instance;
                 RECT bounds = PreviewBounds();
                 handler.SetWindow(Handle, ref bounds);
-                SetHandlerBackColor();
+                if (handler is IPreviewHandlerVisuals visuals)
+                    visuals.SetBackgroundColor((uint)(BackColor.R | (BackColor.G << 8) | (BackColor.B << 16)));
                 handler.DoPreview();
             }
             catch (Exception)
@@ -155,12 +150,6 @@ namespace Jam.Shell
             }
             PropertySystemNative.Release(stream);
             stream = null;
-        }
-
-        private void SetHandlerBackColor()
-        {
-            if (handler is IPreviewHandlerVisuals visuals)
-                visuals.SetBackgroundColor((uint)(BackColor.R | (BackColor.G << 8) | (BackColor.B << 16)));
         }
 
         private RECT PreviewBounds()
