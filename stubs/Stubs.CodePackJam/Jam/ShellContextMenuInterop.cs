@@ -223,7 +223,7 @@ namespace JamSoftware.ShellContextMenu
         internal const uint LastShellCommand = 0x7FFF;
         private const int FirstOwnCommand = 0x8000;
 
-        private const uint MF_STRING = 0x0, MF_GRAYED = 0x1, MF_CHECKED = 0x8, MF_POPUP = 0x10, MF_SEPARATOR = 0x800;
+        private const uint MF_STRING = 0x0, MF_POPUP = 0x10, MF_SEPARATOR = 0x800;
         private const uint TPM_RIGHTBUTTON = 0x2, TPM_RETURNCMD = 0x100;
         private const uint GCS_VERBW = 0x4;
         private const int WM_NULL = 0x0;
@@ -240,7 +240,7 @@ namespace JamSoftware.ShellContextMenu
         public int Count => GetMenuItemCount(Handle);
 
         /// <summary>
-        /// Copies the items (text, enabled, checked, submenus, separators) into the native menu.
+        /// Copies the items (text, submenus, separators) into the native menu.
         /// </summary>
         public void AddItems(ToolStripItemCollection items)
         {
@@ -251,7 +251,6 @@ namespace JamSoftware.ShellContextMenu
         {
             foreach (ToolStripItem item in items)
             {
-                uint state = item.Enabled ? MF_STRING : MF_GRAYED;
                 if (item is ToolStripSeparator)
                 {
                     AppendMenu(menu, MF_SEPARATOR, UIntPtr.Zero, null);
@@ -260,14 +259,12 @@ namespace JamSoftware.ShellContextMenu
                 {
                     IntPtr submenu = CreatePopupMenu();
                     AddItems(submenu, withSubmenu.DropDownItems);
-                    AppendMenu(menu, MF_POPUP | state, (UIntPtr)(ulong)submenu.ToInt64(), item.Text);
+                    AppendMenu(menu, MF_POPUP, (UIntPtr)(ulong)submenu.ToInt64(), item.Text);
                 }
                 else
                 {
-                    if (item is ToolStripMenuItem menuItem && menuItem.Checked)
-                        state |= MF_CHECKED;
                     ownItems.Add(item);
-                    AppendMenu(menu, state, (UIntPtr)(uint)(FirstOwnCommand + ownItems.Count - 1), item.Text);
+                    AppendMenu(menu, MF_STRING, (UIntPtr)(uint)(FirstOwnCommand + ownItems.Count - 1), item.Text);
                 }
             }
         }
