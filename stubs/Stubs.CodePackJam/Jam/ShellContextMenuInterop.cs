@@ -237,7 +237,7 @@ namespace JamSoftware.ShellContextMenu
 
         public IntPtr Handle { get; private set; }
 
-        public int Count => GetMenuItemCount(Handle);
+        public int Count => User32.GetMenuItemCount(Handle);
 
         /// <summary>
         /// Copies the items (text, submenus, separators) into the native menu.
@@ -277,7 +277,7 @@ namespace JamSoftware.ShellContextMenu
         {
             using var window = new MenuMessageWindow(shellMenu);
             // As for any popup menu: the owner must be in front, and a message after it closes.
-            SetForegroundWindow(window.Handle);
+            User32.SetForegroundWindow(window.Handle);
             int command = TrackPopupMenuEx(Handle, TPM_RETURNCMD | TPM_RIGHTBUTTON, point.X, point.Y, window.Handle, IntPtr.Zero);
             PostMessage(window.Handle, WM_NULL, IntPtr.Zero, IntPtr.Zero);
             return command;
@@ -368,9 +368,6 @@ namespace JamSoftware.ShellContextMenu
         [return: MarshalAs(UnmanagedType.Bool)]
         private static extern bool DestroyMenu(IntPtr hMenu);
 
-        [DllImport("user32.dll")]
-        private static extern int GetMenuItemCount(IntPtr hMenu);
-
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         [return: MarshalAs(UnmanagedType.Bool)]
         private static extern bool AppendMenu(IntPtr hMenu, uint uFlags, UIntPtr uIDNewItem, string lpNewItem);
@@ -380,10 +377,6 @@ namespace JamSoftware.ShellContextMenu
 
         [DllImport("user32.dll")]
         private static extern int TrackPopupMenuEx(IntPtr hmenu, uint fuFlags, int x, int y, IntPtr hwnd, IntPtr lptpm);
-
-        [DllImport("user32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool SetForegroundWindow(IntPtr hWnd);
 
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]

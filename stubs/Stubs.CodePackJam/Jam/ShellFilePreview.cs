@@ -154,13 +154,7 @@ namespace Jam.Shell
 
         private RECT PreviewBounds()
         {
-            return new RECT { Right = ClientSize.Width, Bottom = ClientSize.Height };
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct RECT
-        {
-            public int Left, Top, Right, Bottom;
+            return new RECT(0, 0, ClientSize.Width, ClientSize.Height);
         }
 
         [ComImport, Guid("8895b1c6-b41f-4c1c-a562-0d564250836f"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
