@@ -5,7 +5,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using Vanara.PInvoke;
+using Vanara.Windows.Shell;
 using IShellItem = Vanara.PInvoke.Shell32.IShellItem;
 
 namespace MsdnMag
@@ -92,11 +92,7 @@ namespace MsdnMag
 
         private static string NameOrNull(string name) => string.IsNullOrEmpty(name) ? null : name;
 
-        private static IShellItem Item(string path)
-        {
-            Marshal.ThrowExceptionForHR((int)Shell32.SHCreateItemFromParsingName(path, null, typeof(IShellItem).GUID, out object item));
-            return (IShellItem)item;
-        }
+        private static IShellItem Item(string path) => ShellItem.Create(path);
 
         /// <summary>IFileOperation, declared up to PerformOperations; the slots the program does not use take plain pointers.</summary>
         [ComImport, Guid("947aab5f-0a5c-4c13-b4d6-4bf7836fc9f8"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]

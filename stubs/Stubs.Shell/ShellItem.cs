@@ -61,7 +61,7 @@ namespace Vanara.Windows.Shell
             return IShellItem.GetDisplayName(form, out string name) >= 0 ? name : null;
         }
 
-        private static IShellItem Create(string parsingName)
+        internal static IShellItem Create(string parsingName)
         {
             var hr = SHCreateItemFromParsingName(parsingName, null, typeof(IShellItem).GUID, out object o);
             Marshal.ThrowExceptionForHR((int)hr);
