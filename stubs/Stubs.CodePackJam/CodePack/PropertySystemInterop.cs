@@ -25,8 +25,7 @@ namespace Microsoft.WindowsAPICodePack.Shell.Interop
     {
         internal static Shell32.IShellItem2 CreateItem(string parsingName)
         {
-            Marshal.ThrowExceptionForHR((int)Shell32.SHCreateItemFromParsingName(parsingName, null, typeof(Shell32.IShellItem2).GUID, out object item));
-            return (Shell32.IShellItem2)item;
+            return (Shell32.IShellItem2)ShellItem.Create(parsingName);
         }
 
         /// <summary>
