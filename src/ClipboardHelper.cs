@@ -91,12 +91,12 @@ namespace Melratra
             {
                 try
                 {
-                    // Processes named "Idle" or containing "ommander" are not reported by name.
+                    // Processes named "Idle" or containing "Melratra" are not reported by name.
                     // For those the generic clipboard error below is logged instead.
                     var p = GetProcessLockingClipboard();
                     if (p != null
                         && !string.IsNullOrEmpty(p.ProcessName)
-                        && !p.ProcessName.Contains("ommander")
+                        && !p.ProcessName.Contains("Melratra")
                         && !p.ProcessName.Equals("Idle"))
                     {
                         MyEventAggregator.LogError2(Properties.Resources.MSG_E_ClipboardUsedByAnotherProcess, p.ProcessName.ToUpper());
@@ -157,7 +157,7 @@ namespace Melratra
                     var p = GetProcessLockingClipboard();
                     if (p != null
                         && !string.IsNullOrEmpty(p.ProcessName)
-                        && !p.ProcessName.Contains("ommander")
+                        && !p.ProcessName.Contains("Melratra")
                         && !p.ProcessName.Equals("Idle"))
                     {
                         MyEventAggregator.LogError2(Properties.Resources.MSG_E_ClipboardUsedByAnotherProcess, p.ProcessName.ToUpper());
@@ -475,7 +475,7 @@ namespace Melratra
                             var p = GetProcessLockingClipboard();
                             if (p != null
                                 && !string.IsNullOrEmpty(p.ProcessName)
-                                && !p.ProcessName.Contains("ommander")
+                                && !p.ProcessName.Contains("Melratra")
                                 && !p.ProcessName.Equals("Idle"))
                                 Telemetry.TrackEvent("Clipboard Error", new Dictionary<string, string>
                                 {
@@ -569,7 +569,7 @@ namespace Melratra
                             var p = GetProcessLockingClipboard();
                             if (p != null
                                 && !string.IsNullOrEmpty(p.ProcessName)
-                                && !p.ProcessName.Contains("ommander")
+                                && !p.ProcessName.Contains("Melratra")
                                 && !p.ProcessName.Equals("Idle"))
                             {
                                 MyEventAggregator.LogError2(Properties.Resources.MSG_E_ClipboardUsedByAnotherProcess, p.ProcessName.ToUpper());
