@@ -56,10 +56,10 @@ namespace Melratra
 			Unloaded += RenameUserControl_Unloaded;
 
 			InitializeComponent();
-			this.DataContext = this;
 
 			//inits the combobox suggests list
 			autoList = new ObservableCollection<string>();
+			this.DataContext = this;
 
 			FileNameCombo.PreviewKeyDown += FileNameTxt_PreviewKeyDown;
 			FileNameCombo.PreviewTextInput += Txt_PreviewTextInput;
