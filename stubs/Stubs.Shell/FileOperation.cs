@@ -92,7 +92,20 @@ namespace MsdnMag
 
         private static string NameOrNull(string name) => string.IsNullOrEmpty(name) ? null : name;
 
-        private static IShellItem Item(string path) => ShellItem.Create(path);
+        /// <summary>
+        /// The shell item of a path. A failure is thrown from the shell call itself, so its name is
+        /// in the exception's stack trace (FileOperationsShell reads it there to report a path
+        /// that is too long).
+        /// </summary>
+        private static IShellItem Item(string path)
+        {
+            Guid iid = typeof(IShellItem).GUID;
+            return SHCreateItemFromParsingName(path, IntPtr.Zero, ref iid);
+        }
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode, PreserveSig = false)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        private static extern IShellItem SHCreateItemFromParsingName(string pszPath, IntPtr pbc, ref Guid riid);
 
         /// <summary>IFileOperation, declared up to PerformOperations; the slots the program does not use take plain pointers.</summary>
         [ComImport, Guid("947aab5f-0a5c-4c13-b4d6-4bf7836fc9f8"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
