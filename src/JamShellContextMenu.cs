@@ -110,7 +110,7 @@ namespace Melratra
                 catch (Exception ex)
                 {
                     Process clipboardProcess = ClipboardHelper.GetProcessLockingClipboard();
-                    if (clipboardProcess != null && !string.IsNullOrEmpty(clipboardProcess.ProcessName) && !clipboardProcess.ProcessName.Contains("ommander") && !clipboardProcess.ProcessName.Equals("Idle"))
+                    if (clipboardProcess != null && !string.IsNullOrEmpty(clipboardProcess.ProcessName) && !clipboardProcess.ProcessName.Contains("Melratra") && !clipboardProcess.ProcessName.Equals("Idle"))
                     {
                         MyEventAggregator.LogError2(Properties.Resources.MSG_E_ClipboardUsedByAnotherProcess, clipboardProcess.ProcessName.ToUpper());
                         return;
