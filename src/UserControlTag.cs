@@ -37,6 +37,8 @@ namespace Melratra
             SetResourceReference(BackgroundProperty, "DialogBackgroundBrush");
             Focusable = true;
             PreviewKeyDown += UserControlTag_PreviewKeyDown;
+            // Escape reaches PreviewKeyDown only while the popup has the keyboard focus here.
+            Loaded += (s, e) => Focus();
         }
 
         private void Tag_MouseUp(object sender, MouseButtonEventArgs e)
