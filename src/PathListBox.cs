@@ -124,6 +124,11 @@ namespace Melratra
                 fwd = MainSettings.Instance.FileViewDesignDefaultPath;
                 ListBoxFileViewDesignSource = fwd;
                 associtatedCollection = FavoritesSingleton.Instance.PathCollection;
+                // Favorites show in their groups (Project) under the list's GroupStyle. The view is
+                // shared by every window's list, so the grouping is added once.
+                var favoritesView = CollectionViewSource.GetDefaultView(associtatedCollection);
+                if (favoritesView.GroupDescriptions.Count == 0)
+                    favoritesView.GroupDescriptions.Add(new PropertyGroupDescription("Project"));
             }
             else if (PathsType == PathTypes.Composite)
             {
