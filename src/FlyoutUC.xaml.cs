@@ -47,7 +47,8 @@ namespace Melratra
 
 
         /// <summary>
-        /// Any change, whether expanding or collapsing, scrolls the recent list back to the top.
+        /// Any change, whether expanding or collapsing, scrolls the recent list back to the top and
+        /// shows or hides the flyout.
         /// The list is null-checked because this can fire before the template parts exist.
         /// </summary>
         private static void OnIsExpandedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -56,6 +57,8 @@ namespace Melratra
             if (item != null)
             {
                 item.recentDest?.FilesScrollViewer?.ScrollToTop();
+                // The flyout shows only while expanded.
+                item.Visibility = item.IsExpanded ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
