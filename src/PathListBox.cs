@@ -111,6 +111,11 @@ namespace Melratra
             PreviewMouseMove += LB_PreviewMouseMove;
             PreviewMouseRightButtonDown += PathListBox_PreviewMouseRightButtonDown;
 
+            // Paths are drawn by the file renderer after the list's design (FFItemStyle); drives
+            // keep the plain item, shown by their data template.
+            if (PathsType != PathTypes.Drives)
+                ItemContainerStyle = Application.Current.Resources["FFItemStyle"] as Style;
+
             // Drives bind straight to the shared drives view. Turning off
             // IsSynchronizedWithCurrentItem keeps selection in this list from moving that view's
             // current item.
