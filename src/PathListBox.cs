@@ -111,6 +111,11 @@ namespace Melratra
             PreviewMouseMove += LB_PreviewMouseMove;
             PreviewMouseRightButtonDown += PathListBox_PreviewMouseRightButtonDown;
 
+            // Paths are drawn by the file renderer after the list's design (FFItemStyle); drives
+            // keep the plain item, shown by their data template.
+            if (PathsType != PathTypes.Drives)
+                ItemContainerStyle = Application.Current.Resources["FFItemStyle"] as Style;
+
             // Drives bind straight to the shared drives view. Turning off
             // IsSynchronizedWithCurrentItem keeps selection in this list from moving that view's
             // current item.
@@ -124,6 +129,11 @@ namespace Melratra
                 fwd = MainSettings.Instance.FileViewDesignDefaultPath;
                 ListBoxFileViewDesignSource = fwd;
                 associtatedCollection = FavoritesSingleton.Instance.PathCollection;
+                // Favorites show in their groups (Project) under the list's GroupStyle. The view is
+                // shared by every window's list, so the grouping is added once.
+                var favoritesView = CollectionViewSource.GetDefaultView(associtatedCollection);
+                if (favoritesView.GroupDescriptions.Count == 0)
+                    favoritesView.GroupDescriptions.Add(new PropertyGroupDescription("Project"));
             }
             else if (PathsType == PathTypes.Composite)
             {
