@@ -331,7 +331,7 @@ namespace Melratra
             {
                 // On .NET Framework, ProcessStartInfo defaults to shell execute, so a URL opens in
                 // the default handler. Failures are ignored.
-                System.Diagnostics.Process.Start("https://www.microsoft.com/en-us/store/p/one-commander/9nblggh3zq8m");
+                System.Diagnostics.Process.Start("https://www.microsoft.com/en-us/store/p/melratra/9nblggh3zq8m");
             }
             catch
             {
