@@ -96,6 +96,10 @@ namespace Melratra {
 			windowPreview.Show();
 			if (windowPreview.WindowState == WindowState.Minimized)
 				windowPreview.WindowState = WindowState.Normal;
+			// Loaded comes after Show returns, and the control drops a file given before it;
+			// the first show lets it run first.
+			if (!windowPreview.previewControl.IsLoaded)
+				DispatcherHelper.FlushDispatcher(windowPreview);
 			windowPreview.previewControl.LoadPreviewForce(ffd);
 
 
