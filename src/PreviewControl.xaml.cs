@@ -1040,10 +1040,10 @@ namespace Melratra
 				uint volume = 0;
 				PreviewControl.waveOutGetVolume(IntPtr.Zero, out volume);
 				// Takes the low word of the wave-out volume and scales it to MediaElement's 0..1
-				// range. Example: 0x8000 gives 32768 / 65535 ≈ 0.5.
+				// range. Example: 0x8000 gives 32768 / 65535 ≈ 0.5. While M has muted, it is 0.
 				ushort calcVol = (ushort)(volume & 0x0000FFFF);
 				double vol = 0; //ALWAYS START AS ZERO!!!!!!!!!!
-				vol = (double)calcVol / ushort.MaxValue;
+				vol = isMuted ? 0 : (double)calcVol / ushort.MaxValue;
 
 				if (ME != null)
 					ME.Volume = vol;
