@@ -1174,7 +1174,7 @@ namespace Melratra
                 .Replace("$SourceFile", entry.FullPath)
                 .Replace("$SourceDir", entry.FolderFrom)
                 .Replace("$SourceFolder", entry.FolderFrom)
-                .Replace("$DestinationFileName", Path.GetFileName(entry.FileName))
+                .Replace("$DestinationFileName", Path.GetFileName(entry.FullPathNew))
                 .Replace("$DestinationFile", entry.FullPathNew)
                 .Replace("$DestinationDirName", Path.GetFileName(entry.FolderTo))
                 .Replace("$DestinationDir", entry.FolderTo)
