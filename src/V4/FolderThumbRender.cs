@@ -103,7 +103,7 @@ namespace Melratra.V4
 
         /// <summary>
         /// Composes a 256×256 folder thumbnail. images needs at least one entry, because the first
-        /// is always drawn. One image or style None always gives the single layout. Two images, or
+        /// is always drawn. One image or style Single always gives the single layout. Two images, or
         /// a two-image style, gives a split layout. Everything else gives four cells.
         /// </summary>
         internal static BitmapSource Render(BitmapSource[] images, FolderThumbStyles folderThumbStyle)

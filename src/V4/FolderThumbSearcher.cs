@@ -96,7 +96,7 @@ namespace Melratra.V4
         {
             try
             {
-                string ext = Alphaleonis.Win32.Filesystem.Path.GetExtension(FullPath);
+                string ext = Alphaleonis.Win32.Filesystem.Path.GetExtension(FullPath).ToLowerInvariant();
                 if (!FileTypeHelper.IsExtensionsWithThumb(ext)) return null;
 
                 FFDData data = ThumbsDb.Instance.GetThumbFromDb(FullPath, 256);
