@@ -305,8 +305,10 @@ namespace Melratra
             }
 
             // SaveTabs marks the selected tab with SortOrder 0 and every other tab with 1. The
-            // last tab marked 0 is reselected, and with none marked, the first tab is.
-            if (PathsType == PathTypes.Tabs && Settings.Default.RestoreSession)
+            // last tab marked 0 is reselected, and with none marked, the first tab is. This also
+            // selects the default tab of a session not restored: AddTab could not select it, as
+            // the list was not bound to the collection yet.
+            if (PathsType == PathTypes.Tabs)
             {
                 int selectedTabIndex = -1;
                 foreach (PathData pd in associtatedCollection)
