@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Runtime.InteropServices;
 using Vanara.PInvoke;
 using DriveInfo = Alphaleonis.Win32.Filesystem.DriveInfo;
 using Volume = Alphaleonis.Win32.Filesystem.Volume;
@@ -18,10 +19,15 @@ namespace Melratra
         private double percentTaken = -1;
 
         /// <summary>
-        /// Matched by DrivesManager.FindDriveDataByFileHandle. No handle is opened (it would keep
-        /// the drive from being ejected), so it stays IntPtr.Zero.
+        /// The drive root handle registered for removal notices while the drive is watched;
+        /// DeviceNotificationListener finds the drive by it (DrivesManager.FindDriveDataByFileHandle)
+        /// when Windows asks to remove the drive, and stopping the watchers closes it. IntPtr.Zero
+        /// while not watched.
         /// </summary>
         public IntPtr driveHandleForFindingDrive = IntPtr.Zero;
+        private Kernel32.SafeHFILE driveHandle;
+        private IntPtr deviceNotification = IntPtr.Zero;
+        private readonly IntPtr windowHandle;
 
         /// <summary>
         /// Set for a BitLocker drive that was locked when listed; such a drive is not watched.
@@ -30,11 +36,12 @@ namespace Melratra
 
         /// <summary>
         /// With startWatching set, a drive that panes do not watch themselves starts its watcher at
-        /// once (see StartWatchingIfDriveLevel). windowHandle is the window meant to receive the
+        /// once (see StartWatchingIfDriveLevel). windowHandle is the window that receives the
         /// drive's device notifications; see driveHandleForFindingDrive.
         /// </summary>
         public DriveData(DriveInfo driveInfo, bool startWatching, IntPtr windowHandle, bool isBitLocker)
         {
+            this.windowHandle = windowHandle;
             DI = driveInfo;
             DrivePath = driveInfo.Name.ToUpperInvariant();
             DriveLetter = DrivePath.TrimEnd('\\');
@@ -137,8 +144,88 @@ namespace Melratra
             if (!IsMonitored())
             {
                 InitWatchers(DrivePath);
+                RegisterForRemovalNotices();
             }
         }
+
+        /// <summary>
+        /// The watcher holds the drive open, which would make Windows refuse to eject it. So the
+        /// drive root is opened and registered with the notification window: before the drive is
+        /// removed, Windows names this handle, and the watchers are stopped (UnregisterHandles).
+        /// </summary>
+        private void RegisterForRemovalNotices()
+        {
+            if (windowHandle == IntPtr.Zero)
+            {
+                return;
+            }
+
+            try
+            {
+                driveHandle = Kernel32.CreateFile(DrivePath, Kernel32.FileAccess.FILE_LIST_DIRECTORY, FileShare.ReadWrite | FileShare.Delete, null, FileMode.Open, FileFlagsAndAttributes.FILE_FLAG_BACKUP_SEMANTICS, HFILE.NULL);
+                if (driveHandle.IsInvalid)
+                {
+                    UnregisterHandles();
+                    return;
+                }
+
+                var filter = new DEV_BROADCAST_HANDLE
+                {
+                    dbch_size = Marshal.SizeOf<DEV_BROADCAST_HANDLE>(),
+                    dbch_devicetype = DBT_DEVTYP_HANDLE,
+                    dbch_handle = driveHandle.DangerousGetHandle()
+                };
+                deviceNotification = RegisterDeviceNotification(windowHandle, ref filter, DEVICE_NOTIFY_WINDOW_HANDLE);
+                if (deviceNotification == IntPtr.Zero)
+                {
+                    UnregisterHandles();
+                    return;
+                }
+                driveHandleForFindingDrive = filter.dbch_handle;
+            }
+            catch (Exception ex)
+            {
+                Serilog.Log.Error(ex, "Could not register removal notices for drive " + DrivePath);
+                UnregisterHandles();
+            }
+        }
+
+        /// <summary>
+        /// Runs when the watchers stop: the removal notice is given up and the drive root closed.
+        /// </summary>
+        protected override void UnregisterHandles()
+        {
+            if (deviceNotification != IntPtr.Zero)
+            {
+                UnregisterDeviceNotification(deviceNotification);
+                deviceNotification = IntPtr.Zero;
+            }
+            driveHandleForFindingDrive = IntPtr.Zero;
+            driveHandle?.Dispose();
+            driveHandle = null;
+        }
+
+        private const int DBT_DEVTYP_HANDLE = 0x00000006;
+        private const int DEVICE_NOTIFY_WINDOW_HANDLE = 0x00000000;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct DEV_BROADCAST_HANDLE
+        {
+            public int dbch_size;
+            public int dbch_devicetype;
+            public int dbch_reserved;
+            public IntPtr dbch_handle;
+            public IntPtr dbch_hdevnotify;
+            public Guid dbch_eventguid;
+            public int dbch_nameoffset;
+            public byte dbch_data;
+        }
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern IntPtr RegisterDeviceNotification(IntPtr hRecipient, ref DEV_BROADCAST_HANDLE notificationFilter, int flags);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool UnregisterDeviceNotification(IntPtr handle);
 
         /// <summary>
         /// Asks the disk whether it is spinning, without waking it, and sets DiskState to Active or
