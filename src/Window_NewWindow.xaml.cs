@@ -252,14 +252,15 @@ namespace Melratra
 
         private void NewWinTxt_KeyUp(object sender, KeyEventArgs e)
         {
-            // Escape closes with false. Return closes with true without filling SelectedWindow.
+            // Escape closes with false. Return creates or picks the window named in the box, as
+            // the OK button does.
             if (e.Key == Key.Escape)
             {
                 TrySetDialogResult(false);
             }
             if (e.Key == Key.Return)
             {
-                TrySetDialogResult(true);
+                CreateNewWinBtn_Click(sender, e);
             }
 
         }
