@@ -1,6 +1,10 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media;
 using Serilog;
 using SingleInstanceApplication3;
 
@@ -29,6 +33,29 @@ namespace Melratra
                 .WriteTo.File(Path.Combine(SettingsManager.AllSettingsDir, "logs", "OCLog.txt"), rollingInterval: RollingInterval.Day)
                 .WriteTo.Sink(new CustomLogSink())
                 .CreateLogger();
+
+            // The language chosen on the first run (empty: the one Windows shows), as the first
+            // run applies it for its own session.
+            if (!string.IsNullOrEmpty(Melratra.Properties.Settings.Default.Language))
+            {
+                try
+                {
+                    var culture = CultureInfo.GetCultureInfo(Melratra.Properties.Settings.Default.Language);
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = culture;
+                }
+                catch (CultureNotFoundException ex)
+                {
+                    Log.Error(ex.Message);
+                }
+            }
+
+            // Software rendering, switched on after a rendering problem, takes effect from the
+            // next start on.
+            if (!Melratra.Properties.Settings.Default.UseHardwareRendering)
+            {
+                RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
+            }
 
             base.OnStartup(e);
 
