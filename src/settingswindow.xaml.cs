@@ -493,6 +493,16 @@ namespace Melratra
          }
       }
 
+      /// <summary>
+      /// The shortcut editor applies and saves the shortcuts itself when it closes.
+      /// </summary>
+      private void ShortcutEditorBtn_Click(object sender, RoutedEventArgs e)
+      {
+         var editor = new Melratra.Windows.WindowShortcutsEditor();
+         editor.Owner = this;
+         editor.ShowDialog();
+      }
+
       private void RestoreOldSettingsBtn_Click(object sender, RoutedEventArgs e)
       {
          UpgradeSettingsWindow up = new UpgradeSettingsWindow();
