@@ -49,7 +49,7 @@ namespace Melratra
                             IconResourcePath = "%SystemRoot%\\System32\\SHELL32.dll",
                             IconResourceIndex = 2,
                             ApplicationPath = System.Reflection.Assembly.GetEntryAssembly().Location,
-                            Arguments = "-openwin " + name,
+                            Arguments = "-openwin \"" + name + "\"",
                             Title = name,
                             CustomCategory = Properties.Resources.JumplistSavedWindows,
                         };
@@ -70,7 +70,7 @@ namespace Melratra
                         IconResourcePath = "%SystemRoot%\\System32\\SHELL32.dll",
                         IconResourceIndex = 2,
                         ApplicationPath = System.Reflection.Assembly.GetEntryAssembly().Location,
-                        Arguments = "-openwin " + extrawin,
+                        Arguments = "-openwin \"" + extrawin + "\"",
                         Title = extrawin,
                         CustomCategory = Properties.Resources.JumplistSavedWindows,
                     };
