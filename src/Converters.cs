@@ -22,6 +22,20 @@ namespace Melratra {
 		}
 	}
 
+	/// <summary>
+	/// Shows a bool setting inverted, for example ShowSystemFiles as "Hide system files".
+	/// </summary>
+	[ValueConversion(typeof(bool), typeof(bool))]
+	public class InvertBoolConverter : IValueConverter {
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
+			return !(bool)value;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
+			return !(bool)value;
+		}
+	}
+
 	[ValueConversion(typeof(string), typeof(string))]
 	public class PathToTitleConverter : IValueConverter {
 		/// <summary>

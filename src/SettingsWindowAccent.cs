@@ -9,10 +9,9 @@ namespace Melratra
     public partial class SettingsWindow
     {
         /// <summary>
-        /// Takes the Windows accent colour and makes it the program's accent: ModernWpf's accent,
-        /// the SystemAccentColor and AccentBrush resources, and the brushes Themer derives from it.
-        /// Windows keeps the colour in the DWM key AccentColor as 0xAABBGGRR; where that value is
-        /// missing, the window glass colour is used.
+        /// Takes the Windows accent colour and makes it the program's accent. Windows keeps the
+        /// colour in the DWM key AccentColor as 0xAABBGGRR; where that value is missing, the
+        /// window glass colour is used.
         /// </summary>
         public static void GetSystemAccentColorAndApply()
         {
@@ -32,6 +31,15 @@ namespace Melratra
                 Telemetry.TrackException(ex);
             }
 
+            ApplyAccentColor(color);
+        }
+
+        /// <summary>
+        /// Makes the colour the program's accent: ModernWpf's accent, the SystemAccentColor and
+        /// AccentBrush resources, and the brushes Themer derives from it.
+        /// </summary>
+        public static void ApplyAccentColor(Color color)
+        {
             ThemeManager.Current.AccentColor = color;
             Application.Current.Resources["SystemAccentColor"] = color;
             Application.Current.Resources["AccentBrush"] = new SolidColorBrush(color);

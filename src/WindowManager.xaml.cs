@@ -2228,6 +2228,10 @@ namespace Melratra
                
                 TempLogStartup("Loaded resource dicts");
 
+                // The accent colour chosen in the settings window; a theme that forces its own
+                // accent and the system accent colour, applied below, take its place.
+                SettingsWindow.ApplyAccentColor(Properties.Settings.Default.AccentColor);
+
                 // A custom theme that fails to load falls back to ThemeName. The system-theme path
                 // subscribes to UserPreferenceChanged, and Window_Closed removes that
                 // subscription.

@@ -37,12 +37,16 @@ namespace Melratra
          // lacks a source file.
          dummyfile = new FileData(new Alphaleonis.Win32.Filesystem.FileInfo(filepath));
          lbi.Content = dummyfile;
+         lbi.ContentTemplate = (DataTemplate)Resources["PreviewItemTemplate"];
 
          lbi.HorizontalAlignment = HorizontalAlignment.Stretch;
          lbi.HorizontalContentAlignment = HorizontalAlignment.Stretch;
 
          OneFileHolder.Children.Add(lbi);
 
+         SliderSettingItemFontSize.Value = Melratra.Properties.Settings.Default.ItemFontSize;
+         SliderItemBorder.Value = Melratra.Properties.Settings.Default.ListItemPadding;
+         KeyColorHex.Text = "#" + cHelper.ColorToHexString(ModernWpf.ThemeManager.Current.AccentColor ?? Melratra.Properties.Settings.Default.AccentColor);
          SizeViewLoad();
          FileAgeLoad();
          FolderColumnsOptionsLoad();
@@ -79,8 +83,19 @@ namespace Melratra
       }
 
 
+      /// <summary>
+      /// The constructor sets both sliders from the settings before the window is loaded, so
+      /// only later changes are written.
+      /// </summary>
       private void SliderSettingItemFontSize_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
       {
+         if (!IsLoaded)
+         {
+            return;
+         }
+         Melratra.Properties.Settings.Default.ItemFontSize = (int)Math.Round(SliderSettingItemFontSize.Value);
+         Melratra.Properties.Settings.Default.ListItemPadding = SliderItemBorder.Value;
+         RefreshLBI();
      }
 
       private void ShowDatesToggle_Click(object sender, RoutedEventArgs e)
@@ -88,12 +103,36 @@ namespace Melratra
 
       }
 
+      /// <summary>
+      /// The B button stands for the byte count. NumberOnly, which no button offers, shows as
+      /// Variable; the stored value is not changed.
+      /// </summary>
       private void SizeViewLoad()
       {
+         switch (Melratra.Properties.Settings.Default.FileSizeFormat)
+         {
+            case FileSizeFormats.B: SizeKB.IsChecked = true; break;
+            case FileSizeFormats.MB: SizeMB.IsChecked = true; break;
+            default: Sizevar.IsChecked = true; break;
+         }
       }
 
       private void SizeView_Click(object sender, RoutedEventArgs e)
       {
+         if (SizeKB.IsChecked == true)
+         {
+            Melratra.Properties.Settings.Default.FileSizeFormat = FileSizeFormats.B;
+         }
+         else if (SizeMB.IsChecked == true)
+         {
+            Melratra.Properties.Settings.Default.FileSizeFormat = FileSizeFormats.MB;
+         }
+         else
+         {
+            Melratra.Properties.Settings.Default.FileSizeFormat = FileSizeFormats.Var;
+         }
+
+         RefreshLBI();
       }
 
       /// <summary>
@@ -140,14 +179,18 @@ namespace Melratra
             default: FolderColumnsOpt0.IsChecked = true; break;
          }
 
+         FolderPanelWidthSlider.Value = Melratra.Properties.Settings.Default.ColumnsPanelWidth;
+
       }
 
       private void FolderPanelWidthSlider_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
       {
+         Melratra.Properties.Settings.Default.ColumnsPanelWidth = FolderPanelWidthSlider.Value;
       }
 
       private void FolderColumnsOption_Click(object sender, RoutedEventArgs e)
       {
+         Melratra.Properties.Settings.Default.FolderColumnsMode = FolderColumnsOpt2.IsChecked == true ? 2 : FolderColumnsOpt1.IsChecked == true ? 1 : 0;
       }
 
 
@@ -201,6 +244,8 @@ namespace Melratra
       /// </summary>
       private void SliderSettingSaturation_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
       {
+         // The binding writes the setting only after this event, so it is written here first.
+         ((Slider)sender).GetBindingExpression(System.Windows.Controls.Primitives.RangeBase.ValueProperty)?.UpdateSource();
          CreateFileAgeGradient();
       }
 
@@ -608,8 +653,31 @@ namespace Melratra
 
       }
 
+      /// <summary>
+      /// Runs on every key press, so text that is not (yet) a colour is ignored. An empty text
+      /// gives the default accent colour. The colour is applied and kept in AccentColor, which
+      /// start-up applies again.
+      /// </summary>
       private void TryUpdateKeyColor(string c)
       {
+         if (String.IsNullOrWhiteSpace(c))
+         {
+            c = (string)Melratra.Properties.Settings.Default.Properties["AccentColor"].DefaultValue;
+         }
+         else if (!c.StartsWith("#"))
+         {
+            c = "#" + c;
+         }
+
+         try
+         {
+            var color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(c);
+            ApplyAccentColor(color);
+            Melratra.Properties.Settings.Default.AccentColor = color;
+         }
+         catch
+         {
+         }
       }
 
       private void KeyColorHex_KeyUp(object sender, KeyEventArgs e)
