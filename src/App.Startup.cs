@@ -34,6 +34,17 @@ namespace Melratra
                 .WriteTo.Sink(new CustomLogSink())
                 .CreateLogger();
 
+            // An exception that escapes on the UI thread is logged and shown in the crash dialog,
+            // whose answer is logged beside it; it stays unhandled, so the program then ends.
+            DispatcherUnhandledException += (s, args) =>
+            {
+                Log.Error(args.Exception, "Unhandled exception");
+                var crashDialog = new CrashDialog(args.Exception.ToString());
+                crashDialog.AddException(args.Exception.ToString());
+                crashDialog.ShowDialog();
+                Log.Error("Crash report for {Message}: {Response}", args.Exception.Message, crashDialog.ResponseText);
+            };
+
             // The language chosen on the first run (empty: the one Windows shows), as the first
             // run applies it for its own session.
             if (!string.IsNullOrEmpty(Melratra.Properties.Settings.Default.Language))
