@@ -1511,7 +1511,7 @@ namespace Melratra
             else
             {
                 //drop on the Drop as last element -> move to the end of the list
-                var x = e.OriginalSource as Border;
+                var x = e.OriginalSource as FrameworkElement;
                 var tag = x?.Tag as string;
                 if (tag != null)
                 {
@@ -1557,7 +1557,7 @@ namespace Melratra
                 }
                 else
                 {
-                    // With no item, tagged border or button under the pointer, Favorites ignore
+                    // With no item, tagged element or button under the pointer, Favorites ignore
                     // the drop and other lists append.
                     if (PathsType == PathTypes.Favorites)
                     {
