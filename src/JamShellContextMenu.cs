@@ -356,6 +356,7 @@ namespace Melratra
                                 var menuOpenInNewWindow = scm.Items.Add(Properties.Resources.Menu_OpenInNewWindow) as System.Windows.Forms.ToolStripMenuItem;
                                 menuOpenInNewWindow.Click += (o, args) =>
                                 {
+                                    WindowManager.Instance.CreateTempWindowAndOpenPath(files[0]);
                                 };
                                 cmOpenIn.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { menuOpenInNewTab, menuOpenInNewTabOtherBrowser, menuOpenInNewWindow });
                                 scm.Items.Add(cmOpenIn);
