@@ -269,7 +269,7 @@ namespace Melratra
         }
 
         /// <summary>
-        /// A \\wsl.localhost\&lt;distro&gt;\... or \\$wsl\&lt;distro&gt;\... path selects that
+        /// A \\wsl.localhost\&lt;distro&gt;\... or \\wsl$\&lt;distro&gt;\... path selects that
         /// distro and turns the rest into a Linux path. A drive path is mapped under /mnt.
         /// </summary>
         internal static void OpenWSL(string path)
@@ -280,7 +280,7 @@ namespace Melratra
                 string linuxPath = string.Empty;
                 // Group 2 is the distro name. Group 4 is the path after it, which is empty when
                 // the share root itself is given.
-                string pattern = @"^\\\\(wsl\.localhost|\$wsl)\\([^\\]+)(\\(.*))?$";
+                string pattern = @"^\\\\(wsl\.localhost|wsl\$)\\([^\\]+)(\\(.*))?$";
                 distroName = null;
 
                 Match match = Regex.Match(path, pattern);
