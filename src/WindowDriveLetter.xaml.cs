@@ -40,6 +40,7 @@ namespace Melratra
                 var btn = new Button();
                 btn.Margin = new Thickness(0, 0, 1, 0);
                 btn.Content = letter;
+                btn.Focusable = false;
                 DriveButtonsHolder.Children.Add(btn);
             }
             if (!string.IsNullOrEmpty(warningMsg))
