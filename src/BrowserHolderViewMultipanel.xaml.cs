@@ -378,7 +378,7 @@ namespace Melratra
 			var ocWindow = Window.GetWindow(this) as OCWinBase;
 			// Unloaded also fires when the control only leaves the visual tree. Teardown runs only
 			// while the window is closing.
-			if (!ocWindow._isClosing)
+			if (ocWindow == null || !ocWindow._isClosing)
 			{
 				return;
 			}
