@@ -51,7 +51,7 @@ namespace Melratra
         {
             ButtonToolbarUserControl thisControl = (ButtonToolbarUserControl)d;
             SharedPath path = (e.NewValue) as SharedPath;
-            if(path.path!=null && path.path != @"\" && !cHelperFiles.IsComputerName(path.path) && !cHelperFiles.IsWSLRoot(path.path) && path.path != "%RecycleBin%")
+            if(path != null && path.path!=null && path.path != @"\" && !cHelperFiles.IsComputerName(path.path) && !cHelperFiles.IsWSLRoot(path.path) && path.path != "%RecycleBin%")
                 thisControl.IsRegularFolder = true;
             else
                 thisControl.IsRegularFolder = false;
