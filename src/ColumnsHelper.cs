@@ -74,7 +74,7 @@ namespace Melratra
                 { "System.Audio.SampleRate", new ColumnData(GuidAudio, 5,  "Audio Sample Rate",  "UInt32", "Indicates the sample rate for the audio file in samples per second.")},
                 { "System.Audio.SampleSize", new ColumnData(GuidAudio, 6, "Audio Sample Size", "UInt32" , "Indicates the sample size for the audio file in bits per sample.")},
                 { "System.Audio.ChannelCount", new ColumnData(GuidAudio, 7, "Audio Channel Count", "UInt32"  )},
-                { "System.Audi.StreamNumbero", new ColumnData(GuidAudio, 8, "Audio Stream Number", "UInt16"  )},
+                { "System.Audio.StreamNumber", new ColumnData(GuidAudio, 8, "Audio Stream Number", "UInt16"  )},
                 { "System.Audio.StreamName", new ColumnData(GuidAudio, 9, "Audio Stream Name", "string")},
                 { "System.Audio.Compression", new ColumnData(GuidAudio, 10, "Audio Compression", "string")},
                 { "System.Audio.IsVariableBitRate", new ColumnData(GuidAudio, 100, "IsVariableBitRate","bool", "Indicates whether the audio file had a variable or constant bit rate.")},
@@ -705,7 +705,7 @@ namespace Melratra
             if (b > 100000)
                 return (b / 1000.0).ToString("#") + "\u200Akbps";
 
-            return b.ToString("#") + "\u200Akbps";
+            return (b / 1000.0).ToString("0.#") + "\u200Akbps";
         }
 
   
