@@ -931,6 +931,8 @@ namespace Melratra
             // Waits for layout, then focuses the selected item of the panel before the last one,
             // which is the parent of the open folder.
             await Task.Delay(500);
+            // CleanAll may have run during the delay.
+            if (folderPanels == null) return;
             int id = folderPanels.Count() - 2;
             if (id < 0) return;
             int i = folderPanels[id].SelectedIndex;
