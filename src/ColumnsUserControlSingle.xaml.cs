@@ -511,8 +511,9 @@ public partial class ColumnsUserControlSingle2 : ColumnsUserControlBase
 
 	private void flb_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 	{
-		// Here only Ctrl blocks single-click opening; a Shift-click still opens the item.
-		if (!(Settings.Default.SingleClickOpensFolder && !Keyboard.Modifiers.HasFlag(ModifierKeys.Control)))
+		// Single click opens only with the setting on and neither Ctrl nor Shift held, so modifier
+		// clicks still extend the selection.
+		if (!(Settings.Default.SingleClickOpensFolder && !Keyboard.Modifiers.HasFlag(ModifierKeys.Control) && !Keyboard.Modifiers.HasFlag(ModifierKeys.Shift)))
 			return;
 		var thisLBI = cHelper.FindAncestor<ListBoxItem>((DependencyObject)e.OriginalSource);
 		if (thisLBI?.Content == null)
