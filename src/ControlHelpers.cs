@@ -97,8 +97,7 @@ namespace Melratra
         }
 
         /// <summary>
-        /// A null path counts as empty. The trimmed text is built from FileName, not from the path
-        /// argument.
+        /// A null path counts as empty.
         /// </summary>
         private Tuple<string, Size> TrimToFit(string path, Size constraint)
         {
@@ -115,7 +114,7 @@ namespace Melratra
 
             path = GetTrimmedPath(
                 width: constraint.Width,
-                pathWithFileName: FileName
+                pathWithFileName: path
             );
 
             desired = MeasureString(path);
@@ -284,6 +283,9 @@ namespace Melratra
                 str: pathWithFileName,
                 w: width
             )) pathWithFileName = pathWithFileName.Substring(0, pathWithFileName.Length - 1);
+
+            if (pathWithFileName.Length < 2)
+                return pathWithFileName;
 
             pathWithFileName = pathWithFileName.Substring(0, pathWithFileName.Length - 2) + "..";
             return pathWithFileName;
@@ -561,7 +563,7 @@ namespace Melratra
             }
             else
             {
-                if(Settings.Default.BoldifyNumbers)
+                if(Settings.Default.BoldifyNumbers && control.FileName != "")
                     control.Boldify(control.FileName);
                 else
                     control.textBlock.Text = control.FileName;
