@@ -13,7 +13,7 @@ namespace Melratra {
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
 			var isBusy = (bool)value;
-			return isBusy ? 200 : 60;
+			return isBusy ? 200.0 : 60.0;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
@@ -52,9 +52,9 @@ namespace Melratra {
 			// Keeps five parts, e.g. "\\?\UNC\server\share\dir" becomes "\\?\UNC\server".
 			if (path.StartsWith("\\\\?\\UNC\\")) return path.Split('\\').Take(5).StringJoin("\\".ToString());
 			if (path.StartsWith("\\\\?\\UNC")) return path.Split('\\').Take(4).StringJoin("\\".ToString());
-			if (path.StartsWith("\\\\?\\")) return path.Split('\\').Take(2).StringJoin("\\".ToString());
-			// A plain UNC path keeps only its first two parts, which are both empty.
-			if (path.StartsWith("\\\\")) return path.Split('\\').Take(2).StringJoin("\\".ToString());
+			if (path.StartsWith("\\\\?\\")) return path.Split('\\').Take(4).StringJoin("\\".ToString());
+			// A plain UNC path keeps four parts, e.g. "\\server\share\dir" becomes "\\server\share".
+			if (path.StartsWith("\\\\")) return path.Split('\\').Take(4).StringJoin("\\".ToString());
 			
 			return proot ? new FileInfo(path).Root().FullName : path;
 		}
