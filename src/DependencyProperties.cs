@@ -20,6 +20,7 @@ namespace Melratra
             myBinding2.AsyncState = true;
 
             double size = Properties.Settings.Default.ItemFontSize * 1.3333333333333333;
+            Height = size * 2;
             VerticalAlignment = VerticalAlignment.Top;
             // The binding has no source, so it resolves "MetadataMP3" against this element's
             // DataContext, which is the row's item.
