@@ -103,8 +103,13 @@ namespace Melratra
                     }
                     else
                     {
-                        // The fill branch reads and changes rects[i - 1], so the fill child needs
-                        // a preceding child.
+                        // The fill branch reads and changes rects[i - 1], so a fill child with no
+                        // preceding child just takes the whole remaining area.
+                        if (i == 0)
+                        {
+                            rects[i] = rect;
+                            continue;
+                        }
                         double remainingWidth = totalAvailableSize.Width - (accumulatedLeft + accumulatedRight);
                         double extraWidth = remainingWidth - desiredSize.Width;
 
