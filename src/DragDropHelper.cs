@@ -750,10 +750,11 @@ namespace Melratra
                             successfullDrop = false;
                         }
                     }
-                    // Queues only when every item succeeded and none was handled as mail.
-                    // Otherwise nothing is queued and the temp folder is removed below.
-                    if (successfullDrop == true)
+                    // Queues every item that was staged. When nothing was staged, nothing is
+                    // queued and the temp folder is removed below.
+                    if (dscStreamsCollection.Count > 0)
                         FileOperationsShell.QueueTempFilesMove(dscStreamsCollection, destinationDir, fileNamesCollection, tmpdir);
+                    successfullDrop = dscStreamsCollection.Count > 0;
                 }
                 catch
                 {
@@ -821,8 +822,8 @@ namespace Melratra
                 else MyEventAggregator.LogError2(Melratra.Properties.Resources.MSG_E_DropContent, Extensions.TrimException(ex));
             }
 
-            // Removes the staging folder whenever the drop is reported as failed, including
-            // partial failures.
+            // Removes the staging folder whenever the drop is reported as failed, that is when
+            // no staged file was queued.
             if (!successfullDrop)
                 FileOperationsShell.RemoveTempFolder(tmpdir);
 
@@ -933,7 +934,7 @@ namespace Melratra
             var fileGroup = new FileGroupDescriptor(descriptors.Count);
             // arrange 
             var size = Marshal.SizeOf<FileGroupDescriptor>(fileGroup) + (Marshal.SizeOf<FileDescriptor>() * descriptors.Count);
-            using (var m = new MemoryStream(size))
+            var m = new MemoryStream(size);
             {
                 StructToArray(fileGroup, m);
 
