@@ -201,9 +201,9 @@ namespace Melratra
                     }
                 }
                 // ConfigureAwait(true) resumes on the calling context, so the reconciliation below
-                // runs where ListDrives started; a cancelled task makes WhenAll throw, which is
-                // swallowed, and reconciliation still runs with whatever was collected.
-                await Task.WhenAll(tasks).ConfigureAwait(true);
+                // runs where ListDrives started; the wait ends when all tasks finish or the 10
+                // second timeout fires, and reconciliation runs with whatever was collected.
+                await Task.WhenAny(Task.WhenAll(tasks), Task.Delay(System.Threading.Timeout.Infinite, cts.Token)).ConfigureAwait(true);
             }
             catch (TaskCanceledException)
             {
@@ -219,6 +219,7 @@ namespace Melratra
             // Only DriveData entries are removed or added here; other entries such as ComputerData
             // are left as they are.
             lock (DrivesManager.FLock)
+            lock (_drivesListLock)
             {
                 //taskcancelled will mean ListDrives is not done.
 
