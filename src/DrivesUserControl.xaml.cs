@@ -138,8 +138,7 @@ namespace Melratra
                 foreach(var logicalDrive in logicalDrives)
                 {
                     string driveLetter = logicalDrive.Name.TrimEnd('\\', ':');
-                    // Every drive found through this path is shown with this placeholder name,
-                    // because driveName is never changed after this line.
+                    // This placeholder name is kept when the volume label cannot be read.
                     string driveName = "<<FAILED DETECTION OF VSS DRIVE NAME>>";
 
                     bool driveHasMedia = false;
@@ -186,6 +185,8 @@ namespace Melratra
                                 try
                                 {
                                     adi = new Alphaleonis.Win32.Filesystem.DriveInfo(driveLetter);
+                                    string label = adi.VolumeLabel;
+                                    driveName = string.IsNullOrEmpty(label) ? "Local Disk" : label;
                                 }
                                 catch (Exception e)
                                 {
