@@ -19,6 +19,7 @@ namespace Melratra
 			// position is in listBox coordinates. The loop walks up from the hit visual to the
 			// nearest ListBoxItem and returns null when the hit is outside any item.
 			var position = VisualTreeHelper.HitTest(listBox, clientRelativePosition);
+			if (position == null) return null;
 			var container = position.VisualHit;
 			while (container != null)
 			{
