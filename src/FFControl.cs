@@ -394,8 +394,8 @@ namespace Melratra
             lock (FLock)
             {
                 // FLock is static, so this cache check is serialized across both panels. First
-                // with a predicate throws if every item is already in the cache.
-                cs = fsi.First(p => WatchDrive.WCache.ContainsChild(((FileData)p).path) == false);
+                // with a predicate gives null if every item is already in the cache.
+                cs = fsi.FirstOrDefault(p => WatchDrive.WCache.ContainsChild(((FileData)p).path) == false);
             }
             return Task.FromResult(true);
         }
