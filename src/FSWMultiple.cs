@@ -109,6 +109,8 @@ namespace Melratra
                 return;
             }
 
+            Stop();
+
             Init(paths.Length);
 
             ClearFileQueue();
