@@ -1049,10 +1049,10 @@ namespace Melratra
 				{
 					thumbExtractAttemptNumber++;
 
-					// A timeout queues another try unless this is exactly the fourth failed
-					// attempt. The counter is never reset, so it counts across sizes and later
+					// A timeout queues another try only while fewer than four attempts have
+					// failed. The counter is never reset, so it counts across sizes and later
 					// requests.
-					if (foldersTimedOut  && thumbExtractAttemptNumber != 4)  //it's better for folder overviews to try again, but still escape megative impacts in cloud
+					if (foldersTimedOut  && thumbExtractAttemptNumber < 4)  //it's better for folder overviews to try again, but still escape megative impacts in cloud
                     {
 						thumbState = ThumbStates.Waiting; //Another thread is alreday initiated, so it won't try to trigger another of these
 						QueueThumbExtracting(size, tokenSource);
