@@ -88,8 +88,8 @@ namespace Melratra
                 el.Width = el.MinWidth;
                 res.Add(el);
             }
-            // With exactly two entries both keep MinWidth; otherwise the last one stretches.
-            if (res.Count > 0 && res.Count != 2) res[res.Count - 1].Width = availWidth - res[res.Count - 1].Pos;
+            // With exactly two or three entries all keep MinWidth; otherwise the last one stretches.
+            if (res.Count > 0 && res.Count != 2 && res.Count != 3) res[res.Count - 1].Width = availWidth - res[res.Count - 1].Pos;
             return res;
         }
     }
