@@ -61,7 +61,7 @@ namespace Melratra
             // GetTrimmedPath, whose CanStringFit accepts equal widths and returns it unchanged.
             if (size.Width < constraint.Width) return new Tuple<string, Size>(path, size);
 
-            path = GetTrimmedPath(constraint.Width, FileName);
+            path = GetTrimmedPath(constraint.Width, path);
             size = MeasureString(path);
 			return new Tuple<string, Size>(path, size);
         }
@@ -150,7 +150,11 @@ namespace Melratra
 			if(UseToDoList)  {
 				fileNameControl.OpenAsToDo((extension == ".2dx") ? true : false);
 				return;
-			}else fileNameControl.InvalidateMeasure();
+			}else {
+				fileNameControl.isToDo = false;
+				fileNameControl.textBlock.TextWrapping = TextWrapping.NoWrap;
+				fileNameControl.InvalidateMeasure();
+			}
 
 		}
 
