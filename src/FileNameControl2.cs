@@ -54,7 +54,7 @@ namespace Melratra
 			// GetTrimmedPath, which returns it unchanged.
 			if (size.Width < constraint.Width) return new Tuple<string, Size>(path, size);
 
-			path = GetTrimmedPath(constraint.Width, FileName);
+			path = GetTrimmedPath(constraint.Width, path);
 			size = MeasureString(path);
 			return new Tuple<string, Size>(path, size);
 		}
@@ -142,7 +142,11 @@ namespace Melratra
 				fileNameControl.OpenAsToDo((extension == ".2dx") ? true : false);
 				return;
 			}
-			else fileNameControl.InvalidateMeasure();
+			else {
+				fileNameControl.isToDo = false;
+				fileNameControl.textBlock.TextWrapping = TextWrapping.NoWrap;
+				fileNameControl.InvalidateMeasure();
+			}
 
 		}
 
@@ -201,7 +205,7 @@ namespace Melratra
 			{
 				mytext = mytext.Substring(0, mytext.Length - 1);
 			}
-			mytext = mytext.Substring(0, mytext.Length - 2) + "..";
+			mytext = mytext.Substring(0, Math.Max(0, mytext.Length - 2)) + "..";
 			return mytext;
 		}
 
