@@ -1444,7 +1444,10 @@ namespace Melratra
                 {
                     if (file.IsOK == "true")
                     {
-                        this.FileCollection.Remove(file);
+                        lock (FLock)
+                        {
+                            this.FileCollection.Remove(file);
+                        }
                     }
                     else
                     {
@@ -1757,9 +1760,9 @@ namespace Melratra
                 {
                     if (e.Data != null)
                     {
-                        // Output lines arrive on pool threads. The append is queued onto the UI
+                        // Output lines arrive on pool threads. The append runs on the UI
                         // thread, where the entry's bindings are read.
-                        Dispatcher?.BeginInvoke(new Action(() =>
+                        Dispatcher?.Invoke(new Action(() =>
                         {
                             entry.Message += e.Data + Environment.NewLine;
                         }));
@@ -1770,7 +1773,7 @@ namespace Melratra
                 {
                     if (e.Data != null)
                     {
-                        Dispatcher?.BeginInvoke(new Action(() =>
+                        Dispatcher?.Invoke(new Action(() =>
                         {
                             entry.Message += e.Data + Environment.NewLine;
                             entry.IsOK = "false";
