@@ -342,10 +342,10 @@ namespace Melratra {
                 return new Tuple<string, string>("", "?");
             }
 
-            // A string without a backslash is treated as a bare name. Its first and last
-            // characters are dropped, so "abcd" gives "bc".
+            // A string without a backslash is treated as a bare name and returned whole, so
+            // "abcd" gives "abcd".
             if(fullpath.Length > 0 && fullpath.IndexOf("\\") == -1) {
-                var newPath = fullpath.Substring(1, fullpath.Length - 2);
+                var newPath = fullpath;
                 return new Tuple<string, string>("", newPath);
             }
 
