@@ -92,7 +92,7 @@ namespace Melratra
 
             cl.DynamicHeight = DynamicHeight;
 
-            UpdateReferences();
+            cl.UpdateReferences();
 
             return cl;
         }
@@ -130,7 +130,7 @@ namespace Melratra
             // at the last width and PixelsPerDip.
             double tPrev = previousWidth;
             previousWidth = 0;
-            UpdateVisibilities(tPrev, PixelsPerDip);
+            UpdateVisibilities(tPrev > 0 ? tPrev + MainSettings.Instance.ScrollbarWidth + 2 : tPrev, PixelsPerDip);
         }
         double previousWidth = 0;
         public double PixelsPerDip = 1;
@@ -156,6 +156,7 @@ namespace Melratra
 
                 UpdatePositions(totalWidth);
                 PositionsUpdated?.Invoke();
+                previousWidth = totalWidth;
                 return true;
             }
 
