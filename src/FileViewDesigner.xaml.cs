@@ -280,9 +280,15 @@ namespace Melratra
                     if (openFileDialog.FileName.ToLower().Contains("search")) MessageBox.Show("Search view cannot be edited");
                     CheckForGridAndClose(openFileDialog.FileName);
 
-                    // Returns null on failure instead of throwing. InitFWD then fails on the null
-                    // fvd, and the first catch below handles it.
-                    fvd = FileViewDesigner.LoadFileViewDesignFromFile(openFileDialog.FileName);
+                    // Returns null on failure instead of throwing; the current design is then kept
+                    // and a message is shown.
+                    var loadedFvd = FileViewDesigner.LoadFileViewDesignFromFile(openFileDialog.FileName);
+                    if (loadedFvd == null)
+                    {
+                        MessageBox.Show("Error loading File View Design from this file. These files should not be edited manually. Try loading another file");
+                        return;
+                    }
+                    fvd = loadedFvd;
                     InitFWD();
                 }
                 catch (NullReferenceException ex)
@@ -405,13 +411,14 @@ namespace Melratra
 
             if (fvd == null)
             {
-                if (Settings.Default.FileViewDefaultName == name)
+                if (Settings.Default.FileViewDefaultName == name && name != "Default")
                 {
                     fvd = LoadFileViewDesignByName("Default");
                 }
                 else
                 {
-                    fvd = MainSettings.Instance.FileViewDesignDefault.GetClone();
+                    // When "Default" itself failed, FileViewDesignDefault would load it again.
+                    fvd = name == "Default" ? FileRendererHelper.CreateDummyFileViewDesign2() : MainSettings.Instance.FileViewDesignDefault.GetClone();
                     fvd.ViewName = "DefaultTemp";
                 }
             }

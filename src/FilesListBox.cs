@@ -4704,9 +4704,13 @@ namespace Melratra
         else
         {
           var oldViewName = ListBoxFileViewDesignSource?.ViewName;
-          ListBoxFileViewDesignSource = FileViewDesigner.LoadFileViewDesignFromFile(popupAction);
-          if (oldViewName != ListBoxFileViewDesignSource.ViewName)
-            SaveFolderView();
+          var loadedDesign = FileViewDesigner.LoadFileViewDesignFromFile(popupAction);
+          if (loadedDesign != null)
+          {
+            ListBoxFileViewDesignSource = loadedDesign;
+            if (oldViewName != ListBoxFileViewDesignSource.ViewName)
+              SaveFolderView();
+          }
         }
       }
       PopupResponse(result, new PopupAction());
