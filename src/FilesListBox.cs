@@ -1677,13 +1677,14 @@ namespace Melratra
         }
         else
         {
+          var queueStart = gitems.Count;
           gitems.AddRange(FswPanel.fileQueue);
 
           FswPanel.ClearFileQueue();
 
           // A first queued event of type All makes the queue untrustworthy, so the folder is
           // rescanned and the other events in this batch are skipped.
-          var firstItem = gitems[0] as System.IO.FileSystemEventArgs;
+          var firstItem = gitems.ElementAtOrDefault(queueStart) as System.IO.FileSystemEventArgs;
           if (firstItem != null && firstItem.ChangeType == System.IO.WatcherChangeTypes.All)
           {
             try
@@ -3260,6 +3261,7 @@ namespace Melratra
       if (filelist == null || filelist.Count == 0)
       {
         Watermark = Properties.Resources.Watermark_Empty;
+        IsBusy = false;
         return;
       }
 
@@ -4959,11 +4961,12 @@ namespace Melratra
       fileInfolist = _fi.EnumerateFileSystemInfos(filter, enumerationOptions);
 
       FilesCollection.Clear();
+      var searchIteration = _listIteration;
       searchObserver = fileInfolist
         .ToObservable(Scheduler.Default)
         .Buffer(TimeSpan.FromMilliseconds(1000))
         .Finally(OnFinallyFind)
-        .Subscribe(async x => await OutputFilesSearchAsync(x, false, _listIteration));
+        .Subscribe(async x => await OutputFilesSearchAsync(x, false, searchIteration));
 
       IsBusy = true;
     }
