@@ -80,7 +80,17 @@ namespace Melratra
 
         protected override void SetItem(int index, FileFolderDataBase item)
         {
+            if (_useDict)
+            {
+                _dictionary.Remove(this[index].FullPath);
+            }
+
             base.SetItem(index, item);
+
+            if (_useDict)
+            {
+                _dictionary.TryAdd(item.FullPath, item);
+            }
         }
 
         protected override void MoveItem(int oldIndex, int newIndex)
