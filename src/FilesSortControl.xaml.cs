@@ -204,7 +204,7 @@ public partial class FilesSortControl : UserControl
             // Here offset already includes the toggle's 28, so offset - 23 is OffsetInFront + 5.
             // With OffsetInFront 0, the toggle goes at 5 unless the name block's padded left edge
             // lies further right.
-            left = Math.Max(offset - 23, FileViewDesignSource.TextRenderBlockName.Position.X - FileViewDesignSource.TextRenderBlockName.Padding);
+            left = FileViewDesignSource.TextRenderBlockName == null ? offset - 23 : Math.Max(offset - 23, FileViewDesignSource.TextRenderBlockName.Position.X - FileViewDesignSource.TextRenderBlockName.Padding);
             Canvas.SetLeft(SortFoldersToggle, left);
 
             SortFoldersToggle.Visibility = Visibility.Visible;
