@@ -164,7 +164,7 @@ namespace Melratra
             // Without Manual, WPF overrides Left and Top when the window is shown.
             dialog.WindowStartupLocation = WindowStartupLocation.Manual;
 
-             Rect dialogRect= GetPositionOverElement(o, winOwner, true);
+             Rect dialogRect= GetPositionOverElement(o, winOwner, includeShadowThickness);
             dialog.Left = dialogRect.X;
             dialog.Top = dialogRect.Y;
             dialog.MinWidth = dialogRect.Width;
@@ -176,7 +176,7 @@ namespace Melratra
 
             dialog.WindowStartupLocation = WindowStartupLocation.Manual;
 
-            Rect dialogRect = GetPositionOverElement(o, winOwner, true);
+            Rect dialogRect = GetPositionOverElement(o, winOwner, includeShadowThickness);
             dialog.Left = dialogRect.X;
             dialog.Top = dialogRect.Y;
             // The dialog never starts above the owner's top edge.
