@@ -30,6 +30,8 @@ namespace Melratra.Helpers
 
             try
             {
+                try
+                {
                 if (useStorageFolder)
                 {
                     //Try first with StorageFolder
@@ -57,6 +59,8 @@ namespace Melratra.Helpers
                         }
                     }
                 }
+                }
+                catch (Exception) { }
 
                 //09/07/2020 Distros must be found manually first. fastest
                 foreach (var folder in folders)
