@@ -71,8 +71,9 @@ public class ShellContextMenu : AcrylicContextMenu, IDisposable
 			if (!string.IsNullOrEmpty(_parentDir))
 			{
 				// A trailing backslash is trimmed from the working directory passed to the
-				// command.
-				ici.lpDirectoryW = _parentDir.TrimEnd('\\');
+				// command, except for a drive root, which keeps it.
+				string workDir = _parentDir.TrimEnd('\\');
+				ici.lpDirectoryW = workDir.EndsWith(":") ? workDir + "\\" : workDir;
 			}
 
 			//Ctrl = extended flag, add shift for secondary verb
