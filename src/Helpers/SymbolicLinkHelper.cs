@@ -22,7 +22,7 @@ namespace Melratra.Helpers
         private const uint FILE_ATTRIBUTE_DIRECTORY = 0x00000010; // to check if it's a directory
 
         // P/Invoke declarations
-        [DllImport("kernel32.dll", SetLastError = true)]
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         // ReSharper disable once InconsistentNaming
         private static extern IntPtr CreateFile(
             string lpFileName, uint dwDesiredAccess, uint dwShareMode,
@@ -63,8 +63,9 @@ namespace Melratra.Helpers
                     return null;
                 }
 
-                // The "\\?\" prefix is removed, so "\\?\C:\Data" becomes "C:\Data".
-                return targetPath.ToString().Replace(@"\\?\", "");
+                // The "\\?\" prefix is removed, so "\\?\C:\Data" becomes "C:\Data",
+                // and "\\?\UNC\server\share" becomes "\\server\share".
+                return targetPath.ToString().Replace(@"\\?\UNC\", @"\\").Replace(@"\\?\", "");
             }
             finally
             {
