@@ -17,7 +17,7 @@ namespace Melratra.Helpers {
         /// <returns>System.String.</returns>
         internal static string GetCodecFromGuid(string guid) {
             string codec = "";
-            switch (guid) {
+            switch (guid?.ToUpperInvariant()) {
                 case "{34363248-0000-0010-8000-00AA00389B71}":
                     codec = "H264";
                     break;
@@ -264,16 +264,16 @@ namespace Melratra.Helpers {
                 case "{30315652-0000-0010-8000-00AA00389B71}":
                     codec = "RV10";
                     break;
-                case "{30325652-0000-0010-8000-00aa00389b71}":
+                case "{30325652-0000-0010-8000-00AA00389B71}":
                     codec = "RV20";
                     break;
-                case "{30335652-0000-0010-8000-00aa00389b71}":
+                case "{30335652-0000-0010-8000-00AA00389B71}":
                     codec = "RV30";
                     break;
-                case "{30345652-0000-0010-8000-00aa00389b71}":
+                case "{30345652-0000-0010-8000-00AA00389B71}":
                     codec = "RV40";
                     break;
-                case "{31345652-0000-0010-8000-00aa00389b71}":
+                case "{31345652-0000-0010-8000-00AA00389B71}":
                     codec = "RV41";
                     break;
                 case "{4F454854-0000-0010-8000-00AA00389B71}":
@@ -408,10 +408,10 @@ namespace Melratra.Helpers {
                 case "{04FE9017-F873-410E-871E-AB91661A4EF7}":
                     codec = "FFDShow";
                     break;
-                case "{51b4abf3-748f-4e3b-a276-c828330e926a}":
+                case "{51B4ABF3-748F-4E3B-A276-C828330E926A}":
                     codec = "VMR9";
                     break;
-                case "{B87BEB7B-8D29-423f-AE4D-6582C10175AC}":
+                case "{B87BEB7B-8D29-423F-AE4D-6582C10175AC}":
                     codec = "VMR7";
                     break;
                 case "{00000001-0000-0010-8000-00AA00389B71}":
@@ -423,31 +423,31 @@ namespace Melratra.Helpers {
                 case "{00000050-0000-0010-8000-00AA00389B71}":
                     codec = "MPEG1AudioPayload";
                     break;
-                case "{e436eb81-524f-11ce-9f53-0020af0ba770}":
+                case "{E436EB81-524F-11CE-9F53-0020AF0BA770}":
                     codec = "MPEG1Payload";
                     break;
-                case "{e06d802b-db46-11cf-b4d1-00805f6cbbea}":
+                case "{E06D802B-DB46-11CF-B4D1-00805F6CBBEA}":
                     codec = "MPEG2_AUDIO";
                     break;
-                case "{e06d802c-db46-11cf-b4d1-00805f6cbbea}":
+                case "{E06D802C-DB46-11CF-B4D1-00805F6CBBEA}":
                     codec = "DOLBY_AC3";
                     break;
-                case "{a7fb87af-2d02-42fb-a4d4-05cd93843bdd}":
+                case "{A7FB87AF-2D02-42FB-A4D4-05CD93843BDD}":
                     codec = "DOLBY_DDPLUS";
                     break;
-                case "{eb27cec4-163e-4ca3-8b74-8e25f91b517e}":
+                case "{EB27CEC4-163E-4CA3-8B74-8E25F91B517E}":
                     codec = "DOLBY_TRUEHD";
                     break;
-                case "{00002000-0000-0010-8000-00aa00389b71}":
+                case "{00002000-0000-0010-8000-00AA00389B71}":
                     codec = "WAVE_DOLBY_AC3";
                     break;
-                case "{e06d8033-db46-11cf-b4d1-00805f6cbbea}":
+                case "{E06D8033-DB46-11CF-B4D1-00805F6CBBEA}":
                     codec = "DTS";
                     break;
-                case "{00002001-0000-0010-8000-00aa00389b71}":
+                case "{00002001-0000-0010-8000-00AA00389B71}":
                     codec = "WAVE_DTS";
                     break;
-                case "{e06d8032-db46-11cf-b4d1-00805f6cbbea}":
+                case "{E06D8032-DB46-11CF-B4D1-00805F6CBBEA}":
                     codec = "DVD_LPCM_AUDIO";
                     break;
                 case "{949F97FD-56F6-4527-B4AE-DDEB375AB80F}":
@@ -462,7 +462,7 @@ namespace Melratra.Helpers {
                 case "{6134706D-0000-0010-8000-00AA00389B71}":
                     codec = "mp4a";
                     break;
-                case "{000000FE-0000-0010-8000-00aa00389b71}":
+                case "{000000FE-0000-0010-8000-00AA00389B71}":
                     codec = "AMR";
                     break;
                 case "{726D6173-0000-0010-8000-00AA00389B71}":
@@ -477,10 +477,10 @@ namespace Melratra.Helpers {
                 case "{0000F522-0000-0010-8000-00AA00389B71}":
                     codec = "PS2_ADPCM";
                     break;
-                case "{8D2FD10B-5841-4a6b-8905-588FEC1ADED9}":
+                case "{8D2FD10B-5841-4A6B-8905-588FEC1ADED9}":
                     codec = "Vorbis2";
                     break;
-                case "{1541C5C0-CDDF-477d-BC0A-86F8AE7F8354}":
+                case "{1541C5C0-CDDF-477D-BC0A-86F8AE7F8354}":
                     codec = "FLAC_FRAMED";
                     break;
                 case "{4C4C454E-0000-0010-8000-00AA00389B71}":
@@ -492,10 +492,10 @@ namespace Melratra.Helpers {
                 case "{20776172-0000-0010-8000-00AA00389B71}":
                     codec = "PCM_RAW";
                     break;
-                case "{736f7774-0000-0010-8000-00AA00389B71}":
+                case "{736F7774-0000-0010-8000-00AA00389B71}":
                     codec = "PCM_TWOS";
                     break;
-                case "{74776f73-0000-0010-8000-00AA00389B71}":
+                case "{74776F73-0000-0010-8000-00AA00389B71}":
                     codec = "PCM_SOWT";
                     break;
                 case "{34326E69-0000-0010-8000-00AA00389B71}":
