@@ -94,6 +94,7 @@ namespace Melratra
                 // so a custom icon overrides a common one with the same name.
                 PopulateFolderIconCollection(ResourcesHelper.GetCustomFolderIconsForThemeDir());
                 PopulateFolderIconCollection(ResourcesHelper.GetCommonFolderIconsDirInCorrectSize(lightOrDarkTheme));
+                PopulateFileIconsPathCache();
                 FolderIconDefault = GetImageForExtension("[DIR]");
             }
             // In the Windows-style branch FolderIconDefault is still null after the reset, so it
