@@ -70,6 +70,9 @@ namespace Melratra
                 // SortDescriptions or not at all.
                 liveView.CustomSort = null;
 
+                if (Sorting == null)
+                    return;
+
                 if (Sorting.By == FilesSorting.FileName || Sorting.By == FilesSorting.FileType || Sorting.By == FilesSorting.FileDate)
                 {
                     // Live sorting re-positions items when a listed property changes, without a
