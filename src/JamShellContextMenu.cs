@@ -160,6 +160,7 @@ namespace Melratra
                     Thread t = new Thread(() => { ShellContextMenuCommandRun(new StringCollection() { path }, "paste"); });
                     t.IsBackground = false;
                     t.Name = "ShellContextMenuPasteRun";
+                    t.SetApartmentState(ApartmentState.STA);
                     t.Start();
                 }
             }
