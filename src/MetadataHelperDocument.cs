@@ -40,7 +40,7 @@ namespace Melratra
                     }
 
                     // The remaining columns are read only in full mode.
-                    var idAuthor = new Jam.Shell.SHCOLUMNID(new System.Guid("F29F85E0-4FF9-1068-AB91-08002B27B3D9"), 8);
+                    var idAuthor = new Jam.Shell.SHCOLUMNID(new System.Guid("F29F85E0-4FF9-1068-AB91-08002B27B3D9"), 4);
                     string author = def.GetColumnText(idAuthor);
                     var idCharacters = new Jam.Shell.SHCOLUMNID(new System.Guid("F29F85E0-4FF9-1068-AB91-08002B27B3D9"), 16);
                     string characters = def.GetColumnText(idCharacters);

@@ -47,8 +47,8 @@ namespace Melratra
             {
                 using (ShellBrowser browser = new ShellBrowser(mypath))
                 {
-                    // PKEY_Document_LastAuthor
-                    var exifAuthor = new SHCOLUMNID(new Guid("F29F85E0-4FF9-1068-AB91-08002B27B3D9"), 8);
+                    // PKEY_Author
+                    var exifAuthor = new SHCOLUMNID(new Guid("F29F85E0-4FF9-1068-AB91-08002B27B3D9"), 4);
                     info.Author = browser.GetColumnText(exifAuthor, false);
 
                     // PKEY_Document_PageCount
