@@ -42,8 +42,9 @@ namespace MetadataRendering
         public cMetadataDocument MetadataDocument
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set;
+            get { return (cMetadataDocument)GetValue(MetadataDocumentProperty); }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { SetValue(MetadataDocumentProperty, value); }
         }
 
         #endregion
