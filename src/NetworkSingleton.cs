@@ -44,6 +44,8 @@ namespace Melratra
             // collection from that thread.
             Task.Run(() =>
             {
+              try
+              {
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'ShellFolder' is unsupported on: 'ios', 'maccatalyst', 'tvos'
                 using (var myNetwork = new ShellFolder(Shell32.KNOWNFOLDERID.FOLDERID_NetworkFolder))
 #pragma warning restore CA1416 // This call site is reachable on all platforms. 'ShellFolder' is unsupported on: 'ios', 'maccatalyst', 'tvos'
@@ -68,7 +70,11 @@ namespace Melratra
                     }
                 }
 
+              }
+              finally
+              {
                 isSearching = false;
+              }
             });
         }
     }
