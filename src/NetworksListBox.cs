@@ -150,6 +150,11 @@ namespace Melratra
                     // shown to the user.
                     Telemetry.TrackException(ex);
                     Serilog.Log.Error(ex.Message);
+                    Dispatcher?.BeginInvoke(() =>
+                    {
+                        isSearching = false;
+                        IsBusy = false;
+                    });
                 }
             });
         }
@@ -203,6 +208,11 @@ namespace Melratra
                 Telemetry.TrackException(ex);
 
                 Serilog.Log.Error(ex.Message);
+                Dispatcher?.BeginInvoke(() =>
+                {
+                    isSearching = false;
+                    IsBusy = false;
+                });
             }
         }
 
