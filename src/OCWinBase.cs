@@ -674,9 +674,9 @@ namespace Melratra
 
             var ret = User32.GetAsyncKeyState(button);
 
-            // 1 means the button was pressed since the last query, and -32768 means it is held
-            // down now. Only these two exact values count as a press.
-            if (ret == 1 || ret == -32768)
+            // Bit 1 means the button was pressed since the last query, and the high bit means it is
+            // held down now. Either bit, or both, counts as a press.
+            if ((ret & 0x8001) != 0)
             {
               Point mousePosition = System.Windows.Input.Mouse.GetPosition(this);
               IInputElement element = InputHitTest(mousePosition);
