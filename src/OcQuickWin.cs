@@ -362,6 +362,13 @@ namespace Melratra
                     // this sample is skipped.
                     if (current.Y == 0 && posPrev.Y == 0) return;
 
+                    // The first sample of a drag only records the position.
+                    if (posPrev.Y == 0)
+                    {
+                        posPrev = current;
+                        return;
+                    }
+
                     double diffY = (current - posPrev).Y;
                     if (diffY != 0)
                     {
@@ -542,8 +549,11 @@ namespace Melratra
             }
             else if (win.RoletnaState == RoletnaStates.Custom)
             {
-                // Custom only shows the editor. Its height is set by the touch handler.
+                // Custom shows the editor and listens for its response. Its height is set by the
+                // touch handler.
                 win.pathEdit2.Visibility = Visibility.Visible;
+                win.pathEdit2.response -= win.PathEditResponse;
+                win.pathEdit2.response += win.PathEditResponse;
             }
         }
 
@@ -556,8 +566,9 @@ namespace Melratra
             pathEdit2.Visibility = Visibility.Visible;
             pathEdit2.SetPath(CurrentPath?.path);
             pathEdit2.SetFocusOnTextBox();
-            // Subscribed on expand and unsubscribed in RoletnaCollapse. The counter tracks that
-            // balance.
+            // Subscribed on expand or custom and unsubscribed in RoletnaCollapse. The counter
+            // tracks that balance.
+            pathEdit2.response -= PathEditResponse;
             pathEdit2.response += PathEditResponse;
             tempPathEditResponseCount++;
         }
