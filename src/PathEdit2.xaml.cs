@@ -496,7 +496,7 @@ namespace Melratra
                 var ret = dirInfo.EnumerateDirectories(searchString, DirectoryEnumerationOptions.ContinueOnException);
                 // OrderByDescending on a bool puts true first. For "C:\Pro", "Program Files" comes
                 // before "AppProject", although both match "*Pro*".
-                dirs = ret.OrderByDescending(i => i.Name.StartsWith(filterStart, StringComparison.CurrentCultureIgnoreCase)).Select(x => x.FullName);
+                dirs = ret.OrderByDescending(i => i.Name.StartsWith(filterStart, StringComparison.CurrentCultureIgnoreCase)).Select(x => x.FullName).ToList();
             }
             catch(Exception ex)
             {
