@@ -2413,6 +2413,7 @@ namespace Melratra
             // Either way nothing moves.
             if (index < 1)
             {
+                AssocitatedCollection.Refresh();
                 return;
             }
 
@@ -2484,6 +2485,7 @@ namespace Melratra
             // is already last.
             if (index == AssocitatedCollection.Count - 1)
             {
+                AssocitatedCollection.Refresh();
                 return;
             }
 
