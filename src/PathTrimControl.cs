@@ -80,7 +80,7 @@ namespace Melratra
             // Kept for OnRender, which trims to this width rather than to ActualWidth.
             this.controlWidth = constraint.Width;
 
-            return new Size(this.controlWidth, item_height);
+            return new Size(double.IsInfinity(this.controlWidth) ? this.MeasureString("", LongPathName ?? "") : this.controlWidth, item_height);
         }
 
         /// <summary>
@@ -307,11 +307,13 @@ namespace Melratra
             new UIPropertyMetadata("", OnFolderPathChanged));
 
         /// <summary>
-        /// Only a redraw is requested, since the measured size does not depend on the path.
+        /// A redraw is requested, and a new measure too, since with unbounded width the measured
+        /// size follows the path.
         /// </summary>
         private static void OnFolderPathChanged(DependencyObject o, DependencyPropertyChangedEventArgs args)
         {
             var uc = (PathTrimControl)o;
+            uc.InvalidateMeasure();
             uc.InvalidateVisual();
         }
 
