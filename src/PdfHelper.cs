@@ -36,7 +36,7 @@ namespace Melratra
             {
                 var bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
-                bitmapImage.CacheOption = BitmapCacheOption.None;
+                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                 bitmapImage.CreateOptions = BitmapCreateOptions.None;
                 await page.RenderToStreamAsync(stream);
                 bitmapImage.StreamSource = stream.AsStreamForRead();
