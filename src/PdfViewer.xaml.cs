@@ -63,6 +63,7 @@ namespace Melratra
         public PdfDocument? loadedPdf;
         private StorageFile? storageFile;
         public uint currentPage = 0;
+        private int loadGeneration;
 
         public PdfViewer()
         {
@@ -73,6 +74,7 @@ namespace Melratra
         {
             try
             {
+                loadGeneration++;
                 var coll = PagesContainer.Items;
                 coll.Clear();
                 currentPage = 0;
@@ -94,6 +96,7 @@ namespace Melratra
         {
             var sw = new Stopwatch();
             sw.Start();
+            var generation = ++loadGeneration;
 
             try
             {
@@ -105,6 +108,11 @@ namespace Melratra
 
                 Dispatcher.Invoke(() =>
                 {
+                    if (generation != loadGeneration)
+                    {
+                        return;
+                    }
+
                     var imgs2 = new System.Windows.Controls.Image();
                     imgs2.Source = imgs;
 
