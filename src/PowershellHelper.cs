@@ -42,7 +42,7 @@ namespace Melratra {
             runspace.Close();
             StringBuilder stringBuilder = new StringBuilder();
             foreach (PSObject obj in results) {
-                stringBuilder.AppendLine(obj.ToString());
+                stringBuilder.AppendLine(Convert.ToString(obj));
             }
             return stringBuilder.ToString();
         }
