@@ -901,7 +901,7 @@ namespace Melratra
 					//-----------------
 					//ARCHIVE FILES WITH LIST
 					//-----------------
-					if (type == GeneralFileTypes.Image)
+					if (type == GeneralFileTypes.Image || type == GeneralFileTypes.Photo)
 					{
 						return;
 					}
@@ -2148,6 +2148,7 @@ namespace Melratra
 						else if (e.Key == Key.M)
 						{
 							isMuted = !isMuted;
+							ME.IsMuted = isMuted;
 							if (IsMediaPlaying)
 							{
 								AdjustVolume();
