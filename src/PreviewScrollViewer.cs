@@ -13,8 +13,8 @@ namespace Melratra {
         public Point? lastDragPoint;
 
         public void SetLastMousePositionOnTarget() {
-            Grid content = (Grid)GetVisualChild(0);
-            lastMousePositionOnTarget = Mouse.GetPosition(this);
+            Grid content = (Grid)Content;
+            lastMousePositionOnTarget = Mouse.GetPosition(content);
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Melratra {
                     }
                 } else {
                     targetBefore = lastMousePositionOnTarget;
-                    targetNow = Mouse.GetPosition(this);
+                    targetNow = Mouse.GetPosition(child);
                     // The mouse point is used once. Later extent changes fall back to the centre
                     // point.
                     lastMousePositionOnTarget = null;
