@@ -46,7 +46,7 @@ namespace Melratra
             .Replace("[YENİ SATIR]", "<BR/>")
             .Replace("[KALIN]", "</B>")
             .Replace("[NEGRITO]", "</B>")
-            .Replace("[KREPKI ZAČETEK]", "</B>")
+            .Replace("[KREPKI ZAČETEK]", "<B>")
             
             
             .Replace("&", "&amp;");
