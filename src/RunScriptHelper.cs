@@ -208,7 +208,7 @@ namespace Melratra
                     {
                         scriptTextParsed = ParseRuleScriptFile(scriptText, "NO_FILE_SELECTED", "NO_FILES_SELECTED", flbActive?.pPath?.path, flbInactive?.pPath?.path);
                     }
-                    else if (exec == CommandShells.PowerShell)
+                    else if (exec == CommandShells.PowerShell || exec == CommandShells.PowerShell7)
                     {
                         scriptTextParsed = ParseRuleScriptFilePS(scriptText, "NO_FILE_SELECTED", "NO_FILES_SELECTED", flbActive?.pPath?.path, flbInactive?.pPath?.path);
                     }
@@ -219,12 +219,12 @@ namespace Melratra
                 }
                 else if (scriptText.IndexOf("$SelMultiple") != -1 || scriptText.IndexOf("$SelectedFiles") != -1) // multilple files
                 {
-                    var text = exec == CommandShells.Terminal ? SelectionToStringOfPathsSh(selected) : SelectionToStringOfPaths(selected, (exec == CommandShells.PowerShell));
+                    var text = exec == CommandShells.Terminal ? SelectionToStringOfPathsSh(selected) : SelectionToStringOfPaths(selected, (exec == CommandShells.PowerShell || exec == CommandShells.PowerShell7));
                     if (exec == CommandShells.CMD)
                     {
                         scriptTextParsed = ParseRuleScriptFile(scriptText, "WHEN_SelMultiple_IS_USED_Sel_IS_IGNORED", text, flbActive?.pPath?.path, flbInactive?.pPath?.path);
                     }
-                    else if (exec == CommandShells.PowerShell)
+                    else if (exec == CommandShells.PowerShell || exec == CommandShells.PowerShell7)
                     {
                         scriptTextParsed = ParseRuleScriptFilePS(scriptText, "WHEN_SelMultiple_IS_USED_Sel_IS_IGNORED", text, flbActive?.pPath?.path, flbInactive?.pPath?.path);
                     }
@@ -246,7 +246,7 @@ namespace Melratra
                             {
                                 sb.AppendLine(ParseRuleScriptFile(scriptText, fi.FullPath, "WHEN_Sel_IS_USED_SelMultiple_IS_IGNORED", flbActive?.pPath?.path, flbInactive?.pPath?.path));
                             }
-                            else if (exec == CommandShells.PowerShell)
+                            else if (exec == CommandShells.PowerShell || exec == CommandShells.PowerShell7)
                             {
                                 sb.AppendLine(ParseRuleScriptFilePS(scriptText, fi.FullPath, "WHEN_Sel_IS_USED_SelMultiple_IS_IGNORED", flbActive?.pPath?.path, flbInactive?.pPath?.path));
                             }
@@ -295,6 +295,11 @@ namespace Melratra
                         }
                         else if (exec == CommandShells.PowerShell)
                         {
+                            RunCommandsPS(scriptTextParsed, workdir, psi);
+                        }
+                        else if (exec == CommandShells.PowerShell7)
+                        {
+                            psi.FileName = "pwsh.exe";
                             RunCommandsPS(scriptTextParsed, workdir, psi);
                         }
                         else if (exec == CommandShells.Terminal)
@@ -436,11 +441,11 @@ namespace Melratra
         private static string GetVariablesBlock(System.Collections.IList selList, string currentDir, System.Collections.IList selList2, string currentDir2)
         {
             var sb = new StringBuilder();
-            sb.AppendLine("$OCSelectedFiles = @'" + Environment.NewLine + string.Join(Environment.NewLine, selList) + Environment.NewLine + "'@;");
+            sb.AppendLine("$OCSelectedFiles = @'" + Environment.NewLine + string.Join(Environment.NewLine, selList.OfType<FileFolderDataBase>().Select(f => f.FullPath)) + Environment.NewLine + "'@;");
             sb.AppendLine("$OCCurrentDir = '" + currentDir.Replace("'", "''") + "';");
             if (selList2 != null)
             {
-                sb.AppendLine("$OCSelectedFilesInactiveBrowser = @'" + Environment.NewLine + string.Join(Environment.NewLine, selList2) + Environment.NewLine + "'@;");
+                sb.AppendLine("$OCSelectedFilesInactiveBrowser = @'" + Environment.NewLine + string.Join(Environment.NewLine, selList2.OfType<FileFolderDataBase>().Select(f => f.FullPath)) + Environment.NewLine + "'@;");
             }
             if (!string.IsNullOrEmpty(currentDir2))
             {
@@ -505,12 +510,12 @@ namespace Melratra
             bool redirectOutputMode = !script.Contains("#RUNEXTERNAL");
             using (Process process = new Process())
             {
-                psi.FileName = "powershell.exe";
+                if (string.IsNullOrEmpty(psi.FileName)) { psi.FileName = "powershell.exe"; }
                 psi.WorkingDirectory = workingDirectory;
                 psi.UseShellExecute = false;
                 if (redirectOutputMode)
                 {
-                    psi.Arguments = "-WindowStyle Hidden -NoProfile Invoke-Command -ScriptBlock {" + Environment.NewLine + script + Environment.NewLine + "}";
+                    psi.Arguments = "-WindowStyle Hidden -NoProfile -Command Invoke-Command -ScriptBlock {" + Environment.NewLine + script + Environment.NewLine + "}";
                     psi.StandardOutputEncoding = Encoding.UTF8; ;
                     psi.StandardErrorEncoding = Encoding.UTF8; ;
                     psi.RedirectStandardInput = true;
@@ -520,7 +525,7 @@ namespace Melratra
                 }
                 else
                 {
-                    psi.Arguments = "-NoExit -NoProfile Invoke-Command -ScriptBlock {" + Environment.NewLine + script + Environment.NewLine + "}";
+                    psi.Arguments = "-NoExit -NoProfile -Command Invoke-Command -ScriptBlock {" + Environment.NewLine + script + Environment.NewLine + "}";
                 }
 
                 process.StartInfo = psi;
