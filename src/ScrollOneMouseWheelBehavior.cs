@@ -57,8 +57,8 @@ namespace Melratra
 			// Marked handled before the ScrollViewer lookup, so default wheel scrolling stays
 			// suppressed even when no ScrollViewer is found.
 			e.Handled = true;
-			// Only ListBox hosts are supported; any other element makes this cast throw.
-			var fileListbox = (ListBox)sender;
+			// Any UIElement host is supported (list boxes, tree views and others).
+			var fileListbox = (UIElement)sender;
 			var scv = cHelper.FindVisualChildren<ScrollViewer>(fileListbox).FirstOrDefault();
 			if (scv == null)
 			{
