@@ -427,9 +427,9 @@ namespace Melratra
 					if (renderGrid?.ColumnDefinitions?.Count > 0)
 					{
 						// Width change is split by the current column ratio. For example, with
-						// columns 300 and 200 the ratio is 1.5, so widening by 100 grows column 0
-						// by 150 to 450.
-						double pan1pan2Ratio = renderGrid.ColumnDefinitions[0].ActualWidth / renderGrid.ColumnDefinitions[1].ActualWidth;
+						// columns 300 and 200 column 0 has a 0.6 share, so widening by 100 grows column 0
+						// by 60 to 360.
+						double pan1pan2Ratio = renderGrid.ColumnDefinitions[0].ActualWidth / (renderGrid.ColumnDefinitions[0].ActualWidth + renderGrid.ColumnDefinitions[1].ActualWidth);
 						renderGrid.ColumnDefinitions[0].Width =
 							new GridLength(
 								renderGrid.ColumnDefinitions[0].ActualWidth + ((e.NewSize.Width - e.PreviousSize.Width) * pan1pan2Ratio),
