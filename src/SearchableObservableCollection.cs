@@ -12,6 +12,18 @@ namespace Melratra
     {
         private Dictionary<string, IIndexableItem> _dictionary = new Dictionary<string, IIndexableItem>();
 
+        protected override void ClearItems()
+        {
+            base.ClearItems();
+            _dictionary.Clear();
+        }
+
+        private void RemoveFromIndex(T item)
+        {
+            if (item.IndexableKey != null && _dictionary.TryGetValue(item.IndexableKey, out var indexed) && Equals(indexed, item))
+                _dictionary.Remove(item.IndexableKey);
+        }
+
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
@@ -31,14 +43,17 @@ namespace Melratra
             // Read before the base removal, because afterwards this index refers to a different
             // item or is out of range.
             var item = Items[index];
-            if (item.IndexableKey != null)
-                _dictionary.Remove(item.IndexableKey);
+            RemoveFromIndex(item);
             base.RemoveItem(index);
         }
 
         protected override void SetItem(int index, T item)
         {
+            RemoveFromIndex(Items[index]);
             base.SetItem(index, item);
+
+            if (item.IndexableKey != null)
+                _dictionary.TryAdd(item.IndexableKey, item);
         }
 
         protected override void MoveItem(int oldIndex, int newIndex)

@@ -48,6 +48,11 @@ namespace Melratra.Tests
 
             c.IndexableKey = @"E:\";
             Assert.Null(list.FindItem(@"C:\"));
+
+            list.Clear();
+            var d3 = new Keyed { IndexableKey = @"D:\" };
+            list.Add(d3);
+            Assert.Same(d3, list.FindItem(@"D:\"));
         }
     }
 }
