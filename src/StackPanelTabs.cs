@@ -38,7 +38,7 @@ namespace Melratra
                 desiredSize.Width += visibleMargin + childDesiredSize.Width;
             }
 
-            Children[0].Measure(new Size(availableSize.Width - desiredSize.Width, availableSize.Height));
+            Children[0].Measure(new Size(Math.Max(0, availableSize.Width - desiredSize.Width), availableSize.Height));
             desiredSize.Width += Children[0].DesiredSize.Width;
             // The panel height comes from the first child only.
             desiredSize.Height = Children[0].DesiredSize.Height;
@@ -72,7 +72,7 @@ namespace Melratra
             // The first child is capped by its own desired width and by the width left after the
             // others. Example: at 500 wide, with the others totalling 150 and the first wanting
             // 400, the first gets 350.
-            double actualWidth = Math.Min(finalSize.Width - sumOfNonFirstElementDesiredSize, Children[0].DesiredSize.Width);
+            double actualWidth = Math.Max(0, Math.Min(finalSize.Width - sumOfNonFirstElementDesiredSize, Children[0].DesiredSize.Width));
             Children[0].Arrange(new Rect(0, 0, actualWidth, finalSize.Height));
 
             for (int i = 1; i < Children.Count; i++)
