@@ -102,7 +102,7 @@ namespace Melratra
                         // Each attempt refreshes the tab that is opened from the current
                         // selection.
                         UpdateSelectedTab();
-                        if (t.Item1.Equals(item.Item2, StringComparison.OrdinalIgnoreCase))
+                        if (t != null && t.Item1.Equals(item.Item2, StringComparison.OrdinalIgnoreCase))
                             continue;
 
                         
