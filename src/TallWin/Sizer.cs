@@ -212,7 +212,7 @@ namespace Melratra.TallWin
             GetMonitorInfo(hMonitor, ref info);
             RECT dockedRect = info.rcWork; // excludes taskbar
             RECT fullRect = info.rcMonitor; // does not exclude taskbar
-            MoveWindow(handle, rectangle.left, 800, rectangle.right - rectangle.left, fullRect.bottom - fullRect.top, true);
+            MoveWindow(handle, rectangle.left, fullRect.top, rectangle.right - rectangle.left, fullRect.bottom - fullRect.top, true);
         }
     }
 }
