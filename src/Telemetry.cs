@@ -57,7 +57,7 @@ namespace Melratra
             client.Context.Device.OperatingSystem = Environment.OSVersion.ToString();
             client.Context.Cloud.RoleInstance = "Role instance hidden";
 
-            var builder = TelemetryConfiguration.Active.DefaultTelemetrySink.TelemetryProcessorChainBuilder;
+            var builder = configuration.DefaultTelemetrySink.TelemetryProcessorChainBuilder;
             builder.Use((next) => new CustomTelemetryProcessor(next));
             builder.Build();
             return client;
