@@ -60,10 +60,10 @@ namespace Melratra
 
             if (list.Count == 1)
             {
-                //command line does not support paths that end in "\" e.g. "C:\" or a OneDrive root folder
+                //trailing "\" is doubled so paths like "C:\" or a OneDrive root folder keep their closing quote
 
-                startInfo.Arguments = operation + " \"" + @list[0]
-                + "\" \"" + destination + "\"";
+                startInfo.Arguments = operation + " \"" + DoubleTrailingBackslashes(@list[0])
+                + "\" \"" + DoubleTrailingBackslashes(destination) + "\"";
 
                 s.StartInfo = startInfo;
                 // With detailed logging, the call blocks until TeraCopy exits and logs stdout and
@@ -107,7 +107,7 @@ namespace Melratra
                     // One path per line, written as UTF-16 with a byte order mark.
                     File.WriteAllText(fileTemp, multipleSourcesLines, Encoding.Unicode);
 
-                    startInfo.Arguments = operation + " *\"" + fileTemp + "\" \"" + destination + "\"";
+                    startInfo.Arguments = operation + " *\"" + fileTemp + "\" \"" + DoubleTrailingBackslashes(destination) + "\"";
 
                     s.StartInfo = startInfo;
                     if (Properties.Settings.Default.LogDetailedMessages)
@@ -151,6 +151,15 @@ namespace Melratra
                 }
 
             }
+        }
+
+        private static string DoubleTrailingBackslashes(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return path;
+            }
+            return path + new string('\\', path.Length - path.TrimEnd('\\').Length);
         }
 
         public static string GetRandomTempName()
