@@ -202,7 +202,7 @@ namespace Melratra
 
 					if (createIconButtonBackgroundBrush)
 					{
-						Application.Current.Resources.Add("IconButtonBackgroundBrush", Application.Current.Resources["ButtonBackgroundBrush"]);
+						AddOrUpdateResource(Application.Current.Resources, "IconButtonBackgroundBrush", Application.Current.Resources["ButtonBackgroundBrush"]);
 					}
 				}
 
