@@ -30,7 +30,7 @@ namespace Melratra
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            if (this.ToDoText != null)
+            if (this.ToDoText != null && this.FindName(this.ToDoText.Name) != null)
             {
                 //Clear unrealized event (prism related)
                 this.UnregisterName(this.ToDoText.Name);
