@@ -251,6 +251,7 @@ namespace Melratra.V3
                         if(cHelperFiles.FileOrFolderExists(newfile))
                         {
                             MyEventAggregator.LogError2(Melratra.Properties.Resources.MSG_E_FileAlreadyExists, newfile);
+                            allowLostFocusTrigger = true;
                             return;
                         }
                         FileDuplicate(oldfile, newfile);
