@@ -190,13 +190,14 @@ namespace Melratra.V4
 
             // image sizes
             var sizes = new double[4];
-            for (int i = 0; i < images.Length; i++)
+            for (int i = 0; i < images.Length && i < sizes.Length; i++)
             {
-                sizes[i] = (double)images[i].PixelWidth / (double)images[i].PixelHeight;
+                if (images[i] != null)
+                    sizes[i] = (double)images[i].PixelWidth / (double)images[i].PixelHeight;
             }
 
             // images
-            for (int i = 0; i < images.Length; i++)
+            for (int i = 0; i < images.Length && i < sizes.Length; i++)
             {
                 if (images[i] != null)
                 {
