@@ -199,6 +199,7 @@ namespace Melratra.Views
 
             storyboard.Completed += (object a, EventArgs b) =>
             {
+                row.BeginAnimation(RowDefinition.HeightProperty, null);
                 row.Height = new GridLength(h, GridUnitType.Pixel);
                 this.BrowserUC_SizeChanged(null, null);
                 IsAnimationInProgress = false;

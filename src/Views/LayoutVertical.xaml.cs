@@ -235,6 +235,7 @@ namespace Melratra.Views
             storyboard.Completed += (sender, e) =>
             {
                 // setting actual value
+                row.BeginAnimation(RowDefinition.HeightProperty, null);
                 row.Height = new GridLength(h, GridUnitType.Pixel);
                 // Recomputes the preview row now that the animated row has its final height. The
                 // handler never reads its arguments, so nulls are fine.
