@@ -89,7 +89,7 @@ namespace Melratra
             {
                 // Posted to the dispatcher so that IsBusy is set there. Adding under the lock
                 // keeps additions from racing ClearFileQueue.
-                _ = System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate
+                _ = System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate
                  {
                      IsBusy = true;
                      lock (addQueue)
@@ -111,7 +111,7 @@ namespace Melratra
             {
 
                 // Follows the same path as OnAdded but feeds delQueue.
-                _ = System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate
+                _ = System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate
                  {
                      IsBusy = true;
                      lock (delQueue)
