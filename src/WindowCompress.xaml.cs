@@ -114,6 +114,7 @@ namespace Melratra
             if (cHelperFiles.ContainsInvalidFilenameCharacters(filesToArchive[0]))
             {
                 MyEventAggregator.LogError2(Properties.Resources.MSG_E_InvalidCharactersInName, filesToArchive[0]);
+                CompressingDone();
                 return;
             }
 
@@ -165,7 +166,7 @@ namespace Melratra
 
             //CompressFileDictionary doesn't get me an error if I don't strip the path so I have to do that for some reason....
             foreach (var file in files)
-                filesDictionary.Add(file.FullName.Replace(directory.Parent.FullName + "\\", ""), file.FullName);
+                filesDictionary.Add(file.FullName.Replace(directory.Parent.FullName.TrimEnd('\\') + "\\", ""), file.FullName);
         }
 
 
@@ -195,7 +196,7 @@ namespace Melratra
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            e.Cancel = !Finished;
+            e.Cancel = !Finished && preventClose;
         }
 
         /// <summary>
