@@ -87,7 +87,7 @@ namespace Melratra
 			}
 			catch (OperationCanceledException)
 			{
-				WindowExtract.semaphoreSlim7Zip.Release();
+				return;
 			}
 
 			if (cancellationTokenSource.IsCancellationRequested)
@@ -232,6 +232,7 @@ namespace Melratra
 						_compressionState = CompressionStates.Cancelled;
 						Close();
 					}));
+					return;
 				}
 				finally
 				{
@@ -347,6 +348,7 @@ namespace Melratra
 			}
 			else
 			{
+				this.cancellationTokenSource.Cancel();
 				base.OnClosing(e);
 			}
 		}
