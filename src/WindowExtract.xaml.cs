@@ -53,14 +53,7 @@ namespace Melratra
             }
             catch (OperationCanceledException)
             {
-                try
-                {
-                    semaphoreSlim7Zip.Release();
-                }
-                catch (Exception exx)
-                {
-                    Telemetry.TrackException(exx);
-                }
+                return;
             }
 
             if (cancellationTokenSource.IsCancellationRequested)
@@ -223,6 +216,7 @@ namespace Melratra
                                     if (td.ShowDialog() == true && td.ResponseText != string.Empty)
                                     {
                                         password = td.ResponseText;
+                                        extractionStarted = false;
                                         Init(archiveFullPath, outputpath, password);
                                         // Returning skips the Close below, so the window stays
                                         // open while the retried Init waits for the semaphore that
@@ -318,7 +312,10 @@ namespace Melratra
                 StatusTXT.Text = Title = Properties.Resources.Archive_CancellingExtraction;
             }
             else
+            {
+                cancellationTokenSource.Cancel();
                 base.OnClosing(e);
+            }
         }
 
 
