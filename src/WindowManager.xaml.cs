@@ -581,7 +581,7 @@ namespace Melratra
                         var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.OK, Properties.Resources.Warning);
                         var result = dlgNow.ShowDialog();
 
-                        if (result != true)
+                        if (result == true)
                         {
                             // Window_Loaded treats a SessionExitCode of 0 as a clean end, so this
                             // exit does not trigger the detailed checkup again on the next start.
@@ -596,7 +596,7 @@ namespace Melratra
                     {
                         reason = "Did you uninstall/disable reported software?<br/>Yes to continue running<br/>(acknowledge that program may crash if mentioned software was not uninstalled/disabled)<br/><br/><b>No</b> to <b>disable hardware acceleration</b> in OC for the next start<br/>(disables Acrylic/Mica effects also; program will close; start it again)";
 
-                        var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.OK, Properties.Resources.Warning);
+                        var dlgNow = new SimpleMessageBox(reason, MessageBoxButton.YesNo, Properties.Resources.Warning);
                         var result = dlgNow.ShowDialog();
 
                         if (result != true)
@@ -4484,7 +4484,7 @@ namespace Melratra
                 
                 // The handle stored in the window properties is preferred. WindowInteropHelper
                 // gives IntPtr.Zero for a window whose handle was never created.
-                if (window._ocWindowProperties?.Handle != IntPtr.Zero)
+                if (window._ocWindowProperties != null && window._ocWindowProperties.Handle != IntPtr.Zero)
                 {
                    return window._ocWindowProperties.Handle; 
                 } else
