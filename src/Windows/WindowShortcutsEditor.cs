@@ -97,7 +97,11 @@ namespace Melratra.Windows
                         ShortcutCollection[j].ConflictWith = ShortcutCollection[i].ShortcutAction;
                         conflicts++;
                     }
-                    else if (ShortcutCollection[i].Key == Key.Space && ShortcutCollection[i].Modifiers == 0)
+                }
+
+            for (int i = 0; i < ShortcutCollection.Count; i++)
+            {
+                    if (ShortcutCollection[i].Key == Key.Space && ShortcutCollection[i].Modifiers == 0)
                     {
                         ShortcutCollection[i].ConflictWith = "Space is reserved for Preview";
                         conflicts++;
@@ -248,6 +252,11 @@ namespace Melratra.Windows
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
+            if (ShortcutCollection.Count == 0)
+            {
+                base.OnClosing(e);
+                return;
+            }
             SimpleMessageBox msb = new SimpleMessageBox(ResourcesShortcuts.DLG_YN_SaveShortcuts, MessageBoxButton.YesNo);
             bool? result = msb.ShowDialog();
             if (result == true)
