@@ -202,7 +202,8 @@ namespace Melratra
                     {
                         // old type!
                         obj.Converters.Add(new WindowPlacementConverter());
-                        wp = JsonConvert.DeserializeObject<User32.WINDOWPLACEMENT>(placement);
+                        using (JsonTextReader placementReader = new JsonTextReader(new System.IO.StringReader(placement)))
+                            wp = obj.Deserialize<User32.WINDOWPLACEMENT>(placementReader);
 
                         gotWindowPlacement = true;
 
