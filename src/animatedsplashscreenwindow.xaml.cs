@@ -39,7 +39,7 @@ namespace Melratra
                 string path = System.IO.Path.Combine(cHelperFiles.GetOldSettingsDir(), @"LastScreen");
                 var bmp = new BitmapImage();
                 bmp.BeginInit();
-                bmp.UriSource = new Uri(path, UriKind.Relative);
+                bmp.UriSource = new Uri(path, UriKind.Absolute);
                 bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.EndInit();
                 bmp.Freeze();
