@@ -48,7 +48,7 @@ namespace Melratra
                 return tfile.LastWriteTime;
             }
         }
-        public FileSystemInfo FSI { get { return fsi; } set { if (fsi != value) { OnPropertyChanged("FileName"); OnPropertyChanged("FullPath"); fsi = value; } } }
+        public FileSystemInfo FSI { get { return fsi; } set { if (fsi != value) { fsi = value; OnPropertyChanged("FileName"); OnPropertyChanged("FullPath"); } } }
         public string Message { get { return _Message; } set { if (_Message != value) { _Message = value; OnPropertyChanged("Message"); } } }
         public string IsOK { get { return _isOK; } set { if (_isOK != value) { _isOK = value; OnPropertyChanged("IsOK"); } } }
         public long ID { get; set; }
