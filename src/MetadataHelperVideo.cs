@@ -78,8 +78,8 @@ namespace Melratra
                 // unpacked into four characters.
                 if (metaVideo.FourCC == "20")
                     metaVideo.FourCC = "RAW";
-                else
-                    metaVideo.FourCC = FourCC(Convert.ToUInt32(metaVideo.FourCC));
+                else if (UInt32.TryParse(metaVideo.FourCC, out uint fourccValue))
+                    metaVideo.FourCC = FourCC(fourccValue);
             }
 
             if (!string.IsNullOrWhiteSpace(metaVideo.Bitrate))

@@ -162,8 +162,11 @@ namespace Melratra
                 else
                 {
                     // Any value other than "20" is parsed as a decimal integer and turned into
-                    // four characters.
-                    ret.FourCC = FourCC(Convert.ToUInt32(ret.FourCC));
+                    // four characters; text that doesn't parse is kept as the shell gave it.
+                    if (UInt32.TryParse(ret.FourCC, out uint fourccValue))
+                    {
+                        ret.FourCC = FourCC(fourccValue);
+                    }
                 }
             }
             if (!string.IsNullOrWhiteSpace(ret.Bitrate))
