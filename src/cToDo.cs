@@ -45,6 +45,15 @@ namespace Melratra {
                     fileNameExtension = ".2dx";
                 }
                 string filePathFullName = Location + "\\" + fileName + fileNameExtension;
+                // A different existing note with the same name is kept; a number is added to the new name.
+                string originalFullPath = String.IsNullOrWhiteSpace(originalFileFullPath) ? "" : Path.GetFullPath(originalFileFullPath);
+                string baseFileName = fileName;
+                int suffix = 1;
+                while (cHelperFiles.FileExists(filePathFullName) && !Path.GetFullPath(filePathFullName).Equals(originalFullPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    fileName = baseFileName + " (" + suffix++ + ")";
+                    filePathFullName = Location + "\\" + fileName + fileNameExtension;
+                }
 
                 // Write the file
                 try
