@@ -93,6 +93,9 @@ namespace Melratra
             if (msgLB.Items.Count == 0) {
                 return;
             }
+            if (e.NewItems == null || e.NewItems.Count == 0) {
+                return;
+            }
             var item = (MessageEvent)e.NewItems[0];
             try {
                 // Messages of type "L" stay in the history list only: they are neither logged nor
