@@ -115,6 +115,8 @@ namespace Melratra
             if (MetadataImage.GPSInfo != null && MetadataImage.GPSInfo.IsValid)
             {
 
+                this.Height = virtual_item_height * 3;
+
                 FormattedText FDGPS = new FormattedText("GPS DATA", CultureInfo.CurrentCulture, FlowDirection.LeftToRight, cHelper.TypefaceGlobal, default_font_size, textbrush, null, TextFormattingMode.Display);
 
                 drawingContext.DrawText(FDGPS, new Point(0, virtual_item_height * 2));
