@@ -153,7 +153,7 @@ namespace Melratra
             var rawUnsignedRational = metadata.ReadLong(query);
             // Example: a raw value of (2 << 32) | 28 gives 28 / 2 = 14.
             var value = rawUnsignedRational.HasValue
-                ? (double?)((rawUnsignedRational & 0xFFFFFFFF) / (double)((rawUnsignedRational.Value & (long)0X7FFFFFFF00000000) >> 32))
+                ? (double?)(unchecked((int)(rawUnsignedRational.Value & 0xFFFFFFFF)) / (double)((rawUnsignedRational.Value & (long)0X7FFFFFFF00000000) >> 32))
                 : null;
             // ToString uses the current culture, so 2.8 may come out as "2,8". Callers parse the
             // text back with Double.TryParse, which also uses the current culture.
@@ -175,7 +175,7 @@ namespace Melratra
 
             var rawUnsignedRational = metadata.ReadLong(query);
             var value = rawUnsignedRational.HasValue
-                ? (double?)((rawUnsignedRational & 0xFFFFFFFF) / (double)((rawUnsignedRational.Value & (long)0X7FFFFFFF00000000) >> 32))
+                ? (double?)(unchecked((int)(rawUnsignedRational.Value & 0xFFFFFFFF)) / (double)((rawUnsignedRational.Value & (long)0X7FFFFFFF00000000) >> 32))
                 : null;
             return value;
         }
