@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Sqrd1aceMf2hUwL6V89
+namespace Melratra
 {
     /// <summary>
     /// Hosts tabs: the TabControl that TestWindow.xaml places under this name.

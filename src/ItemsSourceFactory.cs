@@ -1,6 +1,4 @@
-using Melratra;
-
-namespace z6HtEucWJWQ07WuHRbK
+namespace Melratra
 {
     internal class ItemsSourceFactory
     {

@@ -1,4 +1,4 @@
-namespace e3tU0jcOxfFI81MChIv
+namespace Melratra
 {
     internal class LabeledRecord
     {
