@@ -134,7 +134,7 @@ namespace Melratra
         /// Prints every property of one fixed file to the console. Each property has its own try,
         /// so one failing read does not end the listing.
         /// </summary>
-        public static void asdf()
+        public static void PrintPropertiesOfSampleFile()
         {
             string filePath = @"C:\Users\jsmith\Downloads\IMG_4942.mp4";
 

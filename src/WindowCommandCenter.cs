@@ -585,7 +585,7 @@ namespace Melratra
             }
         }
 
-        internal static void asdf()
+        internal static void RunShellUndo()
         {
             IntPtr result = ShellExecute(IntPtr.Zero, "undo", null, null, null, 1);
 

@@ -150,10 +150,10 @@ namespace Melratra
             if (metadata == null)
                 return null;
 
-            var rawUnsignedRational = metadata.ReadLong(query);
+            var rawSignedRational = metadata.ReadLong(query);
             // Example: a raw value of (2 << 32) | 28 gives 28 / 2 = 14.
-            var value = rawUnsignedRational.HasValue
-                ? (double?)(unchecked((int)(rawUnsignedRational.Value & 0xFFFFFFFF)) / (double)((rawUnsignedRational.Value & (long)0X7FFFFFFF00000000) >> 32))
+            var value = rawSignedRational.HasValue
+                ? (double?)(unchecked((int)(rawSignedRational.Value & 0xFFFFFFFF)) / (double)((rawSignedRational.Value & (long)0X7FFFFFFF00000000) >> 32))
                 : null;
             // ToString uses the current culture, so 2.8 may come out as "2,8". Callers parse the
             // text back with Double.TryParse, which also uses the current culture.
@@ -173,9 +173,9 @@ namespace Melratra
             if (metadata == null)
                 return null;
 
-            var rawUnsignedRational = metadata.ReadLong(query);
-            var value = rawUnsignedRational.HasValue
-                ? (double?)(unchecked((int)(rawUnsignedRational.Value & 0xFFFFFFFF)) / (double)((rawUnsignedRational.Value & (long)0X7FFFFFFF00000000) >> 32))
+            var rawSignedRational = metadata.ReadLong(query);
+            var value = rawSignedRational.HasValue
+                ? (double?)(unchecked((int)(rawSignedRational.Value & 0xFFFFFFFF)) / (double)((rawSignedRational.Value & (long)0X7FFFFFFF00000000) >> 32))
                 : null;
             return value;
         }
