@@ -373,7 +373,7 @@ namespace Melratra
             mi.Header = Melratra.Properties.Resources.Menu_OpenIn;
             mi.Items.Add(miNewTab1);
             // The other-browser entry is offered only in main windows.
-            if (oc.OCWinType == OCWinTypes.Dual)
+            if (oc?.OCWinType == OCWinTypes.Dual)
                 mi.Items.Add(miNewTab2);
             mi.Items.Add(miNewWindow);
             return mi;
