@@ -187,6 +187,7 @@ namespace Melratra
 			sc.Add(new ShortcutPairs(" ", " "));
 
 			sc.Add(new ShortcutPairs("Tell me if you are missing something at support@fileapp.example", " "));
+			ShortcutsListView.ItemsSource = sc;
 		}
 
 		private void Window_Closing(object sender, CancelEventArgs e)
