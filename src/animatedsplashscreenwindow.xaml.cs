@@ -198,8 +198,9 @@ namespace Melratra
 
         private void Start_Click(object sender, RoutedEventArgs e)
         {
-            // Only the theme is saved here. The Start button is enabled only after both a layout
-            // and a theme are chosen.
+            // The Start button is enabled only after both a layout and a theme are chosen. Layout
+            // "2" is the dual pane window, "0" the single window with columns.
+            Settings.Default.DefaultWinType = SelectionLayout == "2" ? OCWinTypes.Dual : OCWinTypes.Single;
             Settings.Default.ThemeName = SelectionTheme;
 
             this.response(true);
