@@ -18,7 +18,7 @@ namespace Melratra
         /// Any value not listed falls to default and opens nothing. Failures are caught per case
         /// and reported naming the shell configured in settings, not shellToOpen.
         /// </summary>
-        internal static void OpenCMD(string path, CommandShells shellToOpen)
+        internal static void OpenCMD(string path, CommandShells shellToOpen, bool elevated = false)
         {
             switch (shellToOpen)
             {
@@ -31,7 +31,7 @@ namespace Melratra
                             FileName = "powershell.exe",
 
                         };
-                        if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                        if (elevated || Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                         {
                             // The runas verb only works through the shell, which is what
                             // ProcessStartInfo uses by default on .NET Framework.
@@ -65,7 +65,7 @@ namespace Melratra
                             FileName = "pwsh.exe",
 
                         };
-                        if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                        if (elevated || Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                         {
                             shell.Verb = "Runas";
                         }
@@ -92,7 +92,7 @@ namespace Melratra
                         {
 
                             p.StartInfo.FileName = "cmd.exe";
-                            if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                            if (elevated || Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                             {
                                 p.StartInfo.Verb = "runas";
                             }
@@ -120,7 +120,7 @@ namespace Melratra
                             FileName = "wt.exe",
 
                         };
-                        if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                        if (elevated || Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                         {
                             shell.Verb = "Runas";
                         }
@@ -174,7 +174,7 @@ namespace Melratra
                             {
                                 throw new Exception(Melratra.Properties.Settings.Default.CustomShellArguments + " not pointing to .exe");
                             }
-                            if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                            if (elevated || Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                             {
                                 p.StartInfo.Verb = "runas";
                             }
@@ -272,7 +272,7 @@ namespace Melratra
         /// A \\wsl.localhost\&lt;distro&gt;\... or \\wsl$\&lt;distro&gt;\... path selects that
         /// distro and turns the rest into a Linux path. A drive path is mapped under /mnt.
         /// </summary>
-        internal static void OpenWSL(string path)
+        internal static void OpenWSL(string path, bool elevated = false)
         {
             try
             {
@@ -314,7 +314,7 @@ namespace Melratra
                   
 
                 };
-                if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                if (elevated || Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
                     shell.Verb = "Runas";
                 }
@@ -338,7 +338,7 @@ namespace Melratra
         /// A null or empty path opens nothing. Subsystem paths go to OpenWSL whatever shell is
         /// configured; everything else uses the shell chosen in settings.
         /// </summary>
-        internal static void OpenCommandLine(string path)
+        internal static void OpenCommandLine(string path, bool elevated = false)
         {
             if (string.IsNullOrEmpty(path)) {
                 return;
@@ -346,11 +346,11 @@ namespace Melratra
 
             if (cHelperFiles.IsWSL(path))
             {
-                OpenWSL(path);
+                OpenWSL(path, elevated);
                 return;
             }
 
-            OpenCMD(path, Properties.Settings.Default.CommandShell);
+            OpenCMD(path, Properties.Settings.Default.CommandShell, elevated);
         }
     }
 }

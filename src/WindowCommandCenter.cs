@@ -337,7 +337,8 @@ namespace Melratra
             openCMDCommand_binding.Executed += openCMDCommand_Executed;
             _window.CommandBindings.Add(openCMDCommand_binding);
 
-            // The elevated variant shares openCMDCommand_Executed with the plain command above.
+            // The elevated variant shares openCMDCommand_Executed with the plain command above, which
+            // opens the shell as admin for it.
             RoutedUICommand openCMDElevated = WindowCommands.OpenCMDElevatedCommand;
             openCMDElevatedCommand_binding = new CommandBinding(openCMDElevated);
             openCMDElevatedCommand_binding.CanExecute += App_CanExecute;
@@ -1637,7 +1638,7 @@ namespace Melratra
         {
             {
                 var path = _browsers?.CurrentFLB?.pPath?.path;
-                HelperCMD.OpenCommandLine(path);
+                HelperCMD.OpenCommandLine(path, e.Command == WindowCommands.OpenCMDElevatedCommand);
             }
 
         }
