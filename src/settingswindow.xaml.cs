@@ -696,8 +696,10 @@ namespace Melratra
       {
          try
          {
-            // Reload throws when the user settings file cannot be parsed. The inner exception
-            // names that file.
+            // Without the settings file every setting reads its default, which closing then
+            // saves. Reload throws when the user settings file cannot be parsed. The inner
+            // exception names that file.
+            Alphaleonis.Win32.Filesystem.File.Delete(SettingsManager.PortableSettingsFullPath);
             Melratra.Properties.Settings.Default.Reload();
          }
          catch (ConfigurationException cex)
@@ -740,7 +742,7 @@ namespace Melratra
          {
             try
             {
-               string sname = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "Local\\Microsoft\\WindowsApps\\melratra.exe -%1";
+               string sname = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Microsoft\\WindowsApps\\melratra.exe -%1";
 
                Process proc = new Process();
                ProcessStartInfo procStartInfo = new System.Diagnostics.ProcessStartInfo();
@@ -750,7 +752,10 @@ namespace Melratra
                procStartInfo.FileName = "cmd.exe";
                procStartInfo.RedirectStandardInput = false;
                procStartInfo.UseShellExecute = true;
-               procStartInfo.Arguments = "/c Reg Add \"HKEY_CURRENT_USER\\Software\\Classes\\Directory\\shell\\melratra\" /ve /t REG_SZ /d \"Open in Melratra\" /f";
+               // The verb gets its label and its command, then becomes the folders' default verb.
+               procStartInfo.Arguments = "/c Reg Add \"HKEY_CURRENT_USER\\Software\\Classes\\Directory\\shell\\melratra\" /ve /t REG_SZ /d \"Open in Melratra\" /f"
+                  + " && Reg Add \"HKEY_CURRENT_USER\\Software\\Classes\\Directory\\shell\\melratra\\command\" /ve /t REG_SZ /d \"" + sname + "\" /f"
+                  + " && Reg Add \"HKEY_CURRENT_USER\\Software\\Classes\\Directory\\shell\" /ve /t REG_SZ /d melratra /f";
                proc.StartInfo = procStartInfo;
                proc.Start();
             }
