@@ -235,7 +235,7 @@ namespace Melratra
         }
 
         /// <summary>
-        /// Adds a drive, or relists all drives when it is already present.
+        /// Relists all drives, which lists a new drive under its own name.
         /// </summary>
         public void DriveAdd(string drive)
         {
@@ -244,7 +244,7 @@ namespace Melratra
             if (DriveCollection.Contains(new DriveData(drive, "check")))
                 ListDrives();
             else
-                DriveCollection.Add(new DriveData(drive, "check"));
+                ListDrives();
         }
 
         /// <summary>

@@ -253,10 +253,17 @@ namespace Melratra
             {
                 default:
                     break;
-                case "Name":
+                case "Type":
                     SortOptType1.IsChecked = false;
                     SortOptType2.IsChecked = false;
-                    currentSortSet.SortByType(ListSortDirection.Ascending);
+                    if (sort[1] == "Ascending") currentSortSet.SortByType(ListSortDirection.Ascending);
+                    else currentSortSet.SortByType(ListSortDirection.Descending);
+                    break;
+                case "Name":
+                    SortOptName1.IsChecked = false;
+                    SortOptName2.IsChecked = false;
+                    if (sort[1] == "Ascending") currentSortSet.SortByName(ListSortDirection.Ascending);
+                    else currentSortSet.SortByName(ListSortDirection.Descending);
                     break;
                 case "Path":
                     currentSortSet.SortByDirectoryName(ListSortDirection.Ascending);
