@@ -515,7 +515,7 @@ namespace Melratra
                 psi.UseShellExecute = false;
                 if (redirectOutputMode)
                 {
-                    psi.Arguments = "-WindowStyle Hidden -NoProfile -Command Invoke-Command -ScriptBlock {" + Environment.NewLine + script + Environment.NewLine + "}";
+                    psi.Arguments = "-WindowStyle Hidden -NoProfile -Command " + GetCommandLineArgumentQuoted("Invoke-Command -ScriptBlock {" + Environment.NewLine + script + Environment.NewLine + "}");
                     psi.StandardOutputEncoding = Encoding.UTF8; ;
                     psi.StandardErrorEncoding = Encoding.UTF8; ;
                     psi.RedirectStandardInput = true;
@@ -525,7 +525,7 @@ namespace Melratra
                 }
                 else
                 {
-                    psi.Arguments = "-NoExit -NoProfile -Command Invoke-Command -ScriptBlock {" + Environment.NewLine + script + Environment.NewLine + "}";
+                    psi.Arguments = "-NoExit -NoProfile -Command " + GetCommandLineArgumentQuoted("Invoke-Command -ScriptBlock {" + Environment.NewLine + script + Environment.NewLine + "}");
                 }
 
                 process.StartInfo = psi;
@@ -762,6 +762,18 @@ namespace Melratra
                 return "ITEM_NOT_FOUND";
             }
             return text.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// Quotes the text as one command-line argument by the Windows rules: backslashes before a
+        /// quote or the end are doubled and each quote is escaped, so the program reads the text
+        /// unchanged. Example: say "a b" becomes "say \"a b\"".
+        /// </summary>
+        private static string GetCommandLineArgumentQuoted(string text)
+        {
+            string escaped = Regex.Replace(text, @"(\\*)""", @"$1$1\""");
+            escaped = Regex.Replace(escaped, @"(\\+)\z", "$1$1");
+            return "\"" + escaped + "\"";
         }
 
         private static string GetShellSingleQuoted(string text)
