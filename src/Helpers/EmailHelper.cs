@@ -132,7 +132,8 @@ namespace Melratra.Helpers
                         emailData.AttachmentNames += string.Join(Environment.NewLine, attachments.Select(a => a.FileName));
                         emailData.AttachmentCount = attachments.Count();
                     }
-                    if (readBody)
+                    // A message with only an HTML part has no text body to show.
+                    if (readBody && message.TextBody != null)
                     {
                         string body = Encoding.Default.GetString(message.TextBody.Body);
                         emailData.Body = ClearAndTrimBody(body);

@@ -33,6 +33,19 @@ namespace Melratra.Tests
             {
                 File.Delete(path);
             }
+
+            // A message with only an HTML part still shows its headers, with no body.
+            File.WriteAllText(path,
+                "From: Ann Example <ann@example.com>\r\nSubject: Newsletter\r\nMIME-Version: 1.0\r\n" +
+                "Content-Type: text/html; charset=utf-8\r\n\r\n<p>Hello</p>\r\n");
+            try
+            {
+                Assert.Contains("Ann Example <ann@example.com>" + Environment.NewLine + "Newsletter" + Environment.NewLine, EmailHelper.FormatEmailForPreview(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
