@@ -256,14 +256,12 @@ namespace Melratra
                 case "Type":
                     SortOptType1.IsChecked = false;
                     SortOptType2.IsChecked = false;
-                    if (sort[1] == "Ascending") currentSortSet.SortByType(ListSortDirection.Ascending);
-                    else currentSortSet.SortByType(ListSortDirection.Descending);
+                    currentSortSet.SortByType(sort[1] == "Ascending" ? ListSortDirection.Ascending : ListSortDirection.Descending);
                     break;
                 case "Name":
                     SortOptName1.IsChecked = false;
                     SortOptName2.IsChecked = false;
-                    if (sort[1] == "Ascending") currentSortSet.SortByName(ListSortDirection.Ascending);
-                    else currentSortSet.SortByName(ListSortDirection.Descending);
+                    currentSortSet.SortByName(sort[1] == "Ascending" ? ListSortDirection.Ascending : ListSortDirection.Descending);
                     break;
                 case "Path":
                     currentSortSet.SortByDirectoryName(ListSortDirection.Ascending);

@@ -337,8 +337,8 @@ namespace Melratra
             openCMDCommand_binding.Executed += openCMDCommand_Executed;
             _window.CommandBindings.Add(openCMDCommand_binding);
 
-            // The elevated variant shares openCMDCommand_Executed with the plain command above, which
-            // opens the shell as admin for it.
+            // The elevated variant shares openCMDCommand_Executed, which opens the shell as admin
+            // for it.
             RoutedUICommand openCMDElevated = WindowCommands.OpenCMDElevatedCommand;
             openCMDElevatedCommand_binding = new CommandBinding(openCMDElevated);
             openCMDElevatedCommand_binding.CanExecute += App_CanExecute;
